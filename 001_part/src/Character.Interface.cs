@@ -1,0 +1,437 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+
+/// <summary>
+/// 身分タブ
+/// </summary>
+public class TabPageEntrySocial : TabPage {
+	/// <summary>
+	/// len is not a bar; it sizes the trackBar and label arrays, so new bars go before it.
+	/// </summary>
+	private enum enumTrackBar {fame, money, len};
+	private TextBox textBoxName;
+	private TrackBar[] trackBar = new TrackBar[(int)enumTrackBar.len];
+	private Label[] label = new Label[(int)enumTrackBar.len];
+	public TabPageEntrySocial() {
+		int offset = 16;
+		int x = offset;
+		int y = offset;
+		Text = "身分";
+
+		Label labelName = new Label();
+		Controls.Add(labelName);
+		labelName.Width = 32;
+		labelName.TextAlign = ContentAlignment.MiddleCenter;
+		labelName.Text = "名前";
+		labelName.Location = new Point(x, y);
+
+		TextBox name = textBoxName = new TextBox();
+		Controls.Add(name);
+		name.Width = 128;
+		name.Location = new Point(x + labelName.Width, y);
+		name.TextChanged += new EventHandler(textBoxName_TextChanged);
+		y += 32;
+
+		int trackBarWidth  = 544;
+		int trackBarHeight = 48;
+		int labelWidth     = 48;
+		int labelHeight    = 48;
+		for (int i = 0; i < trackBar.Length; i++) {
+			Controls.Add(trackBar[i] = new TrackBar());
+			trackBar[i].Width    = trackBarWidth;
+			trackBar[i].Location = new Point(x + labelWidth, y);
+			trackBar[i].SetRange(0, 100);
+			Controls.Add(label[i] = new Label());
+			label[i].Location = new Point(x, y);
+			label[i].Width        = labelWidth;
+			label[i].Height       = labelHeight;
+			label[i].TextAlign    = ContentAlignment.MiddleRight;
+
+			y += trackBarHeight;
+		}
+		trackBar[(int)enumTrackBar.fame].ValueChanged += new EventHandler(trackBarFame_ValueChanged);
+		trackBar[(int)enumTrackBar.money].ValueChanged += new EventHandler(trackBarMoney_ValueChanged);
+		update();
+	}
+	/// <summary>
+	/// Reads the character at PanelEntry.id; also rewrites its money, clamping to 1000000 and
+	/// truncating to whole units of 10000 so the 0..100 bar can show it.
+	/// </summary>
+	public void update() {
+		Character member = Character.data[PanelEntry.id];
+
+		textBoxName.Text             = member.name;
+
+		trackBar[(int)enumTrackBar.fame].Value = (int)member.fame;
+		label[(int)enumTrackBar.fame].Text     = "名声\n" + (int)member.fame;
+		if (1000000 < member.money) {
+			member.money = 1000000;
+		}
+		// Example: 1234567 becomes 1230000, shown as 123万G at bar value 123.
+		member.money = (member.money / 10000) * 10000;
+		trackBar[(int)enumTrackBar.money].Value = (int)(member.money / 10000);
+		label[(int)enumTrackBar.money].Text     = "所持金\n" + (member.money / 10000) + "万G";
+	}
+
+	private void textBoxName_TextChanged(object sender, EventArgs e) {
+		TextBox textBox = (TextBox)sender;
+		Character member = Character.data[PanelEntry.id];
+		member.name = textBox.Text;
+	}
+	/// <summary>
+	/// Setting Value in update() raises this handler too, which calls PanelEntry.update() again.
+	/// </summary>
+	private void trackBarFame_ValueChanged(object sender, EventArgs e) {
+		TrackBar trackBar = (TrackBar)sender;
+		Character member   = Character.data[PanelEntry.id];
+		member.fame        = trackBar.Value;
+		PanelEntry.update();
+	}
+	private void trackBarMoney_ValueChanged(object sender, EventArgs e) {
+		TrackBar trackBar = (TrackBar)sender;
+		Character member   = Character.data[PanelEntry.id];
+		// Bar value 37 stores 370000; money is always a multiple of 10000 after a drag.
+		member.money       = trackBar.Value * 10000;
+		PanelEntry.update();
+	}
+}
+
+/// <summary>
+/// キャラクタのリストビュー
+/// </summary>
+public class ListViewCharacter : ListView {
+	/// <summary>
+	/// Members from name onward must match the column order added in init(), because columnClick
+	/// casts the clicked column index straight to this enum.
+	/// </summary>
+	private enum enumColumn {
+		none = -1
+		, name
+		, status
+		, relation
+		, type
+		, fame
+		, money
+		, salary
+		, friend
+		, tribe
+		, sex
+		, age
+		, height
+		, weight
+		, muscle
+		, fat
+		, fight
+		, charm
+		, wisdom
+		, smith
+		, len
+	}
+	public enum enumFilter {
+		none = -1
+		, party
+		, tavern
+		, home
+		, dead
+		, transmigration
+		, len
+	}
+	public int[]    list;
+	public int      listCount;
+	private enumColumn column = enumColumn.none;
+	public enumFilter filter;
+	/// <summary>
+	/// One direction flag per column, flipped on every click of that column.
+	/// </summary>
+	private bool[]   rivers = new bool[(int)enumColumn.len];
+	public ListViewCharacter() {}
+	public ListViewCharacter(enumFilter _filter) {
+		filter = _filter;
+		init();
+		update();
+	}
+	public void init() {
+		View = View.Details;
+		GridLines    = true;
+		MultiSelect  = false;
+		FullRowSelect = true;
+		ColumnClick +=new ColumnClickEventHandler(columnClick);
+		Columns.Add("",    128, HorizontalAlignment.Center);
+		Columns.Add("状態",  36, HorizontalAlignment.Center);
+		Columns.Add("関係",  40, HorizontalAlignment.Center);
+		Columns.Add("職業",  64, HorizontalAlignment.Center);
+		Columns.Add("名声",  36, HorizontalAlignment.Center);
+		Columns.Add("資金",  40, HorizontalAlignment.Right);
+		Columns.Add("月給",  40, HorizontalAlignment.Right);
+		Columns.Add("友好",  36, HorizontalAlignment.Center);
+		Columns.Add("種族",  48, HorizontalAlignment.Center);
+		Columns.Add("性別",  36, HorizontalAlignment.Center);
+		Columns.Add("年齢",  36, HorizontalAlignment.Center);
+		Columns.Add("身長",  36, HorizontalAlignment.Center);
+		Columns.Add("体重",  36, HorizontalAlignment.Center);
+		Columns.Add("筋肉",  36, HorizontalAlignment.Center);
+		Columns.Add("脂肪",  36, HorizontalAlignment.Center);
+		Columns.Add("戦術",  36, HorizontalAlignment.Center);
+		Columns.Add("魅力",  36, HorizontalAlignment.Center);
+		Columns.Add("知識",  36, HorizontalAlignment.Center);
+		Columns.Add("鍛冶",  36, HorizontalAlignment.Center);
+	}
+	/// <summary>
+	/// Rebuilds list from Character.data slots 0..4095, skipping null slots and negative ages
+	/// (unborn), then sorts and refills the rows while the control is disabled.
+	/// </summary>
+	public void update() {
+		string title = "名前";
+		switch (filter) {
+			case enumFilter.party:
+				title = "メンバー (" + Character.data[Game.player].getMemberCount() + "/" + 8 + ")";
+				break;
+			case enumFilter.tavern:
+				title = "名前";
+				break;
+			case enumFilter.dead:
+				title = "死亡者";
+				break;
+			case enumFilter.transmigration:
+				title = "転生候補者";
+				break;
+		}
+		Columns[0].Text = title;
+		list = new int[4096];
+		listCount = 0;
+		for (int i = 0; i < 4096; i++) {
+			Character member = Character.data[i];
+			if (member == null) continue;
+			if (member.age < 0) continue;
+			switch (filter) {
+				case enumFilter.party:
+					if (member.reader != Character.data[Game.player].id) continue;
+					break;
+				case enumFilter.tavern:
+					// Tavern shows living characters at the player's point, except family when
+					// that point is in the home city.
+					if (member.point != Character.data[Game.player].point || !member.checkLive()) continue;
+					if (member.checkFamily() && Home.cityID == City.getID(member.point)) continue;
+					break;
+				case enumFilter.home:
+					if (member.point != Character.data[Game.player].point || !member.checkLive()) continue;
+					if (!member.checkFamily()) continue;
+					break;
+				case enumFilter.dead:
+					if (member.point != Character.data[Game.player].point || member.checkLive()) continue;
+					if (member.reader != Game.player) continue;
+					break;
+				case enumFilter.transmigration:
+					if (!member.checkLive() || (member.father != Game.player && member.mother != Game.player)) continue;
+					break;
+			}
+			list[listCount] = i;
+			listCount++;
+		}
+		sort();
+		// DoEvents lets the window repaint during a long fill; disabling first stops clicks from
+		// re-entering update().
+		Enabled = false;
+		Application.DoEvents();
+		ProgressBar progressBar = new ProgressBar();
+		Controls.Add(progressBar);
+		progressBar.Dock    = DockStyle.Bottom;
+		progressBar.Step    = 1;
+		progressBar.Maximum = listCount;
+		Items.Clear();
+		for (int i = 0; i < listCount; i++) {
+			if (list[i] < 0) break;
+			string pregnant = "";
+			int unbornID = Character.data[list[i]].getUnborn();
+			if (0 <= unbornID) {
+				Character unborn = Character.data[unbornID];
+				// An unborn child's fractional age is negative; its negation times 365 gives days
+				// left. Example: age -0.5 gives 182 days, shown as 6ヶ月.
+				int remain = -(int)(unborn.getFAge() * 365f);
+				if (0 < remain && remain < 270) {
+					pregnant = "(出産まで";
+					if (30 <= remain) {
+						pregnant += remain / 30 + "ヶ月";
+					} else if (7 <= remain) {
+						pregnant += remain / 7 + "週間";
+					} else {
+						pregnant += "数日";
+					}
+					pregnant += ")";
+				}
+			}
+			Character member = Character.data[list[i]];
+			Items.Add(new ListViewItem(new string[]{
+				member.name + pregnant
+				, member.getStatus()
+				, member.getRelationStr()
+				, Character.getTypeName(member.getType())
+				, Util.percentToRank(member.fame)
+				, (member.money / 10000).ToString()
+				, (member.getSalary() / 10000).ToString()
+				, Util.percentToRank(member.friend)
+				, Character.getTribeName(member.tribe) 
+				, Character.getSexName(member.sex)
+				, member.age.ToString()
+				, ((int)member.getHeight()).ToString()
+				, ((int)member.getWeight()).ToString()
+				, Util.percentToRank(member.muscle)
+				, Util.percentToRank(member.fat)
+				, Util.percentToRank(member.skills[(int)Skill.enumType.fight].ability)
+				, Util.percentToRank(member.skills[(int)Skill.enumType.charm].ability)
+				, Util.percentToRank(member.skills[(int)Skill.enumType.wisdom].ability)
+				, Util.percentToRank(member.skills[(int)Skill.enumType.smith].ability)
+			}));
+			progressBar.PerformStep();
+			Application.DoEvents();
+		}
+		progressBar.Dispose();
+		Enabled = true;
+	}
+	/// <summary>
+	/// Repeated adjacent-swap passes until one pass makes no swap; cost grows with the square of
+	/// listCount.
+	/// </summary>
+	private void sort() {
+		if (listCount < 2) return;
+		if (column == enumColumn.none) return;
+		while(true) {
+			bool isRetry = false;
+			for (int i = 0; i < listCount - 1; i++) {
+				bool isSwap = false;
+				Character[] member = new Character[2];
+				// When rivers is set for the column, the pair is read swapped, which reverses the
+				// order of every comparison below.
+				member[0] = Character.data[list[i + (rivers[(int)column] ? 1 : 0)]];
+				member[1] = Character.data[list[i + (rivers[(int)column] ? 0 : 1)]];
+				switch (column) {
+					case enumColumn.status:
+						float[] stamina = new float[2];
+						for (int j = 0; j < 2; j++) {
+							stamina[j] = member[j].wound / member[j].getFullPower() * 100 - member[j].wound + member[j].mental;
+						}
+						if (stamina[0] < stamina[1]) isSwap = true;
+						break;
+					case enumColumn.relation:
+						// The player always comes first, then the spouse, then family by age, and
+						// party members ahead of others.
+						if (member[0] == Character.data[Game.player]) break;
+						if (member[1] == Character.data[Game.player]) {
+							isSwap = true;
+							break;
+						}
+						if (!member[0].checkFamily() && member[1].checkFamily()) isSwap = true;
+						if (member[0].id != Game.player && member[1].id == Character.data[Game.player].spouse) isSwap = true;
+						if (
+							member[0] != Character.data[Game.player]
+							&& member[1] != Character.data[Game.player]
+							&& member[0].id != Character.data[Game.player].spouse
+							&& member[1].id != Character.data[Game.player].spouse
+							&& member[0].checkFamily()
+							&& member[1].checkFamily()
+							&& member[0].getFAge() < member[1].getFAge()
+							)
+							isSwap = true;
+						if (
+							column == enumColumn.relation
+							&& member[0].reader != Character.data[Game.player].reader
+							&& member[1].reader == Character.data[Game.player].reader) 
+							isSwap = true;
+						break;
+					case enumColumn.type:
+						// Types in ascending order with enumType.none after all others.
+						if (member[0].getType() != Character.enumType.none && member[1].getType() != Character.enumType.none && member[0].getType() < member[1].getType()) isSwap = true;
+						if (member[0].getType() != Character.enumType.none && member[1].getType() == Character.enumType.none) isSwap = true;
+						break;
+					case enumColumn.fame:
+						if (member[0].fame < member[1].fame) isSwap = true;
+						break;
+					case enumColumn.money:
+						if (member[0].money < member[1].money) isSwap = true;
+						break;
+					case enumColumn.salary:
+						if (member[0].getSalary() < member[1].getSalary()) isSwap = true;
+						break;
+					case enumColumn.friend:
+						if (member[0].friend < member[1].friend) isSwap = true;
+						break;
+					case enumColumn.tribe:
+						if (member[0].tribe > member[1].tribe) isSwap = true;
+						break;
+					case enumColumn.sex:
+						if (member[0].sex > member[1].sex) isSwap = true;
+						break;
+					case enumColumn.age:
+						if (member[0].getFAge() > member[1].getFAge()) isSwap = true;
+						break;
+					case enumColumn.height:
+						if (member[0].getHeight() < member[1].getHeight()) isSwap = true;
+						break;
+					case enumColumn.weight:
+						if (member[0].getWeight() < member[1].getWeight()) isSwap = true;
+						break;
+					case enumColumn.muscle:
+						if (member[0].muscle < member[1].muscle) isSwap = true;
+						break;
+					case enumColumn.fat:
+						if (member[0].fat < member[1].fat) isSwap = true;
+						break;
+					case enumColumn.fight:
+						if (member[0].skills[(int)Skill.enumType.fight].ability < member[1].skills[(int)Skill.enumType.fight].ability) isSwap = true;
+						break;
+					case enumColumn.charm:
+						if (member[0].skills[(int)Skill.enumType.charm].ability < member[1].skills[(int)Skill.enumType.charm].ability) isSwap = true;
+						break;
+					case enumColumn.wisdom:
+						if (member[0].skills[(int)Skill.enumType.wisdom].ability < member[1].skills[(int)Skill.enumType.wisdom].ability) isSwap = true;
+						break;
+					case enumColumn.smith:
+						if (member[0].skills[(int)Skill.enumType.smith].ability < member[1].skills[(int)Skill.enumType.smith].ability) isSwap = true;
+						break;
+				}
+				if (isSwap) {
+					int tmp = list[i];
+					list[i] = list[i + 1];
+					list[i + 1] = tmp;
+					isRetry = true;
+				}
+			}
+			if (!isRetry) break;
+		}
+	}
+	/// <summary>
+	/// The sort here uses the old direction; update() then sorts again with the flipped flag and
+	/// that result is what gets shown.
+	/// </summary>
+	private void columnClick(object sender, ColumnClickEventArgs e) {
+		column = (enumColumn)e.Column;
+		sort();
+		rivers[e.Column] = !rivers[e.Column];
+		update();
+	}
+}
+
+/// <summary>
+/// 所属メンバのリストビュー
+/// </summary>
+public class ListViewParty : ListViewCharacter {
+	public ListViewParty(enumFilter _filter) {
+		filter = _filter;
+		init();
+		Size     = new Size(512, 144);
+		Location = new Point(0, Game.form.ClientSize.Height - Height);
+		SelectedIndexChanged += new EventHandler(ListViewParty_SelectedIndexChanged);
+		update();
+	}
+	/// <summary>
+	/// With nothing selected the 3D view falls back to the player.
+	/// </summary>
+	private void ListViewParty_SelectedIndexChanged(object sender, EventArgs e) {
+		if (SelectedIndices.Count <= 0) {
+			Control3DCharacter.id = Game.player;
+			return;
+		}
+		Control3DCharacter.id = list[SelectedIndices[0]];
+	}
+}
