@@ -1402,7 +1402,7 @@ public class Character {
 	/// No bounds check: callers must keep x and y within the Map.map dimensions.
 	/// </summary>
 	private bool checkCanMove( int _x, int _y ) {
-		if( Map.map[_x,_y] == Map.enumPoint.wall ) return false;
+		if( Map.map[_x,_y] == Map.enumSquare.sea ) return false;
 		return true;
 	}
 

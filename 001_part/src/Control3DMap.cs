@@ -484,7 +484,7 @@ public class Control3DMap:Control3D {
 					break;
 				}
 				// One chance in 100 gives the rare material instead of ore.
-				Goods.enumMaterial mater=App.rand.Next(100)==0?Goods.enumMaterial.zhemerdumZolgear:Goods.enumMaterial.ore;
+				Goods.enumMaterial mater=App.rand.Next(100)==0?Goods.enumMaterial.mithril:Goods.enumMaterial.iron;
 				float pwSum=0f;
 				for(int i=0;i<Character.data.len;i++) {
 					Character ch=Character.data[i];

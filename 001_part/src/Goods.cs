@@ -51,6 +51,9 @@ public class Goods {
 		,len
 	}
 
+	// 所持品の枠数
+	public const int len = 256;
+
 	public enumType   type;
 	/// <summary>
 	/// Indexed by enumMaterial, so entries must stay in the same order as that enum.

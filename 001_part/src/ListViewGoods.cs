@@ -20,6 +20,9 @@ public class ListViewGoods : ListView {
 		len = 4
 	}
 
+	// TabPageHomeWare のリストビュー
+	public enum enumList { home, own }
+
 	/*
 	 * param
 	 */

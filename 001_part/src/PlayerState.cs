@@ -912,9 +912,9 @@ public class PanelData : Panel
 
                 // Each living family member other than the player costs the town home's upkeep.
                 // This is charged only when a town home is owned.
-                if (mem != null && mem.checkLive() && mem != Character.data[Game.player] && mem.checkFamily() && 0 <= Home.grade[(int)Home.enumType.town])
+                if (mem != null && mem.checkLive() && mem != Character.data[Game.player] && mem.checkFamily() && 0 <= Home.grade[(int)Home.enumHouse.main])
                 {
-                    expenseFamilly += Home.houses[(int)Home.enumType.town][Home.grade[(int)Home.enumType.town]].upkeep;
+                    expenseFamilly += Home.houses[(int)Home.enumHouse.main][Home.grade[(int)Home.enumHouse.main]].upkeep;
                 }
             }
 

@@ -105,7 +105,7 @@ public class Sleep
 
             msg                += character.name + " は ";
             if( _sleep != enumType.home ) msg += data[_sleep].name;
-            else                          msg += "自宅の" + Home.houses[(int)Home.enumHouse.inn][Home.grade[(int)Home.enumHouse.inn]].name;
+            else                          msg += "自宅の" + Home.houses[(int)Home.enumHouse.main][Home.grade[(int)Home.enumHouse.main]].name;
             if( !character.command      ) {
                 msg            += " で一日休養した。";
             } else if(  _sleep == enumType.outdoor ) {
@@ -163,7 +163,7 @@ public class Sleep
         } else {
             float quality = 0, fat = 0;
             if( _sleep   == enumType.home ) {
-                Home.House home= Home.houses[(int)Home.enumHouse.inn][Home.grade[(int)Home.enumHouse.inn]];
+                Home.House home= Home.houses[(int)Home.enumHouse.main][Home.grade[(int)Home.enumHouse.main]];
                 quality   = home.quality;
                 fat       = 25;
             } else {

@@ -129,10 +129,6 @@ public class TabPageHomeAtelier : TabPage
                 // Row index j must equal the model value, because make() casts the selected row
                 // index back to Weapon.enumModel.
                 for( int j = 0; j < (int)Weapon.enumModel.len; j++ ) {
-                    // Spear and clave are left out, which shifts the row numbers of every later
-                    // model away from their enum values.
-                    if( j == (int)Weapon.enumModel.spear    ||
-                        j == (int)Weapon.enumModel.clave ) continue;
                     // Previews use quality 50, the point where Shield.getPrice applies neither
                     // discount nor premium.
                     Weapon       weapon   = new Weapon(
