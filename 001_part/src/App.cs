@@ -26,13 +26,13 @@ public class App {
   //----------
 
   //Xファイルディレクトリー
-  public static String xFileDirectory = Application.StartupPath + @"..\data/x/";
+  public static String xFileDirectory = Application.StartupPath + @"\..\data/x/";
 
   //名前データディレクトリー
-  public static String nameDirectory = Application.StartupPath + @"..\data/name/";
+  public static String nameDirectory = Application.StartupPath + @"\..\data/name/";
 
   //アイコンディレクトリー
-  public static String icoDirectory = Application.StartupPath + @"..\data/ico/";
+  public static String icoDirectory = Application.StartupPath + @"\..\data/ico/";
 
   //####################################################################################################
   //●定数

@@ -15,10 +15,7 @@ public class Map
 {
 	public const string ext = "ffm";
 	public const string defaultName = "default.ffm";
-	/// <summary>
-	/// Joined to the startup path with no separator, so the result depends on how that path ends.
-	/// </summary>
-	static public string directory = Application.StartupPath + @"..\data\map\";
+	static public string directory = Application.StartupPath + @"\..\data\map\";
 	static public string name = "";
 	static public string fullName = "";
 	static string filter = string.Format( "save files (*.{0})|*.{0}|All files (*.*)|*.*", ext );

@@ -10,7 +10,7 @@ public class MapOld
 	public const string ext = "ffm";
 	public const string defaultName = "default." + ext;
 	
-	public static string directory = Application.StartupPath + @"..\data\map\";
+	public static string directory = Application.StartupPath + @"\..\data\map\";
 	public static string name = "";
 	private static string filter = string.Format("save files (*.{0})|*.{0}|All files (*.*)|*.*", ext);
 

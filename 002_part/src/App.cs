@@ -18,9 +18,9 @@ public class App {
 	public static Random rand = new Random();
 	public static bool registered = false;																	// ゲームメニューを有効にするためのフラグ。
 	public static string productKeyPath = Directory.GetCurrentDirectory() + "\\productKey";			// productKeyファイルのフルパス。
-	public static string xFileDirectory = Application.StartupPath + @"..\data/x/";
-	public static string nameDirectory = Application.StartupPath + @"..\data/name/";
-	public static string icoDirectory = Application.StartupPath + @"..\data/ico/";
+	public static string xFileDirectory = Application.StartupPath + @"\..\data/x/";
+	public static string nameDirectory = Application.StartupPath + @"\..\data/name/";
+	public static string icoDirectory = Application.StartupPath + @"\..\data/ico/";
 
 	/// <summary>
 	/// [テスト用] Direct3D デバイスを初期化する。

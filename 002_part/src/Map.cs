@@ -71,7 +71,7 @@ public class Map {
 	public const string defaultName = "default." + ext;
 
 	// 静的フィールド。
-	public static string directory = Application.StartupPath + @"..\data\map\";
+	public static string directory = Application.StartupPath + @"\..\data\map\";
 	public static string name = "";
 	public static string fullName = "";
 	private static string filter = string.Format("save files (*.{0})|*.{0}|All files (*.*)|*.*", ext);
