@@ -69,7 +69,7 @@ public class FormMapEdit:Form {
 		cameraTarget = new Vector3(Map.size.Width / 2.0f, 0, -Map.size.Height / 2.0f);
 
 		// Icon。
-		Icon = new Icon(Application.StartupPath + @"\..\data\ico\" + title + ".ico");
+		Icon = new Icon(App.icoDirectory + title + ".ico");
 
 		// 読み込み時、閉じる時にイベント発生。
 		Load += new EventHandler(FromMapEdit_Load);
