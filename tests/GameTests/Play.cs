@@ -1,0 +1,90 @@
+// Test helper: starts the game as Game.Main does and plays it through its own menus and panels.
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+
+public static class Play {
+	/// <summary>The dialogs answered Yes or OK, but the register dialog and file dialogs cancelled.</summary>
+	public static DialogResult yes(Form _form) {
+		if (_form is FormRegister || _form.GetType().Name == "DialogForm") {
+			return DialogResult.Cancel;
+		}
+		FieldInfo buttons = _form.GetType().GetField("msgbox_buttons", BindingFlags.NonPublic | BindingFlags.Instance);
+		MessageBoxButtons kind = buttons != null ? (MessageBoxButtons)buttons.GetValue(_form) : MessageBoxButtons.OK;
+		return kind == MessageBoxButtons.YesNo || kind == MessageBoxButtons.YesNoCancel ? DialogResult.Yes : DialogResult.OK;
+	}
+
+	/// <summary>Game.Main up to its loop: the key check, the names, the map and the main window.</summary>
+	public static void start() {
+		App.xFileDirectory = Data.directory + "x/";
+		App.nameDirectory = Data.directory + "name/";
+		App.icoDirectory = Data.directory + "ico/";
+		Map.directory = Data.directory + "map/";
+		App.registered = false;
+		if (Game.form != null) {
+			Game.close();
+			Game.form.Dispose();
+		}
+		Modal.reset(yes);
+		File.checkPrductKey();
+		new NameData();
+		Map.open(Map.directory + "default.ffm");
+		Map.encircleSea();
+		Game.form = new FormBase();
+		Game.form.Show();
+		FormBase.update();
+		Modal.pump();
+	}
+
+	public static MenuItem menu(FormBase.enumMenu _menu, int _item) {
+		return Modal.popup(Game.form.Menu.MenuItems[(int)_menu])[_item];
+	}
+
+	/// <summary>File > 新規作成, then the entry panel's OK with the character it offers, made a human fighter.</summary>
+	public static Character newGame() {
+		start();
+		menu(FormBase.enumMenu.file, (int)FormBase.menuFileType.newGame).PerformClick();
+		Character player = Character.data[Game.player];
+		player.tribe = Character.enumTribe.human;
+		player.money = 0;
+		player.fame = 0;
+		for (int i = 0; i < player.skills.len; i++) {
+			player.skills[i].ability = player.skills[i].potential = 20;
+		}
+		player.life = player.getFullPower();
+		PanelEntry.update();
+		Button ok = Modal.button(FormBase.panelEntry, "OK");
+		if (!ok.Enabled) { throw new Exception(Modal.find<StatusBar>(FormBase.panelEntry, b => true).Panels[1].Text + " " + player.getPoint()); }
+		ok.PerformClick();
+		Modal.pump();
+		return player;
+	}
+
+	/// <summary>One turn of Game.Main's loop.</summary>
+	public static void frame() {
+		if (FormBase.control3DMap != null) { FormBase.control3DMap.update(); }
+		else if (FormBase.control3DDungeon != null) { FormBase.control3DDungeon.update(); }
+		else if (FormBase.control3DBattle != null) { FormBase.control3DBattle.update(); }
+		if (FormBase.control3DCharacter != null) { FormBase.control3DCharacter.update(); }
+		if (FormBase.control3DMap != null) { FormBase.control3DMap.render(); }
+		else if (FormBase.control3DDungeon != null) { FormBase.control3DDungeon.render(); }
+		else if (FormBase.control3DBattle != null) { FormBase.control3DBattle.render(); }
+		if (FormBase.control3DCharacter != null) { FormBase.control3DCharacter.render(); }
+		Application.DoEvents();
+	}
+
+	public static object call(object _target, string _method, params object[] _args) {
+		Type type = _target as Type ?? _target.GetType();
+		return type.GetMethod(_method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Invoke(_target is Type ? null : _target, _args);
+	}
+
+	public static T field<T>(object _target, string _name) {
+		Type type = _target as Type ?? _target.GetType();
+		return (T)type.GetField(_name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(_target is Type ? null : _target);
+	}
+
+	/// <summary>Clicks a tool bar's button, as the user does.</summary>
+	public static void click(ToolBar _toolBar, int _button) {
+		call(_toolBar, "OnButtonClick", new ToolBarButtonClickEventArgs(_toolBar.Buttons[_button]));
+	}
+}
