@@ -87,7 +87,8 @@ public class TabPageHome : TabPage
 
 		update();
 
-		if (Home.grade[index] < 0)
+		// A tab control being disposed reports the index -1.
+		if (0 <= index && Home.grade[index] < 0)
 		{
 			Home.upgrade((Home.enumHouse)index);
 		}

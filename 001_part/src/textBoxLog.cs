@@ -26,6 +26,8 @@ public class TextBoxLog : TextBox
 	public static void write(string _str)
 	{
 		log += _str;
+		// Before the views are built (a game being opened or reborn), the text waits in log.
+		if (FormBase.textBoxLog == null) return;
 		FormBase.textBoxLog.Text = log;
 		FormBase.textBoxLog.SelectionStart = FormBase.textBoxLog.Text.Length;
 		FormBase.textBoxLog.ScrollToCaret();

@@ -1,0 +1,95 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+
+public class CityTests {
+	private readonly Character player = Play.newGame();
+
+	private T page<T>() where T : TabPage {
+		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
+			if (tab is T) {
+				FormBase.panelCity.tabControl.SelectedTab = tab;
+				Modal.pump();
+				return (T)tab;
+			}
+		}
+		return null;
+	}
+
+	private static ListView select(ListView _list, int _row) {
+		_list.Items[_row].Selected = true;
+		return _list;
+	}
+
+	[Fact]
+	public void LeavingTownOpensTheMapAndHeadsArePaidOnEntry() {
+		player.goods.clear();
+		Play.click(Play.field<ToolBar>(FormBase.panelCity, "toolBar"), 0);
+		Assert.Contains("食料がありませんが出発しますか？", Modal.seen[Modal.seen.Count - 1]);
+		Assert.Null(FormBase.panelCity);
+		Assert.NotNull(FormBase.control3DMap);
+
+		Game.close();
+		Character goblin = Character.addRand(Character.enumTribe.goblin);
+		player.goods[0] = new Head(goblin);
+		long money = player.money;
+		Game.start();
+		Assert.Contains("モンスターの首を", Modal.seen[Modal.seen.Count - 2]);
+		Assert.Equal(money + ((Head)new Head(goblin)).price, player.money);
+		Assert.Equal(0, player.goods.count);
+	}
+
+	[Fact]
+	public void GuildWorkPaysAndRaisesFameOnceADay() {
+		TabPageGuild guild = page<TabPageGuild>();
+		long money = player.money;
+		float fame = player.fame;
+		Play.call(select(Play.field<ListView>(guild, "listView"), (int)Work.enumType.guard), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(money + 1000 <= player.money);
+		Assert.True(fame < player.fame);
+		Assert.True(player.command);
+		Play.call(Play.field<ListView>(guild, "listView"), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("今日は行動済です！"));
+	}
+
+	[Fact]
+	public void TrainingTakesTheFeeAndRaisesTheSkill() {
+		TabPageTraning traning = page<TabPageTraning>();
+		player.money = 1000000;
+		player.skills[Skill.enumType.fight].potential = 80;
+		float fight = player.skills[Skill.enumType.fight].ability;
+		Play.call(select(Play.field<ListView>(traning, "listView"), 2), "OnDoubleClick", EventArgs.Empty);
+		Assert.Equal(1000000 - Traning.data[Traning.Type.fight].price, player.money);
+		Assert.True(fight < player.skills[Skill.enumType.fight].ability);
+	}
+
+	[Fact]
+	public void InnStayAdvancesTheDayAndIsPaidAndRefusedWithoutMoney() {
+		TabPageInn inn = page<TabPageInn>();
+		ListView rooms = Play.field<ListView>(inn, "listView");
+		player.money = 0;
+		Play.call(select(rooms, (int)Sleep.enumType.standard - 2), "OnDoubleClick", EventArgs.Empty);
+		Assert.Equal(1, Game.day);
+
+		player.money = 100000;
+		Play.call(rooms, "OnDoubleClick", EventArgs.Empty);
+		Assert.Equal(2, Game.day);
+		Assert.Equal(100000 - Sleep.data[Sleep.enumType.standard].price, player.money);
+	}
+
+	[Fact]
+	public void MarketBuysAndSells() {
+		TabPageMarket market = page<TabPageMarket>();
+		player.money = 100000000;
+		player.goods.clear();
+		ListViewGoods shop = Play.field<ListViewGoods[]>(market, "listViewBuy")[0];
+		Goods bought = shop.goods[0];
+		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Assert.Same(bought, player.goods[0]);
+		Assert.Equal(100000000 - bought.getPrice(), player.money);
+
+		Play.call(select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
+		Assert.Equal(0, player.goods.count);
+		Assert.Equal(100000000 - bought.getPrice() + bought.getPrice() / 2, player.money);
+	}
+}
