@@ -1803,7 +1803,7 @@ public class Control3DBattle : Control3D
 				// Broken gear goes into goods if there is room. Otherwise it is dropped.
 				if (character3.weapon != null && character3.weapon.quality <= 0f)
 				{
-					TextBoxLog.writeLine(this.getLogName() + " の " + character3.weapon + " は使い物にならなくなってしまった！");
+					TextBoxLog.writeLine(this.getLogName() + " の " + character3.weapon.getName() + " は使い物にならなくなってしまった！");
 					character3.weapon.quality = 0f;
 					int emptyID = character3.goods.getEmptyID();
 					if (0 <= emptyID)
@@ -1814,7 +1814,7 @@ public class Control3DBattle : Control3D
 				}
 				if (character3.shield != null && character3.shield.quality <= 0f)
 				{
-					TextBoxLog.writeLine(this.getLogName() + " の " + character3.shield + " は使い物にならなくなってしまった！");
+					TextBoxLog.writeLine(this.getLogName() + " の " + character3.shield.getName() + " は使い物にならなくなってしまった！");
 					character3.shield.quality = 0f;
 					int emptyID2 = character3.goods.getEmptyID();
 					if (0 <= emptyID2)
@@ -1827,7 +1827,7 @@ public class Control3DBattle : Control3D
 				{
 					if (character3.equips[i] != null && character3.equips[i].quality <= 0f)
 					{
-						TextBoxLog.writeLine(this.getLogName() + " の " + character3.equips[i] + " は使い物にならなくなってしまった！");
+						TextBoxLog.writeLine(this.getLogName() + " の " + character3.equips[i].getName() + " は使い物にならなくなってしまった！");
 						character3.equips[i].quality = 0f;
 						int emptyID3 = character3.goods.getEmptyID();
 						if (0 <= emptyID3)

@@ -16,6 +16,7 @@ public class FormTransmigration : Form
 		Controls.Add(listView = new ListViewCharacter(ListViewCharacter.enumFilter.transmigration));
 		listView.Dock = DockStyle.Fill;
 		listView.DoubleClick += new EventHandler(listView_DoubleClick);
+		Closing += new System.ComponentModel.CancelEventHandler(FormTransmigration_Closing);
 
 		MessageBox.Show(Character.data[Game.player].name + " の子供の中から転生する人物を選択して下さい。", "転生", MessageBoxButtons.OK, MessageBoxIcon.Information);
 	}

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+public class FileTests : IDisposable {
+	private readonly Character player = Play.newGame();
+	private readonly string path = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N") + ".ff");
+
+	public void Dispose() {
+		App.registered = false;
+		System.IO.File.Delete(path);
+	}
+
+	private static Func<Form, DialogResult> answer(string _file, DialogResult _question) {
+		return f => f.GetType().Name == "DialogForm" ? Modal.file(f, _file) : Play.yes(f) == DialogResult.Yes ? _question : DialogResult.OK;
+	}
+
+	[Fact]
+	public void SaveAsWritesTheGameAndOpenReadsItBackBehindTheKeyCheck() {
+		Game.day = 5;
+		string name = player.name;
+		Modal.reset(answer(path, DialogResult.Yes));
+		Play.menu(FormBase.enumMenu.file, 5).PerformClick();
+		Assert.True(System.IO.File.Exists(path));
+		Play.menu(FormBase.enumMenu.file, 4).PerformClick();
+
+		Play.menu(FormBase.enumMenu.file, 1).PerformClick();
+		Assert.True(Modal.last("送金登録が済んでいないので、この機能は制限されています！"));
+
+		App.registered = true;
+		Game.day = 9;
+		player.name = "";
+		Play.menu(FormBase.enumMenu.file, 1).PerformClick();
+		Assert.True(Modal.last("を読み込みました。"));
+		Assert.Equal(5, Game.day);
+		Assert.Equal(name, Character.data[Game.player].name);
+		Assert.NotNull(FormBase.panelCity);
+		Assert.NotNull(FormBase.textBoxLog);
+	}
+
+	[Fact]
+	public void CloseExitAndTheWindowAskToSave() {
+		Modal.reset(answer(path, DialogResult.Cancel));
+		Play.menu(FormBase.enumMenu.file, 2).PerformClick();
+		Assert.True(Modal.last("保存しますか？"));
+		Assert.NotNull(FormBase.panelCity);
+
+		Game.form.Close();
+		Assert.True(Game.form.Visible);
+
+		Modal.reset(answer(path, DialogResult.No));
+		Play.menu(FormBase.enumMenu.file, 7).PerformClick();
+		Assert.Null(FormBase.panelCity);
+		Assert.Null(FormBase.textBoxLog);
+
+		Game.form.Close();
+		Assert.False(Game.form.Visible);
+	}
+
+	[Fact]
+	public void DaysRollOverWithTheMonthlyReportAndStopAtYearTwoUnregistered() {
+		Game.month = 12;
+		Game.day = 31;
+		int characters = Character.getCount();
+		Game.advanceDay();
+		Assert.Equal(2, Game.year);
+		Assert.Equal(1, Game.day);
+		Assert.Contains(Modal.seen, s => s.StartsWith("経費支払"));
+		Assert.Contains(Modal.seen, s => s.Contains("プロダクトキー登録が済んでいないので、ここで終了します。"));
+		Assert.Null(FormBase.textBoxLog);
+	}
+
+	[Fact]
+	public void TheReportEndsTheGameOfABankruptPlayer() {
+		player.money = -1;
+		new FormReport().ShowDialog();
+		Assert.True(Modal.last("は破産しました！"));
+		Assert.Null(FormBase.panelCity);
+	}
+}
