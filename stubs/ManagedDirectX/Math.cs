@@ -101,7 +101,7 @@ namespace Microsoft.DirectX {
 		}
 		public void Multiply(Matrix m) { this = this * m; }
 
-		/// <summary>Inverts in place, by Gauss-Jordan elimination with partial pivoting.</summary>
+		/// <summary>Inverts in place, by Gauss-Jordan elimination with partial pivoting; a matrix with no inverse is left as it is.</summary>
 		public void Invert() {
 			Matrix a = this, r = Identity;
 			for (int c = 0; c < 4; c++) {
@@ -109,7 +109,7 @@ namespace Microsoft.DirectX {
 				for (int i = c + 1; i < 4; i++) {
 					if (Math.Abs(a[i, c]) > Math.Abs(a[pivot, c])) { pivot = i; }
 				}
-				if (a[pivot, c] == 0) { throw new InvalidOperationException("The matrix has no inverse."); }
+				if (a[pivot, c] == 0) { return; }
 				for (int j = 0; j < 4; j++) {
 					float t = a[c, j]; a[c, j] = a[pivot, j]; a[pivot, j] = t;
 					t = r[c, j]; r[c, j] = r[pivot, j]; r[pivot, j] = t;

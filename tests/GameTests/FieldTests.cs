@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+public class FieldTests {
+	private readonly Character player = Play.newGame();
+
+	private void leaveTown() {
+		player.goods.clear();
+		player.muscle = 100;
+		player.goods[0] = new Food(30);
+		Play.click(Play.field<ToolBar>(FormBase.panelCity, "toolBar"), 0);
+	}
+
+	private static void frames(Func<bool> _until, int _max) {
+		for (int i = 0; i < _max && !_until(); i++) {
+			Play.frame();
+		}
+	}
+
+	private Point square(Map.enumSquare _type) {
+		for (int y = 1; y < Map.size.Height - 1; y++) {
+			for (int x = 1; x < Map.size.Width - 1; x++) {
+				if (Map.map[x, y] == _type) {
+					return new Point(x, y);
+				}
+			}
+		}
+		throw new Exception("no " + _type);
+	}
+
+	[Fact]
+	public void MapPicksTheSquareUnderTheMouseAndDoubleClickOnTheTownEntersIt() {
+		leaveTown();
+		Control3DMap map = FormBase.control3DMap;
+		Cursor.Position = map.PointToScreen(new Point(map.ClientSize.Width / 2, map.ClientSize.Height / 2));
+		frames(() => false, 200);
+		Assert.Equal(player.point, Play.call(map, "getCursorPoint"));
+		Play.call(map, "OnDoubleClick", EventArgs.Empty);
+		frames(() => FormBase.panelCity != null, 500);
+		Assert.NotNull(FormBase.panelCity);
+	}
+
+	[Fact]
+	public void MapWalksADayAStepMinesAndZooms() {
+		leaveTown();
+		Control3DMap map = FormBase.control3DMap;
+		Point mine = square(Map.enumSquare.mine);
+		player.point = player.targetPoint = new Point(mine.X, mine.Y);
+		App.rand = new Random(1);
+		Play.click(Play.field<ToolBar>(map, "toolBar"), 1);
+		Assert.Contains(Modal.seen, s => s.Contains("の鉱石"));
+		Assert.Equal(2, Game.day);
+
+		Play.call(map, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -240));
+		Assert.Equal(7f, Play.field<float>(map, "cameraFar"));
+
+		player.targetPoint = new Point(mine.X + 3, mine.Y);
+		typeof(Control3DMap).GetField("wait", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 30f);
+		typeof(Control3DMap).GetField("waitSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 1f);
+		frames(() => player.point != mine || FormBase.control3DMap == null, 100);
+		Assert.Equal(new Point(mine.X + 1, mine.Y), player.point);
+		Assert.True(3 <= Game.day);
+	}
+
+	[Fact]
+	public void BattleRunsByItselfAndAWinOpensTheSpoils() {
+		leaveTown();
+		player.point = player.targetPoint = square(Map.enumSquare.road);
+		player.muscle = 100;
+		player.skills[Skill.enumType.fight].ability = 100;
+		player.life = player.getFullPower();
+		player.weapon = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.mithril, 100);
+		while (!Game.checkBattle()) { }
+		Control3DMap map = FormBase.control3DMap;
+		typeof(Control3DMap).GetField("battle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
+		typeof(Control3DMap).GetField("zoomIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
+		frames(() => FormBase.control3DBattle != null, 500);
+		Assert.NotNull(FormBase.control3DBattle);
+		float fame = player.fame;
+		frames(() => FormBase.control3DBattle == null, 30000);
+		Assert.Null(FormBase.control3DBattle);
+		Assert.True(player.checkLive());
+		Assert.True(fame < player.fame);
+		Assert.Contains(Modal.seen, s => s.StartsWith("戦利品") || s.Contains("勝利"));
+		Assert.NotNull(FormBase.control3DMap);
+	}
+
+	private Control3DDungeon enterDungeon() {
+		Control3DMap map = FormBase.control3DMap;
+		typeof(Control3DMap).GetField("zoomIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
+		frames(() => FormBase.control3DDungeon != null, 500);
+		return FormBase.control3DDungeon;
+	}
+
+	[Fact]
+	public void DungeonGoesBackToTheMapDownAndSearches() {
+		leaveTown();
+		player.point = player.targetPoint = square(Map.enumSquare.dungeon);
+		Assert.NotNull(enterDungeon());
+		Assert.Equal(1, player.depth);
+		Play.click(Play.field<ToolBar>(FormBase.control3DDungeon, "toolBar"), 0);
+		Assert.True(Modal.last("地上へ戻りますか？"));
+		Assert.Equal(0, player.depth);
+		Assert.NotNull(FormBase.control3DMap);
+
+		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
+		Play.click(toolBar, 1);
+		Assert.Equal(2, player.depth);
+		int seen = Modal.seen.Count;
+		Play.click(toolBar, 2);
+		Assert.True(seen < Modal.seen.Count);
+		Assert.True(FormBase.control3DDungeon != null || FormBase.control3DBattle != null);
+	}
+
+	[Fact]
+	public void DeathWithoutAChildEndsTheGame() {
+		Assert.True(Game.die());
+		Assert.True(Modal.last("あなたの人生は終了しました。"));
+		Assert.Null(FormBase.panelCity);
+	}
+}
