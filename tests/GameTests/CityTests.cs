@@ -92,4 +92,44 @@ public class CityTests {
 		Assert.Equal(0, player.goods.count);
 		Assert.Equal(100000000 - bought.getPrice() + bought.getPrice() / 2, player.money);
 	}
+	/// <summary>Right-clicks a row of the tavern and returns the commands the menu offers.</summary>
+	private static Menu.MenuItemCollection commands(ListViewCharacter _list, Character _character) {
+		select(_list, Array.IndexOf(_list.list, _character.id, 0, _list.listCount));
+		Play.call(_list.ContextMenu, "OnPopup", EventArgs.Empty);
+		return _list.ContextMenu.MenuItems;
+	}
+
+	[Fact]
+	public void TavernHiresDismissesDrinksAndProposes() {
+		TabPageTavern tavern = page<TabPageTavern>();
+		Character other = null;
+		for (int i = 0; i < tavern.listView.listCount; i++) {
+			Character c = Character.data[tavern.listView.list[i]];
+			if (c.tribe == player.tribe && c.sex != player.sex && c.spouse < 0 && c.reader == c.id) { other = c; }
+		}
+		player.money = 100000000;
+		commands(tavern.listView, other)[1].PerformClick();
+		Assert.Equal(player.id, other.reader);
+		Assert.Equal("解雇する", commands(tavern.listView, other)[1].Text);
+		commands(tavern.listView, other)[1].PerformClick();
+		Assert.Equal(other.id, other.reader);
+
+		Assert.Equal("プロポーズする (結婚するには家が必要です)", commands(tavern.listView, other)[2].Text);
+		long money = player.money;
+		float friend = other.friend;
+		commands(tavern.listView, other)[0].PerformClick();
+		Assert.Equal(money - Tavern.price * 2, player.money);
+		Assert.True(friend < other.friend && other.command);
+		Play.call(tavern.listView, "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("今日は行動済みです！"));
+
+		Home.grade[0] = 0;
+		Home.cityID = City.getID(player.point);
+		other.friend = 50;
+		player.fame = 100;
+		commands(tavern.listView, other)[2].PerformClick();
+		Assert.Equal(other.id, player.spouse);
+		Assert.Equal(player.id, other.spouse);
+		Assert.Equal(money - Tavern.price * 2 - Temple.price[Temple.enumPrice.marry], player.money);
+	}
 }
