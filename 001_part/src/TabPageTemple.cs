@@ -92,10 +92,7 @@ public class TabPageTemple : TabPage
 			MessageBox.Show("寄付金が足りません！", "治療", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			return;
 		}
-		// Money is deducted before Temple.heal runs, and Game.doCommand then spends the day's
-		// action.
-		Character.data[Game.player].money -= Temple.price[(int)Temple.enumPrice.heal];
-		
+		// Temple.heal takes the fee, and Game.doCommand then spends the day's action.
 		Temple.heal(Game.player);
 		
 		TextBoxLog.writeLine(Character.data[Game.player].name + " は寺院で治療を受けた。");

@@ -99,14 +99,20 @@ public class CityTests {
 		return _list.ContextMenu.MenuItems;
 	}
 
+	/// <summary>Someone on their own in the tavern.</summary>
+	private Character stranger(Func<Character, bool> _match) {
+		ListViewCharacter list = page<TabPageTavern>().listView;
+		for (int i = 0; i < list.listCount; i++) {
+			Character c = Character.data[list.list[i]];
+			if (c.reader == c.id && c != player && _match(c)) { return c; }
+		}
+		return null;
+	}
+
 	[Fact]
 	public void TavernHiresDismissesDrinksAndProposes() {
+		Character other = stranger(c => c.tribe == player.tribe && c.sex != player.sex && c.spouse < 0);
 		TabPageTavern tavern = page<TabPageTavern>();
-		Character other = null;
-		for (int i = 0; i < tavern.listView.listCount; i++) {
-			Character c = Character.data[tavern.listView.list[i]];
-			if (c.tribe == player.tribe && c.sex != player.sex && c.spouse < 0 && c.reader == c.id) { other = c; }
-		}
 		player.money = 100000000;
 		commands(tavern.listView, other)[1].PerformClick();
 		Assert.Equal(player.id, other.reader);
@@ -131,5 +137,41 @@ public class CityTests {
 		Assert.Equal(other.id, player.spouse);
 		Assert.Equal(player.id, other.spouse);
 		Assert.Equal(money - Tavern.price * 2 - Temple.price[Temple.enumPrice.marry], player.money);
+	}
+	[Fact]
+	public void TempleTreatsBuriesAndRebirthsIntoAnHeirWithTheEstate() {
+		TabPageTemple temple = page<TabPageTemple>();
+		ListViewCharacter[] lists = { Play.field<ListViewCharacter>(temple, "listViewDead"), Play.field<ListViewCharacter>(temple, "listViewTransmigration") };
+		Character dead = stranger(c => true);
+		Character heir = Character.addRand(player.tribe);
+		dead.reader = heir.reader = player.id;
+		dead.life = 0;
+		heir.father = player.id;
+		player.money = 20000000;
+		player.wound = 2;
+		page<TabPageTemple>();
+		Play.click(Play.field<ToolBar>(temple, "toolBar"), 0);
+		Assert.Equal(20000000 - Temple.price[Temple.enumPrice.heal], player.money);
+		Assert.Equal(1, player.wound);
+
+		int id = dead.id;
+		commands(lists[0], dead)[0].PerformClick();
+		Assert.Null(Character.data[id]);
+		Assert.Equal(20000000 - Temple.price[Temple.enumPrice.heal] - Temple.price[Temple.enumPrice.bury], player.money);
+
+		Goods sword = player.weapon;
+		long money = player.money + heir.money - Temple.price[Temple.enumPrice.trans];
+		Modal.answer = form => {
+			if (form is FormTrade) {
+				ListViewGoods estate = Modal.find<ListViewGoods>(form, l => true);
+				Play.call(select(estate, 0), "OnDoubleClick", EventArgs.Empty);
+			}
+			return Play.yes(form);
+		};
+		commands(lists[1], heir)[0].PerformClick();
+		Assert.Equal(heir.id, Game.player);
+		Assert.Equal(money, heir.money);
+		Assert.Same(sword, heir.goods[0]);
+		Assert.True(Modal.last(heir.name + " に転生しました。"));
 	}
 }
