@@ -174,4 +174,37 @@ public class CityTests {
 		Assert.Same(sword, heir.goods[0]);
 		Assert.True(Modal.last(heir.name + " に転生しました。"));
 	}
+	[Fact]
+	public void GoodsDialogEquipsUnequipsSplitsDiscardsAndTidies() {
+		Weapon[] swords = { new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 50), new Weapon(Weapon.enumModel.axe, Goods.enumMaterial.iron, 50) };
+		player.weapon = swords[0];
+		player.goods.clear();
+		player.goods[0] = swords[1];
+		player.goods[1] = new Food(5);
+		Goods equipped = null;
+		int split = 0;
+		Modal.reset(form => {
+			if (!(form is FormGoods)) { return Play.yes(form); }
+			ListView goods = Play.field<ListView>(form, "listViewGoods");
+			Play.call(select(goods, 0), "OnDoubleClick", EventArgs.Empty);
+			equipped = player.weapon;
+			Play.call(select(Play.field<ListView>(form, "listViewEquip"), 0), "OnDoubleClick", EventArgs.Empty);
+			foreach (string command in new[] { "0分ける", "1捨てる", "0整理" }) {
+				select(goods, command[0] - '0');
+				Play.call(goods.ContextMenu, "OnPopup", EventArgs.Empty);
+				foreach (MenuItem item in goods.ContextMenu.MenuItems) {
+					if (item.Text == command.Substring(1)) { item.PerformClick(); }
+				}
+				split = Math.Max(split, player.goods.count);
+			}
+			return DialogResult.OK;
+		});
+		Play.click(Play.field<ToolBar>(FormBase.panelCity, "toolBar"), 1);
+		Assert.Same(swords[1], equipped);
+		Assert.Null(player.weapon);
+		Assert.Equal(4, split);
+		Assert.Equal(2, player.goods.count);
+		Assert.Equal(5, ((Food)player.goods[0]).num);
+		Assert.Same(swords[1], player.goods[1]);
+	}
 }
