@@ -120,4 +120,26 @@ public class FieldTests {
 		Assert.True(Modal.last("あなたの人生は終了しました。"));
 		Assert.Null(FormBase.panelCity);
 	}
+	[Fact]
+	public void DeathRebirthsIntoAChildAndClosingWithoutOneAsks() {
+		Character child = Character.addRand(player.tribe);
+		child.father = player.id;
+		child.reader = player.id;
+		bool stayed = false;
+		Modal.reset(form => {
+			if (Modal.text(form).Contains("転生をしないでよろしいですか？")) { return DialogResult.No; }
+			if (!(form is FormTransmigration)) { return Play.yes(form); }
+			form.Close();
+			stayed = form.Visible;
+			ListViewCharacter list = Modal.find<ListViewCharacter>(form, l => true);
+			list.Items[Array.IndexOf(list.list, child.id, 0, list.listCount)].Selected = true;
+			Play.call(list, "OnDoubleClick", EventArgs.Empty);
+			return DialogResult.None;
+		});
+		Assert.False(Game.die());
+		Assert.True(stayed);
+		Assert.Equal(child.id, Game.player);
+		Assert.True(Modal.last(child.name + " に転生しました。"));
+		Assert.True(FormBase.panelCity != null || FormBase.control3DMap != null);
+	}
 }
