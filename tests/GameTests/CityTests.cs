@@ -207,4 +207,24 @@ public class CityTests {
 		Assert.Equal(5, ((Food)player.goods[0]).num);
 		Assert.Same(swords[1], player.goods[1]);
 	}
+	[Fact]
+	public void PartyListSelectsTheMemberShownAndTheDataPanelAndLogShowTheParty() {
+		Character member = stranger(c => 0 < c.getSalary());
+		player.money = 100000000;
+		commands(page<TabPageTavern>().listView, member)[1].PerformClick();
+		ListViewParty party = FormBase.listViewParty;
+		Assert.Equal("メンバー (2/8)", party.Columns[0].Text);
+		ListViewItem row = party.Items[Array.IndexOf(party.list, member.id, 0, party.listCount)];
+		row.Selected = true;
+		Assert.Equal(member.id, Control3DCharacter.id);
+		Play.frame();
+		row.Selected = false;
+		Assert.Equal(player.id, Control3DCharacter.id);
+
+		ListView[] data = Play.field<ListView[]>(FormBase.listViewData, "listView");
+		Assert.Equal(Game.getCalenderText(), data[0].Items[0].SubItems[1].Text);
+		Assert.Equal(Util.lToString(player.money) + "G", data[1].Items[0].SubItems[1].Text);
+		Assert.Equal(Util.lToString(member.getSalary()) + "G", data[1].Items[1].SubItems[1].Text);
+		Assert.Contains(member.name + " を雇用した。", FormBase.textBoxLog.Text);
+	}
 }
