@@ -78,4 +78,19 @@ public class FileTests : IDisposable {
 		Assert.True(Modal.last("は破産しました！"));
 		Assert.Null(FormBase.panelCity);
 	}
+	[Fact]
+	public void OutOfTownAMemberWithoutFoodIsGivenSomeAndTheHomeCountsItsDays() {
+		Character member = Character.addRand(player.tribe);
+		member.reader = player.id;
+		member.goods.clear();
+		player.goods.clear();
+		player.goods[0] = new Food(10);
+		for (int x = 1; City.getID(player.point) >= 0 || Map.map[player.point.X, player.point.Y] != Map.enumSquare.plain; x++) {
+			player.point = player.targetPoint = new System.Drawing.Point(x % Map.size.Width, x / Map.size.Width);
+		}
+		Home.days[(int)Home.enumHouse.shop] = 2;
+		Game.advanceDay();
+		Assert.Contains(member.name + " は " + player.name + " に食料を分けてもらった。", TextBoxLog.log);
+		Assert.Equal(1, Home.days[(int)Home.enumHouse.shop]);
+	}
 }
