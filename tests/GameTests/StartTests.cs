@@ -73,16 +73,60 @@ public class StartTests {
 	}
 
 	[Fact]
-	public void EntryTabsChangeTheCharacterAndOkIsRefusedForADeadOne() {
+	public void EntryTabsChangeTheCharacterAndOkIsRefusedOverBudgetOrDead() {
 		Play.start();
 		Play.menu(FormBase.enumMenu.file, 0).PerformClick();
+		TabControl tabs = PanelEntry.tabControl;
+		Func<PanelEntry.tabPageType, TabPage> page = type => {
+			tabs.SelectedIndex = (int)type;
+			return tabs.SelectedTab;
+		};
+		TabPage physical = page(PanelEntry.tabPageType.physical);
+		Play.field<ComboBox>(physical, "comboBoxTribe").SelectedIndex = (int)Character.enumTribe.elf;
 		Character player = Character.data[Game.player];
-		for (int page = 0; page < (int)PanelEntry.tabPageType.len; page++) {
-			PanelEntry.tabControl.SelectedIndex = page;
-		}
-		Modal.find<TrackBar>(PanelEntry.tabControl.TabPages[(int)PanelEntry.tabPageType.condition], t => true).Value = 0;
-		PanelEntry.update();
-		Assert.Equal(0, player.life);
+		Assert.Equal(Character.enumTribe.elf, player.tribe);
+		Play.field<RadioButton>(physical, "radioButtonFemale").Checked = true;
+		Play.field<TrackBar[]>(physical, "trackBar")[0].Value = 30;
+		Play.field<ComboBox>(physical, "comboBoxHair").SelectedIndex = 0;
+		player.hairColor = System.Drawing.Color.Red;
+		Modal.reset(f => {
+			if (f.GetType().Name != "DialogForm") { return Play.yes(f); }
+			Modal.button(f, "OK").PerformClick();
+			return DialogResult.None;
+		});
+		Play.field<Button>(physical, "buttonHairColor").PerformClick();
+		Assert.Equal(Character.sexType.female, player.sex);
+		Assert.Equal(30, player.age);
+		Assert.Equal((Character.enumHair)(-1), player.hair);
+		Assert.NotEqual(System.Drawing.Color.Red, player.hairColor);
+
+		TabPage social = page(PanelEntry.tabPageType.status);
+		Modal.find<TextBox>(social, t => true).Text = "Taro";
+		Play.field<TrackBar[]>(social, "trackBar")[0].Value = 100;
+		Play.field<TrackBar[]>(social, "trackBar")[1].Value = 100;
+		Assert.Equal("Taro", player.name);
+		Assert.Equal(1000000, player.money);
+		Assert.False(Modal.button(FormBase.panelEntry, "OK").Enabled);
+		Play.field<TrackBar[]>(social, "trackBar")[0].Value = 0;
+		Play.field<TrackBar[]>(social, "trackBar")[1].Value = 0;
+
+		TrackBar[,] skills = Play.field<TrackBar[,]>(page(PanelEntry.tabPageType.skill), "trackBar");
+		skills[(int)Skill.enumType.fight, 1].Value = 30;
+		skills[(int)Skill.enumType.fight, 0].Value = 25;
+		Assert.Equal(30, player.skills[Skill.enumType.fight].potential);
+		Assert.Equal(25, player.skills[Skill.enumType.fight].ability);
+		Play.field<ComboBox>(page(PanelEntry.tabPageType.equip), "comboBoxWeapon").SelectedIndex = 1;
+		Assert.NotNull(player.weapon);
+
+		TrackBar[] condition = Play.field<TrackBar[]>(page(PanelEntry.tabPageType.condition), "trackBar");
+		condition[1].Value = 40;
+		Assert.Equal(40, player.mental);
+		StatusBar status = Modal.find<StatusBar>(FormBase.panelEntry, b => true);
+		Play.field<ComboBox>(page(PanelEntry.tabPageType.physical), "comboBoxTribe").SelectedIndex = (int)Character.enumTribe.goblin;
+		Assert.Equal("モンスターでのプレイは未対応です。", status.Panels[1].Text);
+		condition[0].Value = 0;
+		Assert.Equal(0, Character.data[Game.player].life);
+		Assert.Equal("死んでいます...", status.Panels[1].Text);
 		Assert.False(Modal.button(FormBase.panelEntry, "OK").Enabled);
 
 		Modal.button(FormBase.panelEntry, "キャンセル").PerformClick();
