@@ -111,7 +111,10 @@ public class CityTests {
 
 	[Fact]
 	public void TavernHiresDismissesDrinksAndProposes() {
-		Character other = stranger(c => c.tribe == player.tribe && c.sex != player.sex && c.spouse < 0);
+		Character other = stranger(c => true);
+		other.tribe = player.tribe;
+		other.sex = player.sex == Character.sexType.male ? Character.sexType.female : Character.sexType.male;
+		other.spouse = -1;
 		TabPageTavern tavern = page<TabPageTavern>();
 		player.money = 100000000;
 		commands(tavern.listView, other)[1].PerformClick();
@@ -159,7 +162,8 @@ public class CityTests {
 		Assert.Null(Character.data[id]);
 		Assert.Equal(20000000 - Temple.price[Temple.enumPrice.heal] - Temple.price[Temple.enumPrice.bury], player.money);
 
-		Goods sword = player.weapon;
+		Goods sword = player.weapon = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 50);
+		heir.goods.clear();
 		long money = player.money + heir.money - Temple.price[Temple.enumPrice.trans];
 		Modal.answer = form => {
 			if (form is FormTrade) {

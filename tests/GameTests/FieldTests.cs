@@ -73,6 +73,12 @@ public class FieldTests {
 		player.life = player.getFullPower();
 		player.weapon = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.mithril, 100);
 		while (!Game.checkBattle()) { }
+		for (int i = 0; i < Character.data.len; i++) {
+			if (Character.data[i] != null && Character.data[i].checkMonster() && Character.data[i].point == player.point) {
+				Character.data[i].fame = 50;
+				Character.data[i].weapon = null;
+			}
+		}
 		Control3DMap map = FormBase.control3DMap;
 		typeof(Control3DMap).GetField("battle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
 		typeof(Control3DMap).GetField("zoomIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
@@ -81,7 +87,7 @@ public class FieldTests {
 		float fame = player.fame;
 		frames(() => FormBase.control3DBattle == null, 30000);
 		Assert.Null(FormBase.control3DBattle);
-		Assert.True(player.checkLive());
+		Assert.True(player.checkLive(), TextBoxLog.log);
 		Assert.True(fame < player.fame);
 		Assert.Contains(Modal.seen, s => s.StartsWith("戦利品") || s.Contains("勝利"));
 		Assert.NotNull(FormBase.control3DMap);

@@ -62,8 +62,13 @@ public class FileTests : IDisposable {
 	public void DaysRollOverWithTheMonthlyReportAndStopAtYearTwoUnregistered() {
 		Game.month = 12;
 		Game.day = 31;
-		int characters = Character.getCount();
-		Game.advanceDay();
+		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
+			if (tab is TabPageInn) { FormBase.panelCity.tabControl.SelectedTab = tab; }
+		}
+		ListView rooms = Play.field<ListView>(FormBase.panelCity.tabControl.SelectedTab, "listView");
+		player.money = 100000;
+		rooms.Items[(int)Sleep.enumType.standard - 2].Selected = true;
+		Play.call(rooms, "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(2, Game.year);
 		Assert.Equal(1, Game.day);
 		Assert.Contains(Modal.seen, s => s.StartsWith("経費支払"));

@@ -137,6 +137,7 @@ public class HomeTests {
 		Random rand = App.rand;
 		App.rand = new Fixed(0.55);
 		try {
+			Home.advanceDay();
 			Home.doCommand();
 		} finally {
 			App.rand = rand;

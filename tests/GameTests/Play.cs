@@ -48,6 +48,9 @@ public static class Play {
 		player.tribe = Character.enumTribe.human;
 		player.money = 0;
 		player.fame = 0;
+		player.age = 40;
+		player.muscle = 40;
+		player.heightRate = 100;
 		for (int i = 0; i < player.skills.len; i++) {
 			player.skills[i].ability = player.skills[i].potential = 20;
 		}
