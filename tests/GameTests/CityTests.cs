@@ -75,6 +75,12 @@ public class CityTests {
 		Play.call(rooms, "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(2, Game.day);
 		Assert.Equal(100000 - Sleep.data[Sleep.enumType.standard].price, player.money);
+
+		player.goods.clear();
+		Modal.reset(f => DialogResult.No);
+		Play.call(select(rooms, (int)Sleep.enumType.stable - 2), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("馬小屋では食事が出ないので"));
+		Assert.Equal(2, Game.day);
 	}
 
 	[Fact]
@@ -91,6 +97,20 @@ public class CityTests {
 		Play.call(select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(0, player.goods.count);
 		Assert.Equal(100000000 - bought.getPrice() + bought.getPrice() / 2, player.money);
+
+		player.money = 0;
+		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("所持金が足りません！"));
+		player.money = 100000000;
+		for (int i = 0; i < player.goods.len; i++) {
+			player.goods[i] = new Food(1);
+		}
+		FormBase.update();
+		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("持ち物が一杯です！"));
+		Play.call(select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
+		Assert.True(Modal.last("では売却出来ません！"));
+		Assert.Equal(player.goods.len, player.goods.count);
 	}
 	/// <summary>Right-clicks a row of the tavern and returns the commands the menu offers.</summary>
 	private static Menu.MenuItemCollection commands(ListViewCharacter _list, Character _character) {

@@ -148,4 +148,20 @@ public class FieldTests {
 		Assert.True(Modal.last(child.name + " に転生しました。"));
 		Assert.True(FormBase.panelCity != null || FormBase.control3DMap != null);
 	}
+	[Fact]
+	public void OnTheOwnSquareTheMapOffersARestAndTheSeaIsRefused() {
+		leaveTown();
+		Control3DMap map = FormBase.control3DMap;
+		Cursor.Position = map.PointToScreen(new Point(map.ClientSize.Width / 2, map.ClientSize.Height / 2));
+		foreach (Map.enumSquare type in new[] { Map.enumSquare.sea, Map.enumSquare.plain }) {
+			player.point = player.targetPoint = square(type);
+			frames(() => false, 200);
+			Modal.reset(Play.yes);
+			int day = Game.day;
+			Play.call(map, "OnDoubleClick", EventArgs.Empty);
+			Assert.Equal(type == Map.enumSquare.sea ? 0 : 2, Modal.seen.Count);
+			Assert.Equal(type == Map.enumSquare.sea ? day : day + 1, Game.day);
+		}
+		Assert.True(Modal.last("一日休息しました。"));
+	}
 }
