@@ -64,19 +64,15 @@ public class FieldTests {
 		Assert.True(3 <= Game.day);
 	}
 
-	[Fact]
-	public void BattleRunsByItselfAndAWinOpensTheSpoils() {
+	/// <summary>Meets a goblin on a road, as the map's encounter check does, and fights it out.</summary>
+	private void battle(Action<Character> _goblin) {
 		leaveTown();
 		player.point = player.targetPoint = square(Map.enumSquare.road);
-		player.muscle = 100;
-		player.skills[Skill.enumType.fight].ability = 100;
-		player.life = player.getFullPower();
-		player.weapon = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.mithril, 100);
 		while (!Game.checkBattle()) { }
 		for (int i = 0; i < Character.data.len; i++) {
 			if (Character.data[i] != null && Character.data[i].checkMonster() && Character.data[i].point == player.point) {
 				Character.data[i].fame = 50;
-				Character.data[i].weapon = null;
+				_goblin(Character.data[i]);
 			}
 		}
 		Control3DMap map = FormBase.control3DMap;
@@ -84,13 +80,39 @@ public class FieldTests {
 		typeof(Control3DMap).GetField("zoomIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, true);
 		frames(() => FormBase.control3DBattle != null, 500);
 		Assert.NotNull(FormBase.control3DBattle);
-		float fame = player.fame;
 		frames(() => FormBase.control3DBattle == null, 30000);
 		Assert.Null(FormBase.control3DBattle);
+	}
+
+	[Fact]
+	public void BattleRunsByItselfAndAWinOpensTheSpoils() {
+		player.muscle = 100;
+		player.skills[Skill.enumType.fight].ability = 100;
+		player.weapon = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.mithril, 100);
+		player.life = player.getFullPower();
+		float fame = player.fame;
+		battle(goblin => goblin.weapon = null);
 		Assert.True(player.checkLive(), TextBoxLog.log);
 		Assert.True(fame < player.fame);
 		Assert.Contains(Modal.seen, s => s.StartsWith("戦利品") || s.Contains("勝利"));
 		Assert.NotNull(FormBase.control3DMap);
+	}
+
+	[Fact]
+	public void ALostBattleEndsInDeath() {
+		player.weapon = null;
+		player.skills[Skill.enumType.fight].ability = 0;
+		battle(goblin => {
+			goblin.muscle = 100;
+			goblin.life = goblin.getFullPower();
+			goblin.wound = 0;
+			goblin.weapon = new Weapon(Weapon.enumModel.axe, Goods.enumMaterial.iron, 100);
+			goblin.skills[Skill.enumType.fight].ability = goblin.skills[Skill.enumType.fight].potential = 100;
+			player.life = player.getFullPower() * 0.1f;
+		});
+		Assert.Contains(Modal.seen, s => s.Contains("戦闘に敗北しました"));
+		Assert.True(Modal.last("あなたの人生は終了しました。"));
+		Assert.Null(FormBase.control3DMap);
 	}
 
 	private Control3DDungeon enterDungeon() {
