@@ -123,7 +123,7 @@ public class FieldTests {
 	}
 
 	[Fact]
-	public void DungeonGoesBackToTheMapDownAndSearches() {
+	public void DungeonGoesBackToTheMapAndDown() {
 		leaveTown();
 		player.point = player.targetPoint = square(Map.enumSquare.dungeon);
 		Assert.NotNull(enterDungeon());
@@ -136,10 +136,6 @@ public class FieldTests {
 		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
 		Play.click(toolBar, 1);
 		Assert.Equal(2, player.depth);
-		int seen = Modal.seen.Count;
-		Play.click(toolBar, 2);
-		Assert.True(seen < Modal.seen.Count);
-		Assert.True(FormBase.control3DDungeon != null || FormBase.control3DBattle != null);
 	}
 
 	[Fact]
@@ -185,5 +181,37 @@ public class FieldTests {
 			Assert.Equal(type == Map.enumSquare.sea ? day : day + 1, Game.day);
 		}
 		Assert.True(Modal.last("一日休息しました。"));
+	}
+	[Fact]
+	public void DungeonSearchFindsTheStairsAndThenLootThatOpensTheTrade() {
+		leaveTown();
+		player.point = player.targetPoint = square(Map.enumSquare.dungeon);
+		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
+		Dungeon dungeon = Dungeon.data[Dungeon.getID(player.point)];
+		dungeon.clear = 0;
+		player.skills[Skill.enumType.wisdom].ability = 100;
+		player.goods.clear();
+		Modal.reset(form => {
+			if (form is FormTrade) {
+				ListView loot = Modal.find<ListViewGoods>(form, l => true);
+				loot.Items[0].Selected = true;
+				Play.call(loot, "OnDoubleClick", EventArgs.Empty);
+			}
+			return Play.yes(form);
+		});
+		Random rand = App.rand;
+		App.rand = new Play.Fixed(0);
+		try {
+			Play.click(toolBar, 2);
+			Assert.True(Modal.last("次のフロアへの階段が見つかりました！"));
+			Assert.Equal(1, dungeon.clear);
+			Play.click(toolBar, 2);
+		} finally {
+			App.rand = rand;
+		}
+		Assert.Contains(Modal.seen, s => s.Contains("の鉱脈を見つけました！"));
+		Assert.True(Modal.last("全滅したパーティーの残骸"));
+		Assert.Equal(Goods.enumType.mine, player.goods[0].type);
+		Assert.NotNull(FormBase.control3DDungeon);
 	}
 }

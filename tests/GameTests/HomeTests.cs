@@ -37,13 +37,6 @@ public class HomeTests {
 		return _list.ContextMenu.MenuItems;
 	}
 
-	/// <summary>A Random whose every draw is _sample, so a day's chances come out as the test needs.</summary>
-	private class Fixed : Random {
-		private readonly double sample;
-		public Fixed(double _sample) { sample = _sample; }
-		protected override double Sample() { return sample; }
-	}
-
 	[Fact]
 	public void BuildingTakesTheMoneyAndIsDoneAfterItsDays() {
 		home();
@@ -82,7 +75,7 @@ public class HomeTests {
 		int day = Game.day;
 		row = Array.IndexOf(list.list, spouse.id, 0, list.listCount);
 		Random rand = App.rand;
-		App.rand = new Fixed(0);
+		App.rand = new Play.Fixed(0);
 		try {
 			commands(list, row)[0].PerformClick();
 		} finally {
@@ -135,7 +128,7 @@ public class HomeTests {
 		Home.goodsShop[0] = sword;
 		Home.money = 100000000;
 		Random rand = App.rand;
-		App.rand = new Fixed(0.55);
+		App.rand = new Play.Fixed(0.55);
 		try {
 			Home.advanceDay();
 			Home.doCommand();

@@ -90,4 +90,11 @@ public static class Play {
 	public static void click(ToolBar _toolBar, int _button) {
 		call(_toolBar, "OnButtonClick", new ToolBarButtonClickEventArgs(_toolBar.Buttons[_button]));
 	}
+
+	/// <summary>A Random whose every draw is _sample, so a day's chances come out as the test needs.</summary>
+	public class Fixed : Random {
+		private readonly double sample;
+		public Fixed(double _sample) { sample = _sample; }
+		protected override double Sample() { return sample; }
+	}
 }
