@@ -5,22 +5,6 @@ using Xunit;
 public class CityTests {
 	private readonly Character player = Play.newGame();
 
-	private T page<T>() where T : TabPage {
-		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
-			if (tab is T) {
-				FormBase.panelCity.tabControl.SelectedTab = tab;
-				Modal.pump();
-				return (T)tab;
-			}
-		}
-		return null;
-	}
-
-	private static ListView select(ListView _list, int _row) {
-		_list.Items[_row].Selected = true;
-		return _list;
-	}
-
 	[Fact]
 	public void LeavingTownOpensTheMapAndHeadsArePaidOnEntry() {
 		player.goods.clear();
@@ -41,10 +25,10 @@ public class CityTests {
 
 	[Fact]
 	public void GuildWorkPaysAndRaisesFameOnceADay() {
-		TabPageGuild guild = page<TabPageGuild>();
+		TabPageGuild guild = Play.page<TabPageGuild>();
 		long money = player.money;
 		float fame = player.fame;
-		Play.call(select(Play.field<ListView>(guild, "listView"), (int)Work.enumType.guard), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(Play.field<ListView>(guild, "listView"), (int)Work.enumType.guard), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(money + 1000 <= player.money);
 		Assert.True(fame < player.fame);
 		Assert.True(player.command);
@@ -54,21 +38,21 @@ public class CityTests {
 
 	[Fact]
 	public void TrainingTakesTheFeeAndRaisesTheSkill() {
-		TabPageTraning traning = page<TabPageTraning>();
+		TabPageTraning traning = Play.page<TabPageTraning>();
 		player.money = 1000000;
 		player.skills[Skill.enumType.fight].potential = 80;
 		float fight = player.skills[Skill.enumType.fight].ability;
-		Play.call(select(Play.field<ListView>(traning, "listView"), 2), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(Play.field<ListView>(traning, "listView"), 2), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(1000000 - Traning.data[Traning.Type.fight].price, player.money);
 		Assert.True(fight < player.skills[Skill.enumType.fight].ability);
 	}
 
 	[Fact]
 	public void InnStayAdvancesTheDayAndIsPaidAndRefusedWithoutMoney() {
-		TabPageInn inn = page<TabPageInn>();
+		TabPageInn inn = Play.page<TabPageInn>();
 		ListView rooms = Play.field<ListView>(inn, "listView");
 		player.money = 0;
-		Play.call(select(rooms, (int)Sleep.enumType.standard - 2), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(rooms, (int)Sleep.enumType.standard - 2), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(1, Game.day);
 
 		player.money = 100000;
@@ -78,50 +62,44 @@ public class CityTests {
 
 		player.goods.clear();
 		Modal.reset(f => DialogResult.No);
-		Play.call(select(rooms, (int)Sleep.enumType.stable - 2), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(rooms, (int)Sleep.enumType.stable - 2), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(Modal.last("馬小屋では食事が出ないので"));
 		Assert.Equal(2, Game.day);
 	}
 
 	[Fact]
 	public void MarketBuysAndSells() {
-		TabPageMarket market = page<TabPageMarket>();
+		TabPageMarket market = Play.page<TabPageMarket>();
 		player.money = 100000000;
 		player.goods.clear();
 		ListViewGoods shop = Play.field<ListViewGoods[]>(market, "listViewBuy")[0];
 		Goods bought = shop.goods[0];
-		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(shop, 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Same(bought, player.goods[0]);
 		Assert.Equal(100000000 - bought.getPrice(), player.money);
 
-		Play.call(select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(0, player.goods.count);
 		Assert.Equal(100000000 - bought.getPrice() + bought.getPrice() / 2, player.money);
 
 		player.money = 0;
-		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(shop, 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(Modal.last("所持金が足りません！"));
 		player.money = 100000000;
 		for (int i = 0; i < player.goods.len; i++) {
 			player.goods[i] = new Food(1);
 		}
 		FormBase.update();
-		Play.call(select(shop, 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(shop, 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(Modal.last("持ち物が一杯です！"));
-		Play.call(select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(Modal.last("では売却出来ません！"));
 		Assert.Equal(player.goods.len, player.goods.count);
-	}
-	/// <summary>Right-clicks a row of the tavern and returns the commands the menu offers.</summary>
-	private static Menu.MenuItemCollection commands(ListViewCharacter _list, Character _character) {
-		select(_list, Array.IndexOf(_list.list, _character.id, 0, _list.listCount));
-		Play.call(_list.ContextMenu, "OnPopup", EventArgs.Empty);
-		return _list.ContextMenu.MenuItems;
 	}
 
 	/// <summary>Someone on their own in the tavern.</summary>
 	private Character stranger(Func<Character, bool> _match) {
-		ListViewCharacter list = page<TabPageTavern>().listView;
+		ListViewCharacter list = Play.page<TabPageTavern>().listView;
 		for (int i = 0; i < list.listCount; i++) {
 			Character c = Character.data[list.list[i]];
 			if (c.reader == c.id && c != player && _match(c)) { return c; }
@@ -135,18 +113,18 @@ public class CityTests {
 		other.tribe = player.tribe;
 		other.sex = player.sex == Character.sexType.male ? Character.sexType.female : Character.sexType.male;
 		other.spouse = -1;
-		TabPageTavern tavern = page<TabPageTavern>();
+		TabPageTavern tavern = Play.page<TabPageTavern>();
 		player.money = 100000000;
-		commands(tavern.listView, other)[1].PerformClick();
+		Play.commands(tavern.listView, other)[1].PerformClick();
 		Assert.Equal(player.id, other.reader);
-		Assert.Equal("解雇する", commands(tavern.listView, other)[1].Text);
-		commands(tavern.listView, other)[1].PerformClick();
+		Assert.Equal("解雇する", Play.commands(tavern.listView, other)[1].Text);
+		Play.commands(tavern.listView, other)[1].PerformClick();
 		Assert.Equal(other.id, other.reader);
 
-		Assert.Equal("プロポーズする (結婚するには家が必要です)", commands(tavern.listView, other)[2].Text);
+		Assert.Equal("プロポーズする (結婚するには家が必要です)", Play.commands(tavern.listView, other)[2].Text);
 		long money = player.money;
 		float friend = other.friend;
-		commands(tavern.listView, other)[0].PerformClick();
+		Play.commands(tavern.listView, other)[0].PerformClick();
 		Assert.Equal(money - Tavern.price * 2, player.money);
 		Assert.True(friend < other.friend && other.command);
 		Play.call(tavern.listView, "OnDoubleClick", EventArgs.Empty);
@@ -156,14 +134,15 @@ public class CityTests {
 		Home.cityID = City.getID(player.point);
 		other.friend = 50;
 		player.fame = 100;
-		commands(tavern.listView, other)[2].PerformClick();
+		Play.commands(tavern.listView, other)[2].PerformClick();
 		Assert.Equal(other.id, player.spouse);
 		Assert.Equal(player.id, other.spouse);
 		Assert.Equal(money - Tavern.price * 2 - Temple.price[Temple.enumPrice.marry], player.money);
 	}
+
 	[Fact]
 	public void TempleTreatsBuriesAndRebirthsIntoAnHeirWithTheEstate() {
-		TabPageTemple temple = page<TabPageTemple>();
+		TabPageTemple temple = Play.page<TabPageTemple>();
 		ListViewCharacter[] lists = { Play.field<ListViewCharacter>(temple, "listViewDead"), Play.field<ListViewCharacter>(temple, "listViewTransmigration") };
 		Character dead = stranger(c => true);
 		Character heir = Character.addRand(player.tribe);
@@ -172,13 +151,13 @@ public class CityTests {
 		heir.father = player.id;
 		player.money = 20000000;
 		player.wound = 2;
-		page<TabPageTemple>();
+		Play.page<TabPageTemple>();
 		Play.click(Play.field<ToolBar>(temple, "toolBar"), 0);
 		Assert.Equal(20000000 - Temple.price[Temple.enumPrice.heal], player.money);
 		Assert.Equal(1, player.wound);
 
 		int id = dead.id;
-		commands(lists[0], dead)[0].PerformClick();
+		Play.commands(lists[0], dead)[0].PerformClick();
 		Assert.Null(Character.data[id]);
 		Assert.Equal(20000000 - Temple.price[Temple.enumPrice.heal] - Temple.price[Temple.enumPrice.bury], player.money);
 
@@ -188,16 +167,17 @@ public class CityTests {
 		Modal.answer = form => {
 			if (form is FormTrade) {
 				ListViewGoods estate = Modal.find<ListViewGoods>(form, l => true);
-				Play.call(select(estate, 0), "OnDoubleClick", EventArgs.Empty);
+				Play.call(Play.select(estate, 0), "OnDoubleClick", EventArgs.Empty);
 			}
 			return Play.yes(form);
 		};
-		commands(lists[1], heir)[0].PerformClick();
+		Play.commands(lists[1], heir)[0].PerformClick();
 		Assert.Equal(heir.id, Game.player);
 		Assert.Equal(money, heir.money);
 		Assert.Same(sword, heir.goods[0]);
 		Assert.True(Modal.last(heir.name + " に転生しました。"));
 	}
+
 	[Fact]
 	public void GoodsDialogEquipsUnequipsSplitsDiscardsAndTidies() {
 		Weapon[] swords = { new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 50), new Weapon(Weapon.enumModel.axe, Goods.enumMaterial.iron, 50) };
@@ -210,11 +190,11 @@ public class CityTests {
 		Modal.reset(form => {
 			if (!(form is FormGoods)) { return Play.yes(form); }
 			ListView goods = Play.field<ListView>(form, "listViewGoods");
-			Play.call(select(goods, 0), "OnDoubleClick", EventArgs.Empty);
+			Play.call(Play.select(goods, 0), "OnDoubleClick", EventArgs.Empty);
 			equipped = player.weapon;
-			Play.call(select(Play.field<ListView>(form, "listViewEquip"), 0), "OnDoubleClick", EventArgs.Empty);
+			Play.call(Play.select(Play.field<ListView>(form, "listViewEquip"), 0), "OnDoubleClick", EventArgs.Empty);
 			foreach (string command in new[] { "0分ける", "1捨てる", "0整理" }) {
-				select(goods, command[0] - '0');
+				Play.select(goods, command[0] - '0');
 				Play.call(goods.ContextMenu, "OnPopup", EventArgs.Empty);
 				foreach (MenuItem item in goods.ContextMenu.MenuItems) {
 					if (item.Text == command.Substring(1)) { item.PerformClick(); }
@@ -231,11 +211,12 @@ public class CityTests {
 		Assert.Equal(5, ((Food)player.goods[0]).num);
 		Assert.Same(swords[1], player.goods[1]);
 	}
+
 	[Fact]
 	public void PartyListSelectsTheMemberShownAndTheDataPanelAndLogShowTheParty() {
 		Character member = stranger(c => 0 < c.getSalary());
 		player.money = 100000000;
-		commands(page<TabPageTavern>().listView, member)[1].PerformClick();
+		Play.commands(Play.page<TabPageTavern>().listView, member)[1].PerformClick();
 		ListViewParty party = FormBase.listViewParty;
 		Assert.Equal("メンバー (2/8)", party.Columns[0].Text);
 		ListViewItem row = party.Items[Array.IndexOf(party.list, member.id, 0, party.listCount)];

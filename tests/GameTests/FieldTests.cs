@@ -19,17 +19,6 @@ public class FieldTests {
 		}
 	}
 
-	private Point square(Map.enumSquare _type) {
-		for (int y = 1; y < Map.size.Height - 1; y++) {
-			for (int x = 1; x < Map.size.Width - 1; x++) {
-				if (Map.map[x, y] == _type) {
-					return new Point(x, y);
-				}
-			}
-		}
-		throw new Exception("no " + _type);
-	}
-
 	[Fact]
 	public void MapPicksTheSquareUnderTheMouseAndDoubleClickOnTheTownEntersIt() {
 		leaveTown();
@@ -46,7 +35,7 @@ public class FieldTests {
 	public void MapWalksADayAStepMinesAndZooms() {
 		leaveTown();
 		Control3DMap map = FormBase.control3DMap;
-		Point mine = square(Map.enumSquare.mine);
+		Point mine = Play.square(Map.enumSquare.mine);
 		player.point = player.targetPoint = new Point(mine.X, mine.Y);
 		App.rand = new Random(1);
 		Play.click(Play.field<ToolBar>(map, "toolBar"), 1);
@@ -67,7 +56,7 @@ public class FieldTests {
 	/// <summary>Meets a goblin on a road, as the map's encounter check does, and fights it out.</summary>
 	private void battle(Action<Character> _goblin) {
 		leaveTown();
-		player.point = player.targetPoint = square(Map.enumSquare.road);
+		player.point = player.targetPoint = Play.square(Map.enumSquare.road);
 		while (!Game.checkBattle()) { }
 		for (int i = 0; i < Character.data.len; i++) {
 			if (Character.data[i] != null && Character.data[i].checkMonster() && Character.data[i].point == player.point) {
@@ -125,7 +114,7 @@ public class FieldTests {
 	[Fact]
 	public void DungeonGoesBackToTheMapAndDown() {
 		leaveTown();
-		player.point = player.targetPoint = square(Map.enumSquare.dungeon);
+		player.point = player.targetPoint = Play.square(Map.enumSquare.dungeon);
 		Assert.NotNull(enterDungeon());
 		Assert.Equal(1, player.depth);
 		Play.click(Play.field<ToolBar>(FormBase.control3DDungeon, "toolBar"), 0);
@@ -144,6 +133,7 @@ public class FieldTests {
 		Assert.True(Modal.last("あなたの人生は終了しました。"));
 		Assert.Null(FormBase.panelCity);
 	}
+
 	[Fact]
 	public void DeathRebirthsIntoAChildAndClosingWithoutOneAsks() {
 		Character child = Character.addRand(player.tribe);
@@ -156,8 +146,7 @@ public class FieldTests {
 			form.Close();
 			stayed = form.Visible;
 			ListViewCharacter list = Modal.find<ListViewCharacter>(form, l => true);
-			list.Items[Array.IndexOf(list.list, child.id, 0, list.listCount)].Selected = true;
-			Play.call(list, "OnDoubleClick", EventArgs.Empty);
+			Play.call(Play.select(list, Array.IndexOf(list.list, child.id, 0, list.listCount)), "OnDoubleClick", EventArgs.Empty);
 			return DialogResult.None;
 		});
 		Assert.False(Game.die());
@@ -166,13 +155,14 @@ public class FieldTests {
 		Assert.True(Modal.last(child.name + " に転生しました。"));
 		Assert.True(FormBase.panelCity != null || FormBase.control3DMap != null);
 	}
+
 	[Fact]
 	public void OnTheOwnSquareTheMapOffersARestAndTheSeaIsRefused() {
 		leaveTown();
 		Control3DMap map = FormBase.control3DMap;
 		Cursor.Position = map.PointToScreen(new Point(map.ClientSize.Width / 2, map.ClientSize.Height / 2));
 		foreach (Map.enumSquare type in new[] { Map.enumSquare.sea, Map.enumSquare.plain }) {
-			player.point = player.targetPoint = square(type);
+			player.point = player.targetPoint = Play.square(type);
 			frames(() => false, 200);
 			Modal.reset(Play.yes);
 			int day = Game.day;
@@ -182,10 +172,11 @@ public class FieldTests {
 		}
 		Assert.True(Modal.last("一日休息しました。"));
 	}
+
 	[Fact]
 	public void DungeonSearchFindsTheStairsAndThenLootThatOpensTheTrade() {
 		leaveTown();
-		player.point = player.targetPoint = square(Map.enumSquare.dungeon);
+		player.point = player.targetPoint = Play.square(Map.enumSquare.dungeon);
 		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
 		Dungeon dungeon = Dungeon.data[Dungeon.getID(player.point)];
 		dungeon.clear = 0;
@@ -193,9 +184,7 @@ public class FieldTests {
 		player.goods.clear();
 		Modal.reset(form => {
 			if (form is FormTrade) {
-				ListView loot = Modal.find<ListViewGoods>(form, l => true);
-				loot.Items[0].Selected = true;
-				Play.call(loot, "OnDoubleClick", EventArgs.Empty);
+				Play.call(Play.select(Modal.find<ListViewGoods>(form, l => true), 0), "OnDoubleClick", EventArgs.Empty);
 			}
 			return Play.yes(form);
 		});

@@ -62,13 +62,8 @@ public class FileTests : IDisposable {
 	public void DaysRollOverWithTheMonthlyReportAndStopAtYearTwoUnregistered() {
 		Game.month = 12;
 		Game.day = 31;
-		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
-			if (tab is TabPageInn) { FormBase.panelCity.tabControl.SelectedTab = tab; }
-		}
-		ListView rooms = Play.field<ListView>(FormBase.panelCity.tabControl.SelectedTab, "listView");
 		player.money = 100000;
-		rooms.Items[(int)Sleep.enumType.standard - 2].Selected = true;
-		Play.call(rooms, "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(Play.field<ListView>(Play.page<TabPageInn>(), "listView"), (int)Sleep.enumType.standard - 2), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(2, Game.year);
 		Assert.Equal(1, Game.day);
 		Assert.Contains(Modal.seen, s => s.StartsWith("経費支払"));
@@ -83,6 +78,7 @@ public class FileTests : IDisposable {
 		Assert.True(Modal.last("は破産しました！"));
 		Assert.Null(FormBase.panelCity);
 	}
+
 	[Fact]
 	public void OutOfTownAMemberWithoutFoodIsGivenSomeAndTheHomeCountsItsDays() {
 		Character member = Character.addRand(player.tribe);
@@ -90,9 +86,7 @@ public class FileTests : IDisposable {
 		member.goods.clear();
 		player.goods.clear();
 		player.goods[0] = new Food(10);
-		for (int x = 1; City.getID(player.point) >= 0 || Map.map[player.point.X, player.point.Y] != Map.enumSquare.plain; x++) {
-			player.point = player.targetPoint = new System.Drawing.Point(x % Map.size.Width, x / Map.size.Width);
-		}
+		player.point = player.targetPoint = Play.square(Map.enumSquare.plain);
 		Home.days[(int)Home.enumHouse.shop] = 2;
 		Game.advanceDay();
 		Assert.Contains(member.name + " は " + player.name + " に食料を分けてもらった。", TextBoxLog.log);

@@ -7,13 +7,7 @@ public class HomeTests {
 
 	private TabPageHome home() {
 		player.money = 100000000;
-		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
-			if (tab is TabPageHome) {
-				FormBase.panelCity.tabControl.SelectedTab = tab;
-			}
-		}
-		Modal.pump();
-		return (TabPageHome)FormBase.panelCity.tabControl.SelectedTab;
+		return Play.page<TabPageHome>();
 	}
 
 	/// <summary>The home built here with the part _house, and that part's page open.</summary>
@@ -24,17 +18,6 @@ public class HomeTests {
 		TabPageHome.tabControl.SelectedIndex = (int)_house;
 		Modal.pump();
 		return (T)TabPageHome.tabControl.SelectedTab;
-	}
-
-	private static ListView select(ListView _list, int _row) {
-		_list.Items[_row].Selected = true;
-		return _list;
-	}
-
-	private static Menu.MenuItemCollection commands(ListView _list, int _row) {
-		select(_list, _row);
-		Play.call(_list.ContextMenu, "OnPopup", EventArgs.Empty);
-		return _list.ContextMenu.MenuItems;
 	}
 
 	[Fact]
@@ -63,21 +46,18 @@ public class HomeTests {
 		player.age = spouse.age = 20;
 		TabPageHomeMain main = part<TabPageHomeMain>(Home.enumHouse.main);
 		ListViewCharacter list = Play.field<ListViewCharacter>(main, "listView");
-		int row = Array.IndexOf(list.list, spouse.id, 0, list.listCount);
-		Menu.MenuItemCollection items = commands(list, row);
+		Menu.MenuItemCollection items = Play.commands(list, spouse);
 		Assert.Equal("子作りをして寝る", items[0].Text);
 		items[1].PerformClick();
 		Assert.Equal(player.id, spouse.reader);
-		row = Array.IndexOf(list.list, spouse.id, 0, list.listCount);
-		commands(list, row)[1].PerformClick();
+		Play.commands(list, spouse)[1].PerformClick();
 		Assert.Equal(spouse.id, spouse.reader);
 
 		int day = Game.day;
-		row = Array.IndexOf(list.list, spouse.id, 0, list.listCount);
 		Random rand = App.rand;
 		App.rand = new Play.Fixed(0);
 		try {
-			commands(list, row)[0].PerformClick();
+			Play.commands(list, spouse)[0].PerformClick();
 		} finally {
 			App.rand = rand;
 		}
@@ -95,10 +75,10 @@ public class HomeTests {
 		player.goods[0] = new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 50);
 		Goods sword = player.goods[0];
 		FormBase.update();
-		Play.call(select(lists[1], 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(lists[1], 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Same(sword, Home.goodsShop[0]);
 		Assert.Equal(0, player.goods.count);
-		Play.call(select(lists[0], 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(lists[0], 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Same(sword, player.goods[0]);
 
 		string[] amounts = { "many", "1000" };
@@ -147,15 +127,15 @@ public class HomeTests {
 		player.goods[0] = new Ingot(Goods.enumMaterial.iron, 100);
 		FormBase.update();
 		ListViewGoods own = Play.field<ListViewGoods>(atelier, "listViewOwn");
-		select(own, 0);
-		select(Play.field<ListView[]>(atelier, "listViewMake")[0], (int)Weapon.enumModel.axe);
+		Play.select(own, 0);
+		Play.select(Play.field<ListView[]>(atelier, "listViewMake")[0], (int)Weapon.enumModel.axe);
 		Play.click(Play.field<ToolBar>(atelier, "toolBar"), 0);
 		Weapon axe = (Weapon)player.goods[1];
 		Assert.Equal(Weapon.enumModel.axe, axe.model);
 		Assert.Equal(100 - axe.getWeight(), ((Ingot)player.goods[0]).weight, 3);
 		Assert.True(player.command);
 
-		commands(own, 1)[0].PerformClick();
+		Play.commands(own, 1)[0].PerformClick();
 		Assert.Equal(axe.getWeight(), ((Ingot)player.goods[1]).weight, 3);
 	}
 
@@ -167,13 +147,14 @@ public class HomeTests {
 		player.goods[0] = new Ingot(Goods.enumMaterial.iron, 10);
 		Goods ingot = player.goods[0];
 		FormBase.update();
-		Play.call(select(lists[(int)ListViewGoods.enumList.own], 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(lists[(int)ListViewGoods.enumList.own], 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Same(ingot, Home.goodsWarehouse[0]);
 		Assert.Equal(0, player.goods.count);
-		Play.call(select(lists[(int)ListViewGoods.enumList.home], 0), "OnDoubleClick", EventArgs.Empty);
+		Play.call(Play.select(lists[(int)ListViewGoods.enumList.home], 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.Same(ingot, player.goods[0]);
 		Assert.Equal(0, Home.goodsWarehouse.count);
 	}
+
 	[Fact]
 	public void NewbornIsNamedAndAnEmptyNameRefused() {
 		Character baby = Character.addRand(player.tribe);

@@ -91,6 +91,47 @@ public static class Play {
 		call(_toolBar, "OnButtonClick", new ToolBarButtonClickEventArgs(_toolBar.Buttons[_button]));
 	}
 
+	/// <summary>Opens the city's tab page of type T, as a click on its tab does.</summary>
+	public static T page<T>() where T : TabPage {
+		foreach (TabPage tab in FormBase.panelCity.tabControl.TabPages) {
+			if (tab is T) {
+				FormBase.panelCity.tabControl.SelectedTab = tab;
+				Modal.pump();
+				return (T)tab;
+			}
+		}
+		return null;
+	}
+
+	public static ListView select(ListView _list, int _row) {
+		_list.Items[_row].Selected = true;
+		return _list;
+	}
+
+	/// <summary>Right-clicks a row and returns the commands its menu offers.</summary>
+	public static Menu.MenuItemCollection commands(ListView _list, int _row) {
+		select(_list, _row);
+		call(_list.ContextMenu, "OnPopup", EventArgs.Empty);
+		return _list.ContextMenu.MenuItems;
+	}
+
+	/// <summary>Right-clicks a character's row.</summary>
+	public static Menu.MenuItemCollection commands(ListViewCharacter _list, Character _character) {
+		return commands(_list, Array.IndexOf(_list.list, _character.id, 0, _list.listCount));
+	}
+
+	/// <summary>The first square of _type inside the map's border.</summary>
+	public static System.Drawing.Point square(Map.enumSquare _type) {
+		for (int y = 1; y < Map.size.Height - 1; y++) {
+			for (int x = 1; x < Map.size.Width - 1; x++) {
+				if (Map.map[x, y] == _type) {
+					return new System.Drawing.Point(x, y);
+				}
+			}
+		}
+		throw new Exception("no " + _type);
+	}
+
 	/// <summary>A Random whose every draw is _sample, so a day's chances come out as the test needs.</summary>
 	public class Fixed : Random {
 		private readonly double sample;
