@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 public class MapEditTests : IDisposable {
@@ -134,8 +135,12 @@ public class MapEditTests : IDisposable {
 		Assert.True(menu(1, (int)Map.enumSquare.road).Checked);
 		Assert.False(menu(1, (int)Map.enumSquare.sea).Checked);
 
-		// The camera looks at the map's centre, which the middle of the view shows.
-		Control view = point(form.ClientSize.Width / 2, get<Control>("view").Height / 2);
+		// Once the camera has settled, the pointer is put on the middle of square 20, 11, found
+		// through the form's own viewport and transforms, so that no window size moves it to a border.
+		point(0, 0);
+		Device device = get<Device>("device");
+		Vector3 middle = Vector3.Project(new Vector3(20.5f, 0, -11.5f), get<Viewport>("viewport"), device.Transform.Projection, device.Transform.View, Matrix.Identity);
+		Control view = point((int)middle.X, (int)middle.Y);
 		Assert.Equal("20, 11 " + Map.squares[Map.map[20, 11]].name, get<StatusBar>("statusBar").Panels[2].Text);
 		raise(view, "MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
 		form.render();
