@@ -977,6 +977,7 @@ public class Character {
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
 			if( _character != null ) _character.advaceDay();
+			if( data[Game.player] == null ) return; // the player died with no heir: the game is over
 		}
 		for( int i=0; i<data.len; i++ ) if( data[i] != null )
 			data[i].command = false;

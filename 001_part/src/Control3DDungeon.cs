@@ -256,6 +256,8 @@ public class Control3DDungeon : Control3D
 		// Every move or search costs one day, then a new wall shape is built and drawn; a battle
 		// check follows, and after Dispose nothing else uses this control.
 		Game.advanceDay();
+		// A death that day closed this view: the game is over or goes on with the heir.
+		if( IsDisposed ) return;
 		updateWall();
 		render();
 

@@ -149,6 +149,8 @@ public class Control3DMap:Control3D {
 					case Map.enumSquare.dungeon:this.zoomIn=true;return;
 					default:
 						Game.advanceDay();
+						// A death that day closed this view: the game is over or goes on with the heir.
+						if(this.IsDisposed)return;
 						if(Game.checkBattle()) {
 							// A battle cancels the rest of the journey by making the target the
 							// current square.

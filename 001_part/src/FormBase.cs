@@ -335,10 +335,10 @@ public class FormBase : Form {
     if(Game.gameEndQuestion() != DialogResult.Cancel) {
       //ゲームを閉じる
       Game.close();
-    }
 
-    //ファイル名を消去
-    File.fullName = File.name = "";
+      //ファイル名を消去
+      File.fullName = File.name = "";
+    }
   }
 
   //────────────────────────────────────────
@@ -387,8 +387,8 @@ public class FormBase : Form {
       //ゲームを閉じる
       Game.close();
 
-      //ウインドウを更新
-      update();
+      //ウインドウを閉じる
+      Close();
     }
   }
 

@@ -372,6 +372,8 @@ public class Game{
 
 		// キャラクターの生存処理
 		Character.advaceDayAll();
+		// The player died with no heir: the game is over and the day ends here.
+		if(Character.data[Game.player] == null){return;}
 		// 町の日計算
 		City.advandeDayAll();
 		// 家の日計算
@@ -382,8 +384,6 @@ public class Game{
 
 		// 日を進める
 		day++;
-		// ログ：日付
-		TextBoxLog.writeLine(Game.getCalenderText());
 		// 日修正
 		if(Game.dayMax[Game.month] < Game.day){
 			// Rolls the day over using dayMax, for example 31 January becomes 1 February. February
@@ -398,6 +398,8 @@ public class Game{
 				Game.month = 1;
 			}
 		}
+		// ログ：日付
+		TextBoxLog.writeLine(Game.getCalenderText());
 		//月始めは結果報告
 		if(Game.day == 1){new FormReport().ShowDialog();}
 

@@ -90,7 +90,8 @@ public class PanelCity : Panel
 		// With no heads the sum is zero and no prompt appears.
 		if(0 < sum){
 			if(MessageBox.Show("モンスターの首を " + Util.lToString(sum) + "G に換金しますか？", "討伐賞金", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes){
-				for(int i = 0; i < goods.len; i++){
+				// From the end, since storing null packs the later items forward.
+				for(int i = goods.len - 1; 0 <= i; i--){
 					if(goods[i] == null){
 						continue;
 					}

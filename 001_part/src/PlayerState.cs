@@ -725,12 +725,12 @@ public class TabPageInn : TabPage
             return;
         }
 
-        // Staying passes a day. The player's death ends the game before the UI is refreshed.
+        // Staying passes a day. The player's death has then ended the game or moved it to the
+        // heir (Game.die), so this page, closed with it, is not refreshed.
         Game.advanceDay();
 
         if (!pc.checkLive())
         {
-            Game.close();
             return;
         }
 

@@ -154,7 +154,7 @@ public class Sleep
                             "餓死", System.Windows.Forms.MessageBoxButtons.OK,
                             System.Windows.Forms.MessageBoxIcon.Warning
                         );
-                        if( _id == Game.player ) Game.die();
+                        if( _id == Game.player ) { Game.die(); return; }
                     }
                     if( character.reader != Character.data[Game.player].reader ) Character.clear( _id );
                     return;

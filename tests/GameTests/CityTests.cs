@@ -14,12 +14,13 @@ public class CityTests {
 		Assert.NotNull(FormBase.control3DMap);
 
 		Game.close();
-		Character goblin = Character.addRand(Character.enumTribe.goblin);
+		Character goblin = Character.addRand(Character.enumTribe.goblin), orc = Character.addRand(Character.enumTribe.orc);
 		player.goods[0] = new Head(goblin);
+		player.goods[1] = new Head(orc);
 		long money = player.money;
 		Game.start();
 		Assert.Contains("モンスターの首を", Modal.seen[Modal.seen.Count - 2]);
-		Assert.Equal(money + ((Head)new Head(goblin)).price, player.money);
+		Assert.Equal(money + new Head(goblin).price + new Head(orc).price, player.money);
 		Assert.Equal(0, player.goods.count);
 	}
 

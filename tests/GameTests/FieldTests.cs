@@ -125,20 +125,44 @@ public class FieldTests {
 		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
 		Play.click(toolBar, 1);
 		Assert.Equal(2, player.depth);
-	}
 
-	[Fact]
-	public void DeathWithoutAChildEndsTheGame() {
-		Assert.True(Game.die());
+		// Starving on the next step ends the game there.
+		player.goods.clear();
+		player.muscle = player.fat = 1;
+		Play.click(toolBar, 1);
 		Assert.True(Modal.last("あなたの人生は終了しました。"));
-		Assert.Null(FormBase.panelCity);
+		Assert.Null(FormBase.control3DDungeon);
 	}
 
 	[Fact]
-	public void DeathRebirthsIntoAChildAndClosingWithoutOneAsks() {
+	public void StarvingOnTheRoadWithoutAChildEndsTheGame() {
+		leaveTown();
+		Control3DMap map = FormBase.control3DMap;
+		Point mine = Play.square(Map.enumSquare.mine);
+		player.point = player.targetPoint = mine;
+		player.goods.clear();
+		player.muscle = player.fat = 1;
+		Game.day = 31;
+		Character neighbour = Character.addRand(player.tribe);
+		neighbour.month = Game.month;
+		neighbour.day = Game.day;
+		player.targetPoint = new Point(mine.X + 3, mine.Y);
+		typeof(Control3DMap).GetField("wait", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 30f);
+		typeof(Control3DMap).GetField("waitSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 1f);
+		frames(() => FormBase.control3DMap == null, 100);
+		Assert.Contains(Modal.seen, s => s.Contains(player.name + " は餓死しました！"));
+		Assert.True(Modal.last("あなたの人生は終了しました。"));
+		Assert.Null(FormBase.control3DMap);
+		Assert.True(Game.form.Created);
+	}
+
+	[Fact]
+	public void StarvingInTheStableRebirthsIntoAChildAndClosingWithoutOneAsks() {
 		Character child = Character.addRand(player.tribe);
 		child.father = player.id;
 		child.reader = player.id;
+		player.goods.clear();
+		player.muscle = player.fat = 1;
 		bool stayed = false;
 		Modal.reset(form => {
 			if (Modal.text(form).Contains("転生をしないでよろしいですか？")) { return DialogResult.No; }
@@ -149,11 +173,12 @@ public class FieldTests {
 			Play.call(Play.select(list, Array.IndexOf(list.list, child.id, 0, list.listCount)), "OnDoubleClick", EventArgs.Empty);
 			return DialogResult.None;
 		});
-		Assert.False(Game.die());
+		Play.call(Play.select(Play.field<ListView>(Play.page<TabPageInn>(), "listView"), (int)Sleep.enumType.stable - 2), "OnDoubleClick", EventArgs.Empty);
+		Assert.Contains(Modal.seen, s => s.Contains(" は餓死しました！"));
 		Assert.True(stayed);
 		Assert.Equal(child.id, Game.player);
 		Assert.True(Modal.last(child.name + " に転生しました。"));
-		Assert.True(FormBase.panelCity != null || FormBase.control3DMap != null);
+		Assert.NotNull(FormBase.panelCity);
 	}
 
 	[Fact]

@@ -41,20 +41,24 @@ public class FileTests : IDisposable {
 
 	[Fact]
 	public void CloseExitAndTheWindowAskToSave() {
+		File.fullName = path;
 		Modal.reset(answer(path, DialogResult.Cancel));
 		Play.menu(FormBase.enumMenu.file, 2).PerformClick();
 		Assert.True(Modal.last("保存しますか？"));
 		Assert.NotNull(FormBase.panelCity);
+		Assert.Equal(path, File.fullName);
 
 		Game.form.Close();
+		Play.menu(FormBase.enumMenu.file, 7).PerformClick();
+		Assert.Equal(3, Modal.seen.Count);
 		Assert.True(Game.form.Visible);
+		Assert.NotNull(FormBase.panelCity);
 
 		Modal.reset(answer(path, DialogResult.No));
 		Play.menu(FormBase.enumMenu.file, 7).PerformClick();
 		Assert.Null(FormBase.panelCity);
 		Assert.Null(FormBase.textBoxLog);
-
-		Game.form.Close();
+		Assert.Single(Modal.seen);
 		Assert.False(Game.form.Visible);
 	}
 
@@ -66,6 +70,7 @@ public class FileTests : IDisposable {
 		Play.call(Play.select(Play.field<ListView>(Play.page<TabPageInn>(), "listView"), (int)Sleep.enumType.standard - 2), "OnDoubleClick", EventArgs.Empty);
 		Assert.Equal(2, Game.year);
 		Assert.Equal(1, Game.day);
+		Assert.Contains("\r\n2年1月1日", TextBoxLog.log);
 		Assert.Contains(Modal.seen, s => s.StartsWith("経費支払"));
 		Assert.Contains(Modal.seen, s => s.Contains("プロダクトキー登録が済んでいないので、ここで終了します。"));
 		Assert.Null(FormBase.textBoxLog);
