@@ -31,6 +31,13 @@ public class FieldTests {
 		Assert.NotNull(FormBase.panelCity);
 	}
 
+	/// <summary>Sets the player off toward _target, as a double-click on it does.</summary>
+	private void step(Control3DMap _map, Point _target) {
+		player.targetPoint = _target;
+		typeof(Control3DMap).GetField("wait", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_map, 30f);
+		typeof(Control3DMap).GetField("waitSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_map, 1f);
+	}
+
 	[Fact]
 	public void MapWalksADayAStepMinesAndZooms() {
 		leaveTown();
@@ -45,9 +52,7 @@ public class FieldTests {
 		Play.call(map, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -240));
 		Assert.Equal(7f, Play.field<float>(map, "cameraFar"));
 
-		player.targetPoint = new Point(mine.X + 3, mine.Y);
-		typeof(Control3DMap).GetField("wait", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 30f);
-		typeof(Control3DMap).GetField("waitSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 1f);
+		step(map, new Point(mine.X + 3, mine.Y));
 		frames(() => player.point != mine || FormBase.control3DMap == null, 100);
 		Assert.Equal(new Point(mine.X + 1, mine.Y), player.point);
 		Assert.True(3 <= Game.day);
@@ -137,18 +142,16 @@ public class FieldTests {
 	[Fact]
 	public void StarvingOnTheRoadWithoutAChildEndsTheGame() {
 		leaveTown();
-		Control3DMap map = FormBase.control3DMap;
 		Point mine = Play.square(Map.enumSquare.mine);
-		player.point = player.targetPoint = mine;
+		player.point = mine;
 		player.goods.clear();
 		player.muscle = player.fat = 1;
+		// The last night of a month, with someone's birthday after the player's death.
 		Game.day = 31;
 		Character neighbour = Character.addRand(player.tribe);
 		neighbour.month = Game.month;
 		neighbour.day = Game.day;
-		player.targetPoint = new Point(mine.X + 3, mine.Y);
-		typeof(Control3DMap).GetField("wait", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 30f);
-		typeof(Control3DMap).GetField("waitSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, 1f);
+		step(FormBase.control3DMap, new Point(mine.X + 3, mine.Y));
 		frames(() => FormBase.control3DMap == null, 100);
 		Assert.Contains(Modal.seen, s => s.Contains(player.name + " は餓死しました！"));
 		Assert.True(Modal.last("あなたの人生は終了しました。"));
