@@ -315,7 +315,7 @@ public class ListViewCharacter : ListView {
 						break;
 					case enumColumn.relation:
 						// The player always comes first, then the spouse, then family by age, and
-						// party members ahead of others.
+						// among the others party members first.
 						if (member[0] == Character.data[Game.player]) break;
 						if (member[1] == Character.data[Game.player]) {
 							isSwap = true;
@@ -335,6 +335,8 @@ public class ListViewCharacter : ListView {
 							isSwap = true;
 						if (
 							column == enumColumn.relation
+							&& !member[0].checkFamily()
+							&& !member[1].checkFamily()
 							&& member[0].reader != Character.data[Game.player].reader
 							&& member[1].reader == Character.data[Game.player].reader) 
 							isSwap = true;

@@ -896,7 +896,8 @@ public class Character {
 			int _unborn = getUnborn();
 			if( 0 <= _unborn ) { //お腹の中に新生児がいる
 				Character _character = data[_unborn];
-				float _faUnborn = -_character.getFAge();
+				// Time since conception: the unborn is due ten months after it, at age 0.
+				float _faUnborn = 10.0f/12.0f + _character.getFAge();
 				float _logPeak = 240.0f/365.0f;
 				if( _faUnborn < _logPeak ) {
 					// Early pregnancy is risky: the threshold starts at 75% of full power at

@@ -277,7 +277,7 @@ public class Control3DBattle : Control3D
 		if (num2 <= 0)
 		{
 			TextBoxLog.writeLine("戦闘に勝利した。");
-			Character character = Character.data[Character.data[Game.player].id];
+			Character character = Character.data[Character.data[Game.player].reader];
 			if (character.checkLive())
 			{
 				for (int l = 0; l < Control3DBattle.fighters.Length; l++)
@@ -365,7 +365,10 @@ public class Control3DBattle : Control3D
 			}
 			if (0 < collection.count)
 			{
-				new FormTrade(collection, Character.data[Game.player].goods, "戦利品", "所持品", "戦利品").ShowDialog();
+				using (FormTrade formTrade = new FormTrade(collection, Character.data[Game.player].goods, "戦利品", "所持品", "戦利品"))
+				{
+					formTrade.ShowDialog();
+				}
 			}
 			// Read before Dispose so the next screen is chosen from the player's current location.
 			Point point = Character.data[Game.player].point;
@@ -410,7 +413,6 @@ public class Control3DBattle : Control3D
 						}
 						break;
 					}
-					Control3DBattle.splash.update(Control3DBattle.fps);
 					if (Control3DBattle.fighters[num6].targetFighter >= 0)
 					{
 						// targetFighter stays fixed while a spell or arrow is in flight (see
@@ -571,6 +573,8 @@ public class Control3DBattle : Control3D
 					}
 				}
 			}
+			// The shared splash effect advances once a frame.
+			Control3DBattle.splash.update(Control3DBattle.fps);
 			Control3DBattle.Fighter fighter4 = Control3DBattle.fighters[0];
 			for (int num7 = 0; num7 < Control3DBattle.fighters.Length; num7++)
 			{
@@ -1515,7 +1519,6 @@ public class Control3DBattle : Control3D
 							float num6 = (float)Math.Sqrt(Math.Pow((double)(vector.X - vector2.X), 2.0) + Math.Pow((double)(vector.Z - vector2.Z), 2.0));
 							num5 /= 1f + num6 / 25f;
 							num5 *= 0.25f + 0.75f * Character.data[this.id].weapon.getQuality() / 100f;
-							MessageBox.Show(num5.ToString());
 							if ((float)App.rand.NextDouble() * 100f < num5)
 							{
 								Control3DBattle.arrows[this.index].hit = true;
@@ -1581,7 +1584,7 @@ public class Control3DBattle : Control3D
 						{
 							// When the direct step is blocked, the two diagonals toward the target
 							// are tried first, then the sideways steps. If all are blocked, dir is
-							// kept and the walk is refused by nextPoint checks elsewhere.
+							// kept and the fighter stands instead of walking.
 							if (this.moveCollisionCheck(this.dir))
 							{
 								if (!this.moveCollisionCheck(-1, -1))
@@ -1776,10 +1779,10 @@ public class Control3DBattle : Control3D
 						this.hitCheck = false;
 					}
 					// If no branch above started a new motion, the fighter walks when it has a
-					// direction and stands otherwise.
+					// direction whose cell is free and stands otherwise.
 					if (this.wait <= 0f)
 					{
-						if (this.dir != new Point(0, 0))
+						if (this.dir != new Point(0, 0) && !this.moveCollisionCheck(this.dir))
 						{
 							this.setMotion(XFileCharacter.animType.fightWalk);
 						}

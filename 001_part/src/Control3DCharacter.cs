@@ -71,10 +71,13 @@ public class Control3DCharacter : Control3D{
 		device.SetRenderState(RenderStates.ZEnable, true);
 	}
 	private void drawText(string _str, int _x, int _y){
-		// A black copy one pixel down and right acts as a drop shadow, which keeps white text
+		drawText(_str, _x, _y, Color.White);
+	}
+	private void drawText(string _str, int _x, int _y, Color _color){
+		// A black copy one pixel down and right acts as a drop shadow, which keeps the text
 		// readable on any background.
 		font.DrawText(sprite, _str, _x+1, _y+1, Color.Black);
-		font.DrawText(sprite, _str, _x  , _y  , Color.White);
+		font.DrawText(sprite, _str, _x  , _y  , _color);
 	}
 	public void update()
 	{
@@ -143,8 +146,7 @@ public class Control3DCharacter : Control3D{
 			return;
 		}
 		Color color=Color.White;
-		// Quality below 10 is shown in red and below 20 in yellow. The chosen color is not passed
-		// to drawText, which always draws white.
+		// Quality below 10 is shown in red and below 20 in yellow.
 		if(_goods.getQuality()<10){
 			color=Color.Red;
 		}else if(_goods.getQuality()<20){
@@ -155,12 +157,12 @@ public class Control3DCharacter : Control3D{
 		if(0<_goods.getQuality()){
 			str+=" ("+Util.percentToRank(_goods.getQuality())+")";
 		}
-		drawText(str,_x,_y);
+		drawText(str,_x,_y,color);
 	}
 	
 	public void render()
 	{
-		if(id<0 || Character.data==null){
+		if(id<0 || Character.data==null || Character.data[id]==null){
 			return;
 		}
 		myXFileCharacter.id=id;
@@ -383,12 +385,12 @@ public class Control3DCharacter : Control3D{
 				Color weightColor=Color.White;
 				float weight=ch.getGoodsWeight();
 				float power = ch.getFullPower();
-				// Carried weight above full power turns the color red, but drawText ignores it.
+				// Carried weight above full power turns the color red.
 				if(power<weight){
 					weightColor=Color.Red;
 				}
 				str=(int)weight+" / "+(int)power+"kg";
-				drawText(str,rightLeft+16,rightTop);
+				drawText(str,rightLeft+16,rightTop,weightColor);
 			}
 		}
 		{

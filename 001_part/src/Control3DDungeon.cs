@@ -132,7 +132,7 @@ public class Control3DDungeon : Control3D
 		// One strip per pair of rings, each (detale+1)*2 vertices long, where k=detale repeats k=0
 		// to close the loop; 64 rings give 63 strips.
 		for( int i=0; i<detale-1; ++i ){
-			device.DrawPrimitives( Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, (detale+1)*2*i, (detale+1)*2 );
+			device.DrawPrimitives( Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, (detale+1)*2*i, (detale+1)*2-2 );
 		}
 		device.EndScene();
 		device.Present();
@@ -142,7 +142,7 @@ public class Control3DDungeon : Control3D
 		// Opening goods costs no day and skips the weight check.
 		if( toolBar.Buttons.IndexOf(e.Button) == (int)enumButton.goods ){
 			// 装備・整理
-			new FormGoods().ShowDialog();
+			using( FormGoods formGoods = new FormGoods() ){ formGoods.ShowDialog(); }
 			return;
 		}
 		// Being overweight blocks moving and searching.

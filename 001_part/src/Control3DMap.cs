@@ -474,7 +474,7 @@ public class Control3DMap:Control3D {
 		}
 		switch((enumButton)tB.Buttons.IndexOf(e.Button)) {
 			case enumButton.goods:
-				new FormGoods().ShowDialog();
+				using(FormGoods formGoods = new FormGoods()) { formGoods.ShowDialog(); }
 				break;
 			case enumButton.mine:{
 				Point p=Character.data[Game.player].point;

@@ -50,7 +50,7 @@ public class Equip : Goods {
 		float r = materials[(int)equip.material].price * equip.getWeight() * 2;
 
 		if (equip.quality < 50) {
-			r = r / 2 + r * equip.quality / 100 / 2;
+			r = r / 2 + r * equip.quality / 100;
 		} else {
 			r += r * (float)Math.Pow(equip.quality - 50, 2) / 100;
 		}

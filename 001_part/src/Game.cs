@@ -401,7 +401,7 @@ public class Game{
 		// ログ：日付
 		TextBoxLog.writeLine(Game.getCalenderText());
 		//月始めは結果報告
-		if(Game.day == 1){new FormReport().ShowDialog();}
+		if(Game.day == 1){using(FormReport formReport = new FormReport()){formReport.ShowDialog();}}
 
 		// 送金未登録チェック
 		if(!App.registered){
@@ -537,6 +537,7 @@ public class Game{
 				// smaller than rolled.
 				if(memberID < 0){break;}
 				Character member = Character.addRand(type);
+				member.reader = leader.id;
 				member.point = member.targetPoint = leader.point;
 				member.depth = leader.depth;
 			}

@@ -157,7 +157,7 @@ public class Home {
 	public static void upgrade( enumHouse _house ){
 		int		h			= (int)_house;
 		int		grade		= Home.grade[ h ];
-		if( houses.Length-1 <= grade ){
+		if( houses[h].Length-1 <= grade ){
 			// これ以上拡張不可能
 			System.Windows.Forms.MessageBox.Show( "これ以上拡張出来ません！", "改築",
 				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation );

@@ -144,9 +144,9 @@ public class Map
 
 	static public bool save( string _fileName )
 	{
-		// The city check runs before the file is opened, so an invalid map never overwrites an
-		// existing file.
-		if ( !check() ) return false;
+		// The city check, and the check for none squares that have no id to write, run before the
+		// file is opened, so an invalid map never overwrites an existing file.
+		if ( !check() || 0 < getSquareNum( enumSquare.none ) ) return false;
 		try
 		{
 			// Sets the working directory so a relative file name resolves under the map folder.
@@ -160,8 +160,6 @@ public class Map
 				{
 					for ( int x = 0 ; x < size.Width ; x++ )
 					{
-						// Squares set to none would index data[-1] and throw, and the catch turns
-						// that into a false return.
 						sw.Write( squares[ map[ x, y ] ].id );
 					}
 				}
@@ -179,7 +177,7 @@ public class Map
 	}
 	static public bool save()
 	{
-		Directory.SetCurrentDirectory( directory );
+		if ( Directory.Exists( directory ) ) Directory.SetCurrentDirectory( directory );
 		SaveFileDialog sfd = new SaveFileDialog();
 		sfd.InitialDirectory = directory;
 		sfd.Filter = filter;

@@ -105,6 +105,7 @@ public class MapOld
 	/// </summary>
 	public static bool open(string _fileName)
 	{
+		Size oldSize = size;
 		try {
 			size = new Size(0, 0);
 			using (StreamReader stream = new StreamReader(_fileName)) {
@@ -121,9 +122,10 @@ public class MapOld
 				for (int y = 0; y < size.Height; y++) {
 					char[] chars = stream.ReadLine().ToCharArray();
 					// A ragged row stops the load here, before map is reallocated, so the previous
-					// map stays in place while size already holds the new dimensions.
+					// map and its size stay in place.
 					if (chars.Length != size.Width) {
 						MessageBox.Show("マップの並びが不正です！", _fileName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						size = oldSize;
 						return false;
 					}
 				}
@@ -133,8 +135,8 @@ public class MapOld
 				for (int y = 0; y < size.Height; y++) {
 					char[] chars = stream.ReadLine().ToCharArray();
 					for (int x = 0; x < chars.Length; x++) {
-						// Characters that match no tile id become enumSquare.none; they are kept,
-						// and save later indexes squares with that value.
+						// Characters that match no tile id become enumSquare.none; save refuses
+						// a map that holds them.
 						map[x, y] = getType(chars[x]);
 					}
 				}
@@ -142,6 +144,7 @@ public class MapOld
 		}
 		catch {
 			MessageBox.Show(_fileName + " の読み込みに失敗しました！", "マップ読み込みエラー", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			size = oldSize;
 			return false;
 		}
 
@@ -161,8 +164,8 @@ public class MapOld
 	} 
 	public static bool save(string _fileName)
 	{
-		// A map with no city is never written.
-		if (!check()) {
+		// A map with no city, or with a none square that has no id to write, is never written.
+		if (!check() || 0 < getSquareNum(enumSquare.none)) {
 			return false;
 		}
 		try {
@@ -188,7 +191,7 @@ public class MapOld
 	}
 	public static bool save()
 	{
-		System.IO.Directory.SetCurrentDirectory(directory);
+		if (System.IO.Directory.Exists(directory)) System.IO.Directory.SetCurrentDirectory(directory);
 		SaveFileDialog dlg = new SaveFileDialog();
 		dlg.InitialDirectory = directory;
 		dlg.Filter = filter;

@@ -84,15 +84,15 @@ public class NameData {
 	{
 		// 元データ読み込み
 		StreamReader nameIn = new StreamReader(
-			Application.StartupPath + @"..\..\name.txt", Encoding.Default);
+			Application.StartupPath + @"\..\..\name.txt", Encoding.Default);
 
 		// 男名前のファイル出力
 		StreamWriter nameMaleOut = new StreamWriter(
-			Application.StartupPath + @"..\..\name\male.txt");
+			Application.StartupPath + @"\..\..\name\male.txt");
 
 		// 女名前のファイル出力
 		StreamWriter nameFemaleOut = new StreamWriter(
-			Application.StartupPath + @"..\..\name\female.txt");
+			Application.StartupPath + @"\..\..\name\female.txt");
 
 		// 元データを一行ずつ読み込む
 		string str;

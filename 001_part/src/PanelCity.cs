@@ -220,7 +220,7 @@ public class PanelCity : Panel
 
 			break;
 		case enumButton.goods:
-			new FormGoods().ShowDialog();
+			using (FormGoods formGoods = new FormGoods()) { formGoods.ShowDialog(); }
 			// After the inventory dialog closes the current tab is refreshed, as equipment or
 			// money may have changed.
 			tabControl_SelectedIndexChanged(tabControl, null);

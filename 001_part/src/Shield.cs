@@ -51,7 +51,7 @@ public class Shield : Goods
         float basePrice = Goods.materials[(int)me.material].price * me.getWeight() * 2;
         // Below quality 50 price runs linearly from half price at 0 to full price at 50; above 50
         // it grows with the square, e.g. quality 60 adds 100/100 = 100 percent.
-        if( me.quality < 50 )   basePrice = basePrice / 2  +  basePrice * me.quality / 100 / 2;
+        if( me.quality < 50 )   basePrice = basePrice / 2  +  basePrice * me.quality / 100;
         else                    basePrice = basePrice      +  basePrice * (float)System.Math.Pow( me.quality - 50 , 2 ) / 100;
         // Truncated to whole hundreds, e.g. 1234.5 becomes 1200.
         return (int)basePrice / 100 * 100;

@@ -81,6 +81,7 @@ public class Sleep
             }
             else if(  10000000 <= character.money ) sleepType = enumType.royal;
             else if(   1000000 <= character.money ) sleepType = enumType.sweet;
+            else if(    100000 <= character.money ) sleepType = enumType.standard;
             else if(     10000 <= character.money ) sleepType = enumType.economy;
             else                                    sleepType = enumType.stable;
         }

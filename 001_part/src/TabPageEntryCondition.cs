@@ -30,13 +30,14 @@ class TabPageEntryCondition : TabPage {
 		trackBar[0].ValueChanged += new System.EventHandler( trackBarLife_ValueChanged );
 		trackBar[1].ValueChanged += new System.EventHandler( trackBarMental_ValueChanged );
 		trackBar[2].ValueChanged += new System.EventHandler( trackBarWound_ValueChanged );
-		// The handlers are already attached, so any Value that update() changes is also written
-		// back to the character.
 		update();
 	}
+	// Set while update() shows the character, so the handlers don't write the rounded values back.
+	private bool updating = false;
 	public void update()
 	{
 		Character chara = Character.data[PanelEntry.id];
+		updating = true;
 		
 		float charaFullPower = chara.getFullPower();
 		// TrackBar.Value throws outside 0–100, so life and wound must stay within
@@ -47,8 +48,10 @@ class TabPageEntryCondition : TabPage {
 		trackBarLabel[(int)enumTrackBar.life].Text	= "体力\n"+trackBar[(int)enumTrackBar.life].Value+"%";
 		trackBarLabel[(int)enumTrackBar.mental].Text	= "精神\n"+trackBar[(int)enumTrackBar.mental].Value+"%";
 		trackBarLabel[(int)enumTrackBar.wound].Text	= "怪我\n"+trackBar[(int)enumTrackBar.wound].Value+"%";
+		updating = false;
 	}
 	private void trackBarLife_ValueChanged( object sender, System.EventArgs e ) {
+		if( updating ) return;
 		TrackBar trackBar = (TrackBar)sender;
 		Character chara = Character.data[PanelEntry.id];
 		// Converts back from the percentage: 50% of 150 gives 75.
@@ -56,12 +59,14 @@ class TabPageEntryCondition : TabPage {
 		PanelEntry.update();
 	}
 	private void trackBarMental_ValueChanged( object sender, System.EventArgs e ) {
+		if( updating ) return;
 		TrackBar trackBar = (TrackBar)sender;
 		Character chara = Character.data[PanelEntry.id];
 		chara.mental = trackBar.Value;
 		PanelEntry.update();
 	}
 	private void trackBarWound_ValueChanged( object sender, System.EventArgs e ) {
+		if( updating ) return;
 		TrackBar trackBar = (TrackBar)sender;
 		Character chara = Character.data[PanelEntry.id];
 		chara.wound = chara.getFullPower()*trackBar.Value/100f;

@@ -269,13 +269,15 @@ public class TabPageEntryEquip : TabPage {
 		buttonClothColor.Click += new System.EventHandler( buttonClothColor_Click );
 	}
 	
+	// Set while update() shows the character's gear, so the handlers don't replace it.
+	private bool updating = false;
 	/// <summary>
-	/// Pushes the character's current gear into the controls. A SelectedIndex that differs from the
-	/// current one raises SelectedIndexChanged, so that handler also runs.
+	/// Pushes the character's current gear into the controls.
 	/// </summary>
 	public void update()
 	{
 		Character chara = Character.data[PanelEntry.id];
+		updating = true;
 		
 		//装備リスト更新
 		{
@@ -314,11 +316,13 @@ public class TabPageEntryEquip : TabPage {
 			// Guarded because the static field stays null until a tab has been constructed.
 			if( buttonClothColor != null ) buttonClothColor.BackColor = chara.clothColor;
 		}
+		updating = false;
 	}
 	
 	//--- 以下、ボタンやエディットボックスなどが操作された時に起動
 	private void comboBoxWeapon_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		// Blank (0) and no selection (-1) both give j < 0 and unequip. Otherwise the character
 		// gets a copy, so the catalogue template itself is never changed.
 		ComboBox comboBox = (ComboBox)sender;
@@ -336,11 +340,12 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxShield_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
 		int j = comboBox.SelectedIndex-1;
-		if( comboBox.SelectedIndex == 0 ) chara.shield = null;
+		if( j < 0 ) chara.shield = null;
 		else {
 			chara.shield = new Shield( shield[j] );
 			chara.shield.quality = Goods.getRandArmQuality( chara.tribe );
@@ -355,6 +360,7 @@ public class TabPageEntryEquip : TabPage {
 	/// </summary>
 	private void comboBoxEquipHead_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -371,6 +377,7 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxEquipBody_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -387,6 +394,7 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxEquipArms_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -403,6 +411,7 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxEquipHands_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -419,6 +428,7 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxEquipLegs_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -435,6 +445,7 @@ public class TabPageEntryEquip : TabPage {
 	
 	private void comboBoxEquipFeet_SelectedIndexChanged( object sender, System.EventArgs e )
 	{
+		if( updating ) return;
 		ComboBox comboBox = (ComboBox)sender;
 		
 		Character chara = Character.data[PanelEntry.id];
@@ -459,9 +470,10 @@ public class TabPageEntryEquip : TabPage {
 			System.Console.Write("\n");
 		}
 		// The colour is stored only on OK. PanelEntry.update() runs either way.
-		ColorDialog dialog = new ColorDialog();
-		if( dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ) {
-			buttonClothColor.BackColor = chara.clothColor = dialog.Color;
+		using( ColorDialog dialog = new ColorDialog() ) {
+			if( dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ) {
+				buttonClothColor.BackColor = chara.clothColor = dialog.Color;
+			}
 		}
 		PanelEntry.update();
 	}

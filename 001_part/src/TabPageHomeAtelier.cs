@@ -219,8 +219,8 @@ public class TabPageHomeAtelier : TabPage
             "指定したインゴットから、選択した武器を作成します。\n";
 
         ToolBarButton buttonUpgrade= toolBar.Buttons[(int)enumButton.upgrade];
-        // The last valid grade is Home.houses.Length - 1, so no upgrade is offered from there.
-        if( Home.houses.Length - 1 <= nowGrade ) {
+        // The atelier's last grade offers no upgrade.
+        if( Home.houses[(int)Home.enumHouse.atelier].Length - 1 <= nowGrade ) {
             buttonUpgrade.Enabled     = false;
             buttonUpgrade.ToolTipText = "これ以上の改築は出来ません。";
         } else if( 0               < Home.days[(int)Home.enumHouse.atelier] ) {
@@ -375,8 +375,6 @@ public class TabPageHomeAtelier : TabPage
         switch( Character.data[Game.player].goods[index].getMaterial() ) {
         case Goods.enumMaterial.iron:
         case Goods.enumMaterial.mithril:
-        // Balrog passes this check but melt() has no case for it, so melting it returns with
-        // nothing changed.
         case Goods.enumMaterial.balrog: {
             return "";
         }
@@ -396,7 +394,8 @@ public class TabPageHomeAtelier : TabPage
         default:
             return;
         case Goods.enumMaterial.iron:
-        case Goods.enumMaterial.mithril: {
+        case Goods.enumMaterial.mithril:
+        case Goods.enumMaterial.balrog: {
             Ingot      ingot    = new Ingot( Character.data[Game.player].goods[index].getMaterial(),
                 Character.data[Game.player].goods[index].getWeight() );
             statusBar.Text     =

@@ -45,15 +45,15 @@ public class TabPageHomeMain : TabPage
 	}
 	public void update()
 	{
-		// Both branches show every control; a negative grade returns before the title and button
-		// are set.
+		// With no main house the controls are hidden, and a negative grade returns before the title
+		// and button are set.
 		if (0 <= Home.grade[(int)Home.enumHouse.main]) {
 			foreach (Control c in Controls) {
 				c.Visible = true;
 			}
 		} else {
 			foreach (Control c in Controls) {
-				c.Visible = true;
+				c.Visible = false;
 			}
 			return;
 		}
@@ -66,9 +66,7 @@ public class TabPageHomeMain : TabPage
 			listView.update();
 			{						// 宿のボタンの設定
 				ToolBarButton b = toolBar.Buttons[(int)Home.enumHouse.main];
-				// Compares grade with the number of house types, not with grades of the main
-				// house.
-				if (Home.houses.Length - 1 <= gradeNow) {	//これ以上抻し広げれない時
+				if (Home.houses[(int)Home.enumHouse.main].Length - 1 <= gradeNow) {	//これ以上抻し広げれない時
 					b.ToolTipText = "これ以上の改築は出来ません。";
 					b.Enabled = false;
 				} else if (0 < Home.days[(int)Home.enumHouse.main]) {	//改築中
@@ -192,7 +190,6 @@ public class TabPageHomeMain : TabPage
 									baby.equips[i] = null;
 									break;
 							}
-							baby.equips[i] = null;
 						}
 						Color color = Character.getRandSkinColor(baby.tribe);
 						// Skin and hair colours average father, mother and a random tribe colour

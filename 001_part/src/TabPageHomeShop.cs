@@ -155,9 +155,9 @@ public class TabPageHomeShop : TabPage {
 		//アップグレードボタンの状態を変える。
 		ToolBarButton buttonUpgrade = toolBar.Buttons[(int)enumButton.upgrade];
 
-		// Compares grade against the number of house types, not grades of the shop; upgrades stay
-		// disabled while days remain on a build in progress.
-		if (Home.houses.Length-1 <= grade) {
+		// No upgrade past the shop's last grade; upgrades stay disabled while days remain on a
+		// build in progress.
+		if (Home.houses[(int)Home.enumHouse.shop].Length-1 <= grade) {
 			buttonUpgrade.Enabled = false;
 			buttonUpgrade.ToolTipText = "これ以上の改築は出来ません。";
 		} else if (0 < Home.days[(int)Home.enumHouse.shop]) {

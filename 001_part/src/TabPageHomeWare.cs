@@ -168,11 +168,11 @@ public class TabPageHomeWare : TabPage {
 
     //----------
 
-    if((Home.houses.Length - 1) <= homeID) {
+    if((Home.houses[(int)Home.enumHouse.ware].Length - 1) <= homeID) {
 
       //最高グレードまで改築されている場合
       button.Enabled = false;
-      // Button stays disabled while the grade is at or above the last index of Home.houses.
+      // Button stays disabled while the grade is at or above the warehouse's last grade.
       button.ToolTipText = "これ以上の改築は出来ません";
 
     } else if(0 < Home.days[(int)Home.enumHouse.ware]) {

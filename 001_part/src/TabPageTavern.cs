@@ -76,12 +76,6 @@ public class TabPageTavern : TabPage
 			return;
 		}
 
-		if (Character.data[Game.player].money < Tavern.price) {
-			MessageBox.Show("お金が足りません！", this.Text,
-				MessageBoxButtons.OK, MessageBoxIcon.Warning);
-			return;
-		}
-
 		int price = Tavern.price;
 		Character sub = null;
 
@@ -94,6 +88,12 @@ public class TabPageTavern : TabPage
 				price *= 2;
 				s = sub.name + " と";
 			}
+		}
+
+		if (Character.data[Game.player].money < price) {
+			MessageBox.Show("お金が足りません！", this.Text,
+				MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			return;
 		}
 
 		s += "酒を飲みました。\n飲み代 " + Util.lToString(price) + "G を支払いました。";

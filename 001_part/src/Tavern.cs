@@ -44,11 +44,10 @@ public class Tavern {
 
 		// Charm grows by 1% of the remaining gap to potential, e.g. potential 80, ability 30 gives
 		// +0.5.
+		float charm = (_character0.skills[Skill.enumType.charm].potential - _character0.skills[Skill.enumType.charm].ability) / 100;
+		_character0.skills[Skill.enumType.charm].ability += charm;
 		if (_character0.reader == Game.player) {
-			float r = (_character0.skills[Skill.enumType.charm].potential - _character0.skills[Skill.enumType.charm].ability) / 100;
-			_character0.skills[Skill.enumType.charm].ability += r;
-			
-			TextBoxLog.writeLine(_character0.name + " の魅力が" + Util.rateToAdjective(r) + "上がった。");
+			TextBoxLog.writeLine(_character0.name + " の魅力が" + Util.rateToAdjective(charm) + "上がった。");
 		}
 
 		//飲める対象なら親交を深める

@@ -143,7 +143,7 @@ public class Weapon : Goods {
 		price = Goods.materials[(int)material].price * getWeight() * 2.0f;
 		// 品質に応じて価値を算出
 		price = (quality < 50.0f) ?
-					(float)(price / 2.0f + price * quality / 100.0f / 2.0f)
+					(float)(price / 2.0f + price * quality / 100.0f)
 					: (float)(price + price * (float)System.Math.Pow(quality - 50.0f, 2) / 100.0f);
 
 		// 杖と弓は金属をそのまま使っていないので値段を上げる

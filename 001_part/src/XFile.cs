@@ -38,7 +38,6 @@ public class XFile
         {
             DerivedFrame frame = new DerivedFrame();
             frame.Name = _name;
-            frame.MeshContainer = new DerivedMeshContainer();
             frame.TransformationMatrix = Matrix.Identity;
             // A boneID of -1 marks frames that are not bones, and UpdateBoneMatrices skips them.
             // SetBoneInfoToFrame overwrites this with a real id when the frame name matches a bone
@@ -197,22 +196,17 @@ public class XFile
         if (_fr.MeshContainer != null)
         {
             DerivedMeshContainer _mesh = (DerivedMeshContainer)_fr.MeshContainer;
-            this.skinnedMeshContainer = _mesh;
-            if (_mesh.SkinInformation == null)
+            if (_mesh.SkinInformation != null)
             {
-                this.isSkinnedMesh = false;
-            }
-            else
-            {
+                this.skinnedMeshContainer = _mesh;
                 this.isSkinnedMesh = true;
                 while (_mesh != null)
                 {
                     if (_mesh.SkinInformation != null)
                     {
                         this.numMesh++;
-                        _mesh = (DerivedMeshContainer)_mesh.NextContainer;
                     }
-
+                    _mesh = (DerivedMeshContainer)_mesh.NextContainer;
                 }
             }
         }
@@ -229,14 +223,10 @@ public class XFile
         if (_fr.MeshContainer != null)
         {
             DerivedMeshContainer _mesh = (DerivedMeshContainer)_fr.MeshContainer;
-            this.skinnedMeshContainer = _mesh;
 
-            if (_mesh.SkinInformation == null)
+            if (_mesh.SkinInformation != null)
             {
-                this.isSkinnedMesh = false;
-            }
-            else
-            {
+                this.skinnedMeshContainer = _mesh;
                 this.isSkinnedMesh = true;
                 this.numBones = _mesh.SkinInformation.NumberBones;
 
@@ -325,9 +315,9 @@ public class XFile
                     this.device.RenderState.VertexBlend = (VertexBlend)(j - 1);
 
                     this.device.Material = meshContainer.materials[boneCombos[iCombo].AttributeId];
-                    if (this.skinnedMeshContainer.textures != null)
+                    if (meshContainer.textures != null)
                     {
-                        device.SetTexture(0, this.skinnedMeshContainer.textures[boneCombos[iCombo].AttributeId]);
+                        device.SetTexture(0, meshContainer.textures[boneCombos[iCombo].AttributeId]);
 
                     }
                     meshContainer.MeshData.Mesh.DrawSubset(iCombo);
@@ -409,7 +399,7 @@ public class XFile
                     tracks[i].time = tracks[i].endTime;
                     aniController.SetTrackSpeed(i, 0.0f);
                 }
-                aniController.SetTrackPosition(track, tracks[track].time * timeRate);
+                aniController.SetTrackPosition(i, tracks[i].time * timeRate);
             }
 
             // The fade step per call scales with playback speed and shrinks as changeSpeed grows.

@@ -43,7 +43,7 @@ public class XFileCharacter : XFile {
 		new XFileCharacter.Anim(720,  780,    false),//弓を発射する
 		new XFileCharacter.Anim(600,  780,    false),//弓を構えて発射する
 		new XFileCharacter.Anim(800,  860,    false),//魔法を構える
-		new XFileCharacter.Anim(860,  9200,   false),//魔法を構えて待つ
+		new XFileCharacter.Anim(860,  920,    false),//魔法を構えて待つ
 		new XFileCharacter.Anim(920,  980,    false),//魔法を発射する
 		new XFileCharacter.Anim(800,  980,    false),//魔法を構えて発射する
 		new XFileCharacter.Anim(1000, 1060,   false),//ダメージ

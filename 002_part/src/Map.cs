@@ -132,13 +132,16 @@ public class Map {
 				new Map();
 				// The file format is two Int32 values, width then height, followed by one char per
 				// cell in row-major order (y outer, x inner).
-				size = new Size(br.ReadInt32(), br.ReadInt32());
-				map = new enumSquare[size.Width,size.Height];
-				for(int y = 0; y < size.Height; y++) {
-					for(int x = 0; x < size.Width; x++) {
-						map[x,y] = getType(br.ReadChar());
+				// Read into locals, so a file that fails partway leaves the current map as it was.
+				Size _size = new Size(br.ReadInt32(), br.ReadInt32());
+				enumSquare[,] _map = new enumSquare[_size.Width,_size.Height];
+				for(int y = 0; y < _size.Height; y++) {
+					for(int x = 0; x < _size.Width; x++) {
+						_map[x,y] = getType(br.ReadChar());
 					}
 				}
+				size = _size;
+				map = _map;
 			}
 		} catch {
 			MessageBox.Show(_fileName + " の読み込みに失敗しました！", "マップ読み込みエラー", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -170,8 +173,8 @@ public class Map {
 	/// マップを保存する。
 	/// </summary>
 	public static bool save(string _fileName) {
-		// Maps with fewer than four cities are never written.
-		if(!check()) {
+		// Maps with fewer than four cities, or with a none square that has no id, are never written.
+		if(!check() || 0 < getSquareNum(enumSquare.none)) {
 			return false;
 		}
 		try {
@@ -198,7 +201,9 @@ public class Map {
 	/// ファイルを指定してマップを保存する。
 	/// </summary>
 	public static bool save() {
-		Directory.SetCurrentDirectory(directory);
+		if(Directory.Exists(directory)) {
+			Directory.SetCurrentDirectory(directory);
+		}
 		SaveFileDialog dialog = new SaveFileDialog();																													// 保存ダイアログのインスタンス作成。
 		// フィルタリング。
 		dialog.InitialDirectory = directory;
