@@ -150,7 +150,7 @@ public class Map
 		try
 		{
 			// Sets the working directory so a relative file name resolves under the map folder.
-			Directory.SetCurrentDirectory( directory );
+			if ( Directory.Exists( directory ) ) Directory.SetCurrentDirectory( directory );
 			using ( BinaryWriter sw = new BinaryWriter( new FileStream( _fileName, FileMode.Create ) ) )
 			{
 				sw.Write( size.Width );

@@ -171,7 +171,7 @@ public class MapOld
 		try {
 			// Changes the process-wide current directory so a bare file name resolves under the
 			// map folder.
-			System.IO.Directory.SetCurrentDirectory(directory);
+			if (System.IO.Directory.Exists(directory)) System.IO.Directory.SetCurrentDirectory(directory);
 			using (StreamWriter stream = new StreamWriter(_fileName)) {
 				for (int y = 0; y < size.Height; y++) {
 					for (int x = 0; x < size.Width; x++) {

@@ -180,7 +180,9 @@ public class Map {
 		try {
 			// This changes the process's current directory, which affects any relative paths used
 			// afterwards.
-			Directory.SetCurrentDirectory(directory);
+			if(Directory.Exists(directory)) {
+				Directory.SetCurrentDirectory(directory);
+			}
 			using(BinaryWriter bw = new BinaryWriter(new FileStream(_fileName, FileMode.Create))) {
 				bw.Write(Map.size.Width);
 				bw.Write(Map.size.Height);

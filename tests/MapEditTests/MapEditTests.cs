@@ -101,13 +101,25 @@ public class MapEditTests : IDisposable {
 	public void SaveAsWritesTheMapAndOpenReadsItBack() {
 		string path = temp + "/copy.ffm";
 		Map.map[1, 1] = Map.enumSquare.dungeon;
-		Modal.reset(f => Modal.file(f, path));
+		// The dialog opens, and is cancelled, even where the map folder is missing.
+		Map.directory = temp + "/missing/";
+		menu(0, 3).PerformClick();
+		Assert.False(System.IO.File.Exists(path));
+		Modal.reset(f => f.GetType().Name == "DialogForm" ? Modal.file(f, path) : DialogResult.OK);
 		menu(0, 3).PerformClick();
 		Assert.True(System.IO.File.Exists(path));
 		Assert.EndsWith("copy.ffm - Map Edit", form.Text);
 
 		Map.map[1, 1] = Map.enumSquare.sea;
 		menu(0, 1).PerformClick();
+		Assert.Equal(Map.enumSquare.dungeon, Map.map[1, 1]);
+		Assert.Equal(new Size(40, 22), Map.size);
+
+		// A file cut short is refused and the map open stays as it was.
+		byte[] bytes = System.IO.File.ReadAllBytes(path);
+		System.IO.File.WriteAllBytes(path, new[] { bytes[0], bytes[1], bytes[2], bytes[3], (byte)8, (byte)0, (byte)0, (byte)0, (byte)'S' });
+		menu(0, 1).PerformClick();
+		Assert.True(Modal.last("の読み込みに失敗しました"));
 		Assert.Equal(Map.enumSquare.dungeon, Map.map[1, 1]);
 		Assert.Equal(new Size(40, 22), Map.size);
 	}
