@@ -96,6 +96,11 @@ public class CityTests {
 		Play.call(Play.select(Play.field<ListViewGoods>(market, "listViewSell"), 0), "OnDoubleClick", EventArgs.Empty);
 		Assert.True(Modal.last("では売却出来ません！"));
 		Assert.Equal(player.goods.len, player.goods.count);
+
+		// Below quality 50 the price rises toward the full price at 50.
+		Assert.True(new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 49).getPrice() > new Weapon(Weapon.enumModel.sword, Goods.enumMaterial.iron, 50).getPrice() * 0.9);
+		Assert.True(new Shield(Shield.enumModel.normal, Goods.enumMaterial.iron, 49).getPrice() > new Shield(Shield.enumModel.normal, Goods.enumMaterial.iron, 50).getPrice() * 0.9);
+		Assert.True(new Equip(Equip.enumModel.plate, Equip.enumPart.body, Goods.enumMaterial.iron, 49).getPrice() > new Equip(Equip.enumModel.plate, Equip.enumPart.body, Goods.enumMaterial.iron, 50).getPrice() * 0.9);
 	}
 
 	/// <summary>Someone on their own in the tavern.</summary>
@@ -123,6 +128,12 @@ public class CityTests {
 		Assert.Equal(other.id, other.reader);
 
 		Assert.Equal("プロポーズする (結婚するには家が必要です)", Play.commands(tavern.listView, other)[2].Text);
+		// Drinking together costs double, and less than that is refused.
+		player.money = Tavern.price * 2 - 1;
+		Play.commands(tavern.listView, other)[0].PerformClick();
+		Assert.True(Modal.last("お金が足りません！"));
+		Assert.Equal(Tavern.price * 2 - 1, player.money);
+		player.money = 100000000;
 		long money = player.money;
 		float friend = other.friend;
 		Play.commands(tavern.listView, other)[0].PerformClick();
@@ -139,6 +150,20 @@ public class CityTests {
 		Assert.Equal(other.id, player.spouse);
 		Assert.Equal(player.id, other.spouse);
 		Assert.Equal(money - Tavern.price * 2 - Temple.price[Temple.enumPrice.marry], player.money);
+
+		// Someone out of the party drinking alone grows in charm too.
+		Character drinker = stranger(c => c != other && c.skills[Skill.enumType.charm].ability < c.skills[Skill.enumType.charm].potential);
+		float charm = drinker.skills[Skill.enumType.charm].ability;
+		Tavern.drink(drinker, null);
+		Assert.True(charm < drinker.skills[Skill.enumType.charm].ability);
+		// By relation, a child (family) out of the party and a hired stranger sort in a finite number of passes.
+		Character child = Character.addRand(player.tribe);
+		child.father = player.id;
+		child.point = player.point;
+		Home.cityID = -1;
+		Play.commands(tavern.listView, drinker)[1].PerformClick();
+		Play.call(tavern.listView, "OnColumnClick", new ColumnClickEventArgs(2));
+		Assert.Contains(player.id, new[] { tavern.listView.list[0], tavern.listView.list[tavern.listView.listCount - 1] });
 	}
 
 	[Fact]
