@@ -117,8 +117,17 @@ public class StartTests {
 		Assert.Equal(25, player.skills[Skill.enumType.fight].ability);
 		Play.field<ComboBox>(page(PanelEntry.tabPageType.equip), "comboBoxWeapon").SelectedIndex = 1;
 		Assert.NotNull(player.weapon);
+		// Showing the character keeps its gear, life and wound as they are.
+		Weapon weapon = player.weapon = new Weapon(Play.field<Weapon[]>(typeof(TabPageEntryEquip), "weapon")[1]);
+		weapon.quality = 77;
+		PanelEntry.update();
+		Assert.Same(weapon, player.weapon);
+		Assert.Equal(77, weapon.quality);
+		float life = player.life = player.getFullPower() * 0.555f, wound = player.wound = player.getFullPower() * 0.105f;
 
 		TrackBar[] condition = Play.field<TrackBar[]>(page(PanelEntry.tabPageType.condition), "trackBar");
+		Assert.Equal(life, player.life);
+		Assert.Equal(wound, player.wound);
 		condition[1].Value = 40;
 		Assert.Equal(40, player.mental);
 		StatusBar status = Modal.find<StatusBar>(FormBase.panelEntry, b => true);
