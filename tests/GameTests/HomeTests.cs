@@ -65,6 +65,21 @@ public class HomeTests {
 		Character mother = player.sex == Character.sexType.female ? player : spouse;
 		Assert.True(0 <= mother.getUnborn());
 		Assert.Contains(" と一夜を共にした。", TextBoxLog.log);
+
+		// Weak, a mother keeps a child due in a few days and loses one just conceived.
+		Character unborn = Character.data[mother.getUnborn()];
+		int[] conceived = { unborn.month, unborn.day };
+		unborn.month = Game.month;
+		unborn.day = Game.day + 3;
+		mother.life = mother.getFullPower() * 0.3f;
+		Game.advanceDay();
+		Assert.Equal(unborn.id, mother.getUnborn());
+		unborn.month = conceived[0];
+		unborn.day = conceived[1];
+		mother.life = mother.getFullPower() * 0.3f;
+		Game.advanceDay();
+		Assert.True(mother.getUnborn() < 0);
+		Assert.Contains(Modal.seen, s => s.Contains(mother.name + " が流産しました…"));
 	}
 
 	[Fact]
