@@ -100,10 +100,12 @@ public class FieldTests {
 			goblin.muscle = 100;
 			goblin.life = goblin.getFullPower();
 			goblin.wound = 0;
-			goblin.weapon = new Weapon(Weapon.enumModel.axe, Goods.enumMaterial.iron, 100);
-			goblin.skills[Skill.enumType.fight].ability = goblin.skills[Skill.enumType.fight].potential = 100;
+			goblin.weapon = new Weapon(Weapon.enumModel.bow, Goods.enumMaterial.wood, 100);
+			goblin.skills[Skill.enumType.archery].ability = goblin.skills[Skill.enumType.archery].potential = 100;
 			player.life = player.getFullPower() * 0.1f;
 		});
+		// The goblin's arrows fly with no dialog of their own.
+		Assert.DoesNotContain(Modal.seen, s => float.TryParse(s.TrimStart(':'), out float chance));
 		Assert.Contains(Modal.seen, s => s.Contains("戦闘に敗北しました"));
 		Assert.True(Modal.last("あなたの人生は終了しました。"));
 		Assert.Null(FormBase.control3DMap);
