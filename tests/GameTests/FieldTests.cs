@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -132,6 +133,19 @@ public class FieldTests {
 		ToolBar toolBar = Play.field<ToolBar>(enterDungeon(), "toolBar");
 		Play.click(toolBar, 1);
 		Assert.Equal(2, player.depth);
+
+		// Three floors down the encounter is a party of three orcs that follows its leader.
+		player.depth = 3;
+		Random rand = App.rand;
+		App.rand = new Play.Fixed(0.99);
+		try {
+			Assert.True(Game.checkBattle());
+		} finally {
+			App.rand = rand;
+		}
+		Character[] orcs = Enumerable.Range(0, Character.data.len).Select(i => Character.data[i]).Where(c => c != null && c.tribe == Character.enumTribe.orc && c.point == player.point && c.depth == 3).ToArray();
+		Assert.Equal(3, orcs.Length);
+		Assert.All(orcs, c => Assert.Equal(orcs[0].reader, c.reader));
 
 		// Starving on the next step ends the game there.
 		player.goods.clear();
