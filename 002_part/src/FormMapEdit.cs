@@ -131,6 +131,14 @@ public class FormMapEdit:Form {
 	/// Direct3D デバイスを初期化する。
 	/// </summary>
 	private void device_DeviceReset(object sender, EventArgs e) {
+		// The buffers of the map shown before are released first.
+		if(sprite != null) {
+			sprite.Dispose();
+			font.Dispose();
+			vertexBufferMap.Dispose();
+			vertexBufferGrid.Dispose();
+			vertexBufferCursor.Dispose();
+		}
 		sprite = new Sprite(device);
 		font = new Microsoft.DirectX.Direct3D.Font(device, this.Font);																			// コントロールのフォントを使用する。
 

@@ -201,6 +201,7 @@ namespace Microsoft.DirectX.Direct3D {
 		/// <summary>Hands back the buffer's own vertices, so what is written to them stays.</summary>
 		public Array Lock(int offsetToLock, LockFlags flags) { return vertices; }
 		public void Unlock() { }
+		public void Dispose() { }
 	}
 
 	public class BaseTexture {
@@ -220,6 +221,7 @@ namespace Microsoft.DirectX.Direct3D {
 		public Sprite(Device device) { }
 		public void Begin(SpriteFlags flags) { }
 		public void End() { }
+		public void Dispose() { }
 	}
 
 	public class Font {
@@ -229,5 +231,6 @@ namespace Microsoft.DirectX.Direct3D {
 		public int DrawText(Sprite sprite, string text, int x, int y, Color color) {
 			return font.Height;
 		}
+		public void Dispose() { }
 	}
 }

@@ -128,8 +128,9 @@ public class StartTests {
 		TrackBar[] condition = Play.field<TrackBar[]>(page(PanelEntry.tabPageType.condition), "trackBar");
 		Assert.Equal(life, player.life);
 		Assert.Equal(wound, player.wound);
-		condition[1].Value = 40;
-		Assert.Equal(40, player.mental);
+		int mental = condition[1].Value == 40 ? 41 : 40;
+		condition[1].Value = mental;
+		Assert.Equal(mental, player.mental);
 		StatusBar status = Modal.find<StatusBar>(FormBase.panelEntry, b => true);
 		Play.field<ComboBox>(page(PanelEntry.tabPageType.physical), "comboBoxTribe").SelectedIndex = (int)Character.enumTribe.goblin;
 		Assert.Equal("モンスターでのプレイは未対応です。", status.Panels[1].Text);
