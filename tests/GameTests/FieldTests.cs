@@ -136,13 +136,9 @@ public class FieldTests {
 
 		// Three floors down the encounter is a party of three orcs that follows its leader.
 		player.depth = 3;
-		Random rand = App.rand;
-		App.rand = new Play.Fixed(0.99);
-		try {
+		Play.withRand(0.99, () => {
 			Assert.True(Game.checkBattle());
-		} finally {
-			App.rand = rand;
-		}
+		});
 		Character[] orcs = Enumerable.Range(0, Character.data.len).Select(i => Character.data[i]).Where(c => c != null && c.tribe == Character.enumTribe.orc && c.point == player.point && c.depth == 3).ToArray();
 		Assert.Equal(3, orcs.Length);
 		Assert.All(orcs, c => Assert.Equal(orcs[0].reader, c.reader));
@@ -232,16 +228,12 @@ public class FieldTests {
 			}
 			return Play.yes(form);
 		});
-		Random rand = App.rand;
-		App.rand = new Play.Fixed(0);
-		try {
+		Play.withRand(0, () => {
 			Play.click(toolBar, 2);
 			Assert.True(Modal.last("次のフロアへの階段が見つかりました！"));
 			Assert.Equal(1, dungeon.clear);
 			Play.click(toolBar, 2);
-		} finally {
-			App.rand = rand;
-		}
+		});
 		Assert.Contains(Modal.seen, s => s.Contains("の鉱脈を見つけました！"));
 		Assert.True(Modal.last("全滅したパーティーの残骸"));
 		Assert.Equal(Goods.enumType.mine, player.goods[0].type);

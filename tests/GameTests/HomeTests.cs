@@ -54,13 +54,9 @@ public class HomeTests {
 		Assert.Equal(spouse.id, spouse.reader);
 
 		int day = Game.day;
-		Random rand = App.rand;
-		App.rand = new Play.Fixed(0);
-		try {
+		Play.withRand(0, () => {
 			Play.commands(list, spouse)[0].PerformClick();
-		} finally {
-			App.rand = rand;
-		}
+		});
 		Assert.Equal(day + 1, Game.day);
 		Character mother = player.sex == Character.sexType.female ? player : spouse;
 		Assert.True(0 <= mother.getUnborn());
@@ -122,14 +118,10 @@ public class HomeTests {
 		Assert.Equal(30, Home.buyPrice);
 		Home.goodsShop[0] = sword;
 		Home.money = 100000000;
-		Random rand = App.rand;
-		App.rand = new Play.Fixed(0.55);
-		try {
+		Play.withRand(0.55, () => {
 			Home.advanceDay();
 			Home.doCommand();
-		} finally {
-			App.rand = rand;
-		}
+		});
 		Assert.DoesNotContain(sword, Home.goodsShop.data);
 		Assert.Equal(4, Home.goodsShop.count);
 		Assert.True(Home.money < 100000000 + sword.getPrice() * 40 / 100);

@@ -132,6 +132,17 @@ public static class Play {
 		throw new Exception("no " + _type);
 	}
 
+	/// <summary>Runs _action with every draw of App.rand at _sample, then gives the game its Random back.</summary>
+	public static void withRand(double _sample, Action _action) {
+		Random rand = App.rand;
+		App.rand = new Fixed(_sample);
+		try {
+			_action();
+		} finally {
+			App.rand = rand;
+		}
+	}
+
 	/// <summary>A Random whose every draw is _sample, so a day's chances come out as the test needs.</summary>
 	public class Fixed : Random {
 		private readonly double sample;
