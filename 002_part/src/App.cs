@@ -23,7 +23,7 @@ public class App {
 	public static string icoDirectory = Application.StartupPath + @"\..\data/ico/";
 
 	/// <summary>
-	/// [テスト用] Direct3D デバイスを初期化する。
+	/// Direct3D デバイスを初期化する。
 	/// </summary>
 	/// <param name="_renderWindow">初期化するDirect3Dデバイスに対応するコントロール。</param>
 	/// <returns>初期化済み Direct3D デバイス。</returns>
@@ -36,22 +36,22 @@ public class App {
 		pp.SwapEffect																																													= SwapEffect.Discard;	// SwapEffectでは、最も効率のよい動作を行うDiscardを使用。
 		pp.EnableAutoDepthStencil																																							= true;						// Device が自動的に管理するサーフェイスを通知。
 		pp.AutoDepthStencilFormat																																							= DepthFormat.D16;				// Z 軸バッファーを使用したい場合にはフォーマットをセット。
-		Device d = null;
+		Device device = null;
 		// Direct3DデバイスをHALに対して作成し、ハードウェアによる頂点演算を行うモードで初期化する。
 		try {
 			// The first attempt is hardware vertex processing. If that throws, software vertex
 			// processing is tried.
-			d = new Device(0, DeviceType.Hardware, _renderWindow, CreateFlags.HardwareVertexProcessing, pp);
+			device = new Device(0, DeviceType.Hardware, _renderWindow, CreateFlags.HardwareVertexProcessing, pp);
 		// ハードウェア対応処理へ失敗した場合、ソフトウェアによる頂点演算モードで初期化する。
 		} catch {
 			try {
-				d = new Device(0, DeviceType.Hardware, _renderWindow, CreateFlags.SoftwareVertexProcessing, pp);
+				device = new Device(0, DeviceType.Hardware, _renderWindow, CreateFlags.SoftwareVertexProcessing, pp);
 			} catch {
 				// If both attempts fail, null is returned. Callers that use the device right away
 				// will fail.
 				MessageBox.Show("Direct3D の初期化に失敗しました！", title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
-		return d;
+		return device;
 	}
 }

@@ -72,11 +72,11 @@ public class FormMapEdit:Form {
 		Icon = new Icon(App.icoDirectory + title + ".ico");
 
 		// 読み込み時、閉じる時にイベント発生。
-		Load += new EventHandler(FromMapEdit_Load);
-		Closing += new System.ComponentModel.CancelEventHandler(FromMapEdit_Closing);
+		Load += new EventHandler(FormMapEdit_Load);
+		Closing += new System.ComponentModel.CancelEventHandler(FormMapEdit_Closing);
 
 		// ホイール毎にイベント発生。
-		MouseWheel += new MouseEventHandler(FromMapEdit_MouseWheel);
+		MouseWheel += new MouseEventHandler(FormMapEdit_MouseWheel);
 
 		// メニュー。
 		Menu = new MainMenu(new MenuItem[3] {
@@ -224,7 +224,7 @@ public class FormMapEdit:Form {
 		viewport.MaxZ = 100;
 
 		// 射影行列。
-		device.Transform.Projection = Matrix.PerspectiveFovLH(Geometry.DegreeToRadian(90), (float)viewport.Width / (float)viewport.Height, viewport.MinZ, viewport.MaxZ);
+		device.Transform.Projection = Matrix.PerspectiveFovLH(Geometry.DegreeToRadian(90), (float)viewport.Width / viewport.Height, viewport.MinZ, viewport.MaxZ);
 
 		// カーソルの座標。
 		Point p = view.PointToClient(Cursor.Position);
@@ -321,7 +321,7 @@ public class FormMapEdit:Form {
 	}
 
 	// フォームの読み込み時に実行されるメソッド。
-	private void FromMapEdit_Load(object sender, EventArgs e) {
+	private void FormMapEdit_Load(object sender, EventArgs e) {
 		Size = new Size(1024, 768);
 	}
 	private void updateSquareMenu(Menu.MenuItemCollection _mi) {
@@ -362,7 +362,7 @@ public class FormMapEdit:Form {
 	}
 
 	// フォームを閉じる直前に実行されるメソッド。
-	private void FromMapEdit_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e) {
+	private void FormMapEdit_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e) {
 		e.Cancel = cancelCheck();																																							// 保存するならfalse。
 	}
 
@@ -404,7 +404,7 @@ public class FormMapEdit:Form {
 	/// <summary>
 	/// ホイールが操作された時に実行されるメソッド。
 	/// </summary>
-	private void FromMapEdit_MouseWheel(object sender,MouseEventArgs e) {
+	private void FormMapEdit_MouseWheel(object sender,MouseEventArgs e) {
 		// One wheel notch (delta 120) changes cameraFar by 0.1. The value is clamped to the range
 		// 0 to 1.
 		cameraFar -= e.Delta / 120.0f * 0.1f;
@@ -425,7 +425,7 @@ public class FormMapEdit:Form {
 		}
 
 		// サイズに応じて、頂点情報を更新する。
-		if(new FromMapSetup().ShowDialog() == DialogResult.OK) {																									// OKの場合、マップを新規作成する。
+		if(new FormMapSetup().ShowDialog() == DialogResult.OK) {																									// OKの場合、マップを新規作成する。
 			Map.name = "";
 			update();																																														// タイトル更新。
 			modify = false;

@@ -129,7 +129,6 @@ public class Map {
 	public static bool open(string _fileName) {
 		try {
 			using(BinaryReader br = new BinaryReader(new FileStream(_fileName, FileMode.Open))) {
-				new Map();
 				// The file format is two Int32 values, width then height, followed by one char per
 				// cell in row-major order (y outer, x inner).
 				// Read into locals, so a file that fails partway leaves the current map as it was.
@@ -235,9 +234,9 @@ public class Map {
 				}
 			}
 		}
-		int shoudBe = 4;																																															// 本来あるべき数。
-		if(num < shoudBe) {
-			MessageBox.Show("人間、ホビット、ドワーフ、エルフの都市を作成する為に、最低 " + shoudBe + " 都市を配置して下さい。", "マップ作成エラー", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+		int shouldBe = 4;																																															// 本来あるべき数。
+		if(num < shouldBe) {
+			MessageBox.Show("人間、ホビット、ドワーフ、エルフの都市を作成する為に、最低 " + shouldBe + " 都市を配置して下さい。", "マップ作成エラー", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			return false;
 		}
 		return true;

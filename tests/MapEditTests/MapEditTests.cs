@@ -78,7 +78,7 @@ public class MapEditTests : IDisposable {
 	[Fact]
 	public void NewMapTakesTheSizeAndRefusesABadOne() {
 		Modal.reset(f => {
-			if (!(f is FromMapSetup)) {
+			if (!(f is FormMapSetup)) {
 				return DialogResult.OK;
 			}
 			TextBox width = Modal.find<TextBox>(f, t => t.Location.X == 32), height = Modal.find<TextBox>(f, t => t.Location.X == 112);

@@ -6,12 +6,12 @@ using System.Windows.Forms;
 /// Modal dialog that edits the global Map.size; on a valid OK it replaces Map.map with a new grid
 /// of that size, discarding the previous squares.
 /// </summary>
-public class FromMapSetup : Form 
+public class FormMapSetup : Form 
 {
 	private TextBox textBoxWidth;
 	private TextBox textBoxHeight;
 
-	public FromMapSetup()
+	public FormMapSetup()
 	{
 		Text = "マップセットアップ";
 		FormBorderStyle = FormBorderStyle.FixedToolWindow;
@@ -53,21 +53,21 @@ public class FromMapSetup : Form
 		{
 			int x2 = 160;
 
-			Button button = new Button();
-			Controls.Add(button);
-			button.Location = new Point(x2, 8);
-			button.Text = "OK";
-			button.Click += new EventHandler(okButton_Click);
-			AcceptButton = button;
+			Button buttonOK = new Button();
+			Controls.Add(buttonOK);
+			buttonOK.Location = new Point(x2, 8);
+			buttonOK.Text = "OK";
+			buttonOK.Click += new EventHandler(okButton_Click);
+			AcceptButton = buttonOK;
 
-			Button button2 = new Button();
-			Controls.Add(button2);
-			button2.Location = new Point(x2, 32);
-			button2.Text = "キャンセル";
+			Button buttonCancel = new Button();
+			Controls.Add(buttonCancel);
+			buttonCancel.Location = new Point(x2, 32);
+			buttonCancel.Text = "キャンセル";
 			// Cancel closes through CancelButton, so this handler needs no body and Map stays
 			// unchanged.
-			button2.Click += new EventHandler(cancelButton_Click);
-			CancelButton = button2;
+			buttonCancel.Click += new EventHandler(cancelButton_Click);
+			CancelButton = buttonCancel;
 		}
 	}
 
