@@ -83,10 +83,10 @@ public class Character {
 	public int id; //データ配列の添え字
 	public string name; //名前
 	/// <summary>
-	/// Party leader id. A character who leads itself has reader == id; clear() resets followers to
+	/// Party leader id. A character who leads itself has leader == id; clear() resets followers to
 	/// their own id when the leader is removed.
 	/// </summary>
-	public int reader; //指揮者
+	public int leader; //指揮者
 	public float fame; //名声
 	public long money; //所持金
 	public int month, day; //誕生日
@@ -125,7 +125,7 @@ public class Character {
 
 	public Character( int _id ) {//OK
 		// A new character starts as leader of its own party, with no family links.
-		id = reader = _id;
+		id = leader = _id;
 		spouse = father = mother = -1;
 		friend = 0;
 
@@ -153,13 +153,13 @@ public class Character {
 		// Day is 1..dayMax[month], so dayMax must be indexed by a 1-based month.
 		day = App.rand.Next( 1, Game.dayMax[month] +1 );
 		tribe = _tribe;
-		reader = id;
+		leader = id;
 		// Any character still pointing at this id as leader becomes the leader of its own party
-		// (reader = i).
+		// (leader = i).
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
-			if( _character != null && _character.reader == id )
-				_character.reader = i;
+			if( _character != null && _character.leader == id )
+				_character.leader = i;
 		}
 
 		switch( tribe ) {
@@ -601,7 +601,7 @@ public class Character {
 				if( _character.father == _index ) _character.father = -1;
 				if( _character.mother == _index ) _character.mother = -1;
 				// Followers of the removed leader become leaders of their own parties.
-				if( _character.reader == _index ) _character.reader = _character.id;
+				if( _character.leader == _index ) _character.leader = _character.id;
 			}
 		}
 		// When the player character is removed, friendship is rebuilt: 80 for family, 25 for
@@ -618,7 +618,7 @@ public class Character {
 						_character.friend = 80;
 						continue;
 					}
-					if( _character.reader == Game.player ) {
+					if( _character.leader == Game.player ) {
 						_character.friend = 25f;
 						continue;
 					}
@@ -648,7 +648,7 @@ public class Character {
 					// Food is never sold. Non-food goods are sold at half price while the shop has
 					// a free slot.
 					if( 0 <= _j && _goods.type != Goods.enumType.food ) {
-						if( reader == Game.player )
+						if( leader == Game.player )
 							TextBoxLog.writeLine( name + " は " + goods[i].getName() + " を売却した。" );
 						_city.shop[0].goods[_j] = _goods;
 						money += _goods.getPrice() / 2;
@@ -662,7 +662,7 @@ public class Character {
 					if( weapon != null ) {
 						int _i = _city.shop[0].goods.getEmptyID();
 						if( 0 <= _i ) {
-							if( reader == Game.player )
+							if( leader == Game.player )
 								TextBoxLog.writeLine( name + " は " + weapon.getName() + " を売却した。" );
 							_city.shop[0].goods[_i] = weapon;
 							money += weapon.getPrice() / 2;
@@ -672,7 +672,7 @@ public class Character {
 					if( shield != null ) {
 						int _i = _city.shop[0].goods.getEmptyID();
 						if( 0 <= _i ) {
-							if( reader == Game.player )
+							if( leader == Game.player )
 								TextBoxLog.writeLine( name + " は " + shield.getName() + " を売却した。" );
 							_city.shop[0].goods[_i] = shield;
 							money += shield.getPrice() / 2;
@@ -682,7 +682,7 @@ public class Character {
 					for( int i=0; i<6; i++ ) {
 						int _j = _city.shop[0].goods.getEmptyID();
 						if( 0 <= _j && equips[i] != null && equips[i].getMaterial() != Goods.enumMaterial.none ) {
-							if( reader == Game.player )
+							if( leader == Game.player )
 								TextBoxLog.writeLine( name + " は " + equips[i].getName() + " を売却した。" );
 							_city.shop[0].goods[_j] = equips[i];
 							money += equips[i].getPrice() / 2;
@@ -722,13 +722,13 @@ public class Character {
 						}
 						if( 1 <= _idsLen ) {
 							if( weapon != null) {
-								if( reader == Game.player )
+								if( leader == Game.player )
 									TextBoxLog.writeLine( name + " は " + weapon.getName() + " を売却した。" );
 								money += weapon.getPrice() / 2;
 							}
 							int _i = _ids[App.rand.Next( _idsLen )];
 							weapon = (Weapon)_city.shop[0].goods[_i];
-							if( reader == Game.player )
+							if( leader == Game.player )
 								TextBoxLog.writeLine( name + " は " + weapon.getName() + " を購入した。" );
 							_city.shop[0].goods[_i] = null;
 							money -= weapon.getPrice();
@@ -755,13 +755,13 @@ public class Character {
 							}
 							if( 1 <= _idsLen ) {
 								if( equips[i] != null ) {
-									if( reader == Game.player )
+									if( leader == Game.player )
 										TextBoxLog.writeLine( name + " は " + equips[i].getName() + " を売却した。" );
 									money += equips[i].getPrice() / 2;
 								}
 								int _j = _ids[App.rand.Next( _idsLen )];
 								equips[i] = (Equip)_city.shop[0].goods[_j];
-								if( reader == Game.player )
+								if( leader == Game.player )
 									TextBoxLog.writeLine( name + " は " + equips[i].getName() + " を購入した。" );
 								_city.shop[0].goods[_j] = null;
 								money -= equips[i].getPrice();
@@ -784,7 +784,7 @@ public class Character {
 							}
 							if( 1 <= _idsLen ) {
 								if( shield != null ) {
-									if( reader == Game.player )
+									if( leader == Game.player )
 										TextBoxLog.writeLine( name + " は " + shield.getName() + " を売却した。" );
 									money += shield.getPrice() / 2;
 								}
@@ -838,7 +838,7 @@ public class Character {
 	/// <summary>
 	/// Monsters and the dead do not age or change.
 	/// </summary>
-	public void advaceDay() {
+	public void advanceDay() {
 		if( checkMonster() )
 			return;
 		if( !checkLive() ) //死亡
@@ -865,9 +865,9 @@ public class Character {
 				// A family baby born outside the home city joins the player's party.
 				if( data[id].checkFamily() && City.getID( point ) != Home.cityID ) {
 					//家族はホームにしか生まれない
-					reader = data[Game.player].id;
+					leader = data[Game.player].id;
 				}
-				if(reader == data[Game.player].id
+				if(leader == data[Game.player].id
 				 || spouse == data[Game.player].id
 				 || father == data[Game.player].id
 				 || mother == data[Game.player].id ) {
@@ -879,7 +879,7 @@ public class Character {
 					new FormNameEntry( this ).ShowDialog();
 				}
 			} else {
-				if(reader == data[Game.player].id
+				if(leader == data[Game.player].id
 				 || spouse == data[Game.player].id
 				 || father == data[Game.player].id
 				 || mother == data[Game.player].id ) {
@@ -903,8 +903,8 @@ public class Character {
 					// Early pregnancy is risky: the threshold starts at 75% of full power at
 					// conception and falls linearly to zero at 240 days. Miscarriage happens when
 					// life is at or below it, or when the wound leaves less than that margin.
-					float _dammer = getFullPower() * 0.75f * ( 1.0f - _faUnborn / _logPeak );
-					if( life <= _dammer || getFullPower() -_dammer <= wound ) { //流産
+					float _damage = getFullPower() * 0.75f * ( 1.0f - _faUnborn / _logPeak );
+					if( life <= _damage || getFullPower() -_damage <= wound ) { //流産
 						clear( _unborn );
 						if( this == data[Game.player] || id == data[Game.player].spouse )
 							MessageBox.Show( name + " が流産しました…",
@@ -946,9 +946,9 @@ public class Character {
 			float _prevWound = wound;
 			wound--;
 			if( getFullPower() < wound ) wound = getFullPower();
-			if( reader == Game.player && 0 < _prevWound && wound <= 0 ) {
+			if( leader == Game.player && 0 < _prevWound && wound <= 0 ) {
 				wound = 0;
-				if( reader == Game.player )
+				if( leader == Game.player )
 					TextBoxLog.writeLine( name + " の怪我は全快した。" );
 			}
 		}
@@ -956,7 +956,7 @@ public class Character {
 		// uses.
 		if( getFullSpeed() < 25 ) { //老衰
 			life = 0;
-			if( reader == data[Game.player].reader ) {
+			if( leader == data[Game.player].leader ) {
 				TextBoxLog.writeLine( name + " は老衰で死亡した。" );
 				MessageBox.Show( name + " は老衰の為死亡しました…",
 					"老衰",
@@ -974,17 +974,17 @@ public class Character {
 	/// The order matters: everyone ages first, then action flags reset, then dead NPCs outside the
 	/// player's party are removed once their party has fewer than 2 living members.
 	/// </summary>
-	public static void advaceDayAll() {
+	public static void advanceDayAll() {
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
-			if( _character != null ) _character.advaceDay();
+			if( _character != null ) _character.advanceDay();
 			if( data[Game.player] == null ) return; // the player died with no heir: the game is over
 		}
 		for( int i=0; i<data.len; i++ ) if( data[i] != null )
 			data[i].command = false;
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
-			if( _character != null && _character.reader != Game.player && !_character.checkLive()
+			if( _character != null && _character.leader != Game.player && !_character.checkLive()
 			&& 	_character.getLiveMemberLen() < 2 )//パーティー解散による削除
 				clear( i );
 		}
@@ -1036,7 +1036,7 @@ public class Character {
 	public string getRelationStr() {
 		string _str = getBloodStr();
 		if( _str != "" ) return _str;
-		if( reader == data[Game.player].reader ) return "メンバ"; //主人公が指揮者
+		if( leader == data[Game.player].leader ) return "メンバ"; //主人公が指揮者
 		return "";
 	}
 
@@ -1485,7 +1485,7 @@ public class Character {
 		int _num = 0;
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
-			if( _character != null && _character.reader == reader ) _num++;
+			if( _character != null && _character.leader == leader ) _num++;
 		}
 		return _num;
 	} // パーティーメンバ数
@@ -1493,7 +1493,7 @@ public class Character {
 		int _num = 0;
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
-			if( _character != null && _character.reader == reader && _character.checkLive() )
+			if( _character != null && _character.leader == leader && _character.checkLive() )
 				_num++;
 		}
 		return _num;
@@ -1547,7 +1547,7 @@ public class Character {
 			!= DialogResult.Yes ) return false;
 		data[Game.player].money -= _salary;
 		c.money += _salary;
-		c.reader = data[Game.player].id;
+		c.leader = data[Game.player].id;
 		FormBase.update();
 		_message = c.name + " を雇用しました。";
 		TextBoxLog.writeLine( c.name + " を雇用した。" );
@@ -1572,7 +1572,7 @@ public class Character {
 				MessageBoxIcon.Question )
 			!= DialogResult.Yes ) return false;
 		// Making the character its own leader removes it from the player's party.
-		c.reader = c.id;
+		c.leader = c.id;
 		FormBase.update();
 		TextBoxLog.writeLine( c.name + " を解雇した。" );
 		_message = c.name + " を解雇しました。";
@@ -1590,22 +1590,22 @@ public class Character {
 		// [1] are used as the labels for wisdom and charm.
 		float _upper = ( skill.potential - skill.ability ) / 100f;
 		skill.ability += _upper;
-		if( reader == Game.player )
+		if( leader == Game.player )
 			TextBoxLog.writeLine( name + " の" + Skill.names[0] + "が"
 				+ Util.rateToAdjective( _upper ) + "上がった。" );
 		if( 1 < getMemberCount() ) {
 			Skill _charm = skills[Skill.enumType.charm];
 			float _charmUpper = ( _charm.potential - _charm.ability ) / 100f;
 			_charm.ability += _charmUpper;
-			if( reader == data[Game.player].reader )
+			if( leader == data[Game.player].leader )
 				TextBoxLog.writeLine( name + " の" + Skill.names[1] + "が"
 					+ Util.rateToAdjective( _charmUpper ) + "上がった。" );
 		}
-		if( id != Game.player && reader == Game.player ) { //主人公の連れ歩きで歩かせた場合
+		if( id != Game.player && leader == Game.player ) { //主人公の連れ歩きで歩かせた場合
 			float _charm = data[Game.player].skills[Skill.enumType.charm].ability;
 			float _value = ( _charm - friend ) / 100;
 			string _tmp;
-			if( reader == Game.player && _value != 0f ) {
+			if( leader == Game.player && _value != 0f ) {
 				_tmp = name + " との仲が" + Util.rateToAdjective( _value );
 				if( 0f < _value ) _tmp += "良くなった。"; else _tmp += "悪くなった。";
 				TextBoxLog.writeLine( _tmp );

@@ -153,7 +153,7 @@ public class Control3DBattle : Control3D
 			{
 				point4 = point3;
 			}
-			else if (array[l].reader == Character.data[Game.player].id)
+			else if (array[l].leader == Character.data[Game.player].id)
 			{
 				Point[] array2 = new Point[25];
 				int num4 = 0;
@@ -249,9 +249,9 @@ public class Control3DBattle : Control3D
 		for (int j = 0; j < Control3DBattle.fighters.Length; j++)
 		{
 			Control3DBattle.Fighter fighter = Control3DBattle.fighters[j];
-			// Counts the player's own followers (reader == Game.player) who are not in the die
+			// Counts the player's own followers (leader == Game.player) who are not in the die
 			// motion. Zero means defeat, even while enemies are still standing.
-			if (Character.data[fighter.id].reader == Game.player && fighter.anim != XFileCharacter.animType.die)
+			if (Character.data[fighter.id].leader == Game.player && fighter.anim != XFileCharacter.animType.die)
 			{
 				num++;
 			}
@@ -267,9 +267,9 @@ public class Control3DBattle : Control3D
 		for (int k = 0; k < Control3DBattle.fighters.Length; k++)
 		{
 			Control3DBattle.Fighter fighter2 = Control3DBattle.fighters[k];
-			// Enemies are any fighters whose reader differs from the player's reader. This is
+			// Enemies are any fighters whose leader differs from the player's leader. This is
 			// checked only after defeat, so a frame where both sides fall counts as a defeat.
-			if (Character.data[fighter2.id].reader != Character.data[Game.player].reader && fighter2.anim != XFileCharacter.animType.die)
+			if (Character.data[fighter2.id].leader != Character.data[Game.player].leader && fighter2.anim != XFileCharacter.animType.die)
 			{
 				num2++;
 			}
@@ -277,12 +277,12 @@ public class Control3DBattle : Control3D
 		if (num2 <= 0)
 		{
 			TextBoxLog.writeLine("戦闘に勝利した。");
-			Character character = Character.data[Character.data[Game.player].reader];
+			Character character = Character.data[Character.data[Game.player].leader];
 			if (character.checkLive())
 			{
 				for (int l = 0; l < Control3DBattle.fighters.Length; l++)
 				{
-					if (Character.data[Control3DBattle.fighters[l].id].reader != Character.data[Game.player].reader)
+					if (Character.data[Control3DBattle.fighters[l].id].leader != Character.data[Game.player].leader)
 					{
 						float num3 = (float)Character.data[Control3DBattle.fighters[l].id].fame;
 						// Each defeated enemy raises the leader's fame by (100 − player fame) ×
@@ -301,7 +301,7 @@ public class Control3DBattle : Control3D
 			for (int m = 0; m < Control3DBattle.fighters.Length; m++)
 			{
 				Character character2 = Character.data[Control3DBattle.fighters[m].id];
-				if (character2.reader != Character.data[Game.player].reader)
+				if (character2.leader != Character.data[Game.player].leader)
 				{
 					num4 += character2.money;
 					if (character2.weapon != null)
@@ -458,7 +458,7 @@ public class Control3DBattle : Control3D
 											Character.data[fighter3.id].wound = fullPower;
 										}
 										string text = fighter3.getLogName();
-										if (Character.data[fighter3.id].reader == Character.data[Game.player].reader)
+										if (Character.data[fighter3.id].leader == Character.data[Game.player].leader)
 										{
 											text += " は死んでしまった！";
 										}
@@ -469,7 +469,7 @@ public class Control3DBattle : Control3D
 										TextBoxLog.writeLine(text);
 										// The side panel is refreshed only when a direct follower
 										// of the player is hurt.
-										if (Character.data[fighter3.id].reader == Game.player)
+										if (Character.data[fighter3.id].leader == Game.player)
 										{
 											FormBase.update();
 										}
@@ -545,7 +545,7 @@ public class Control3DBattle : Control3D
 													Character.data[fighter3.id].wound = fullPower2;
 												}
 												string text2 = fighter3.getLogName();
-												if (Character.data[fighter3.id].reader == Character.data[Game.player].reader)
+												if (Character.data[fighter3.id].leader == Character.data[Game.player].leader)
 												{
 													text2 += " は死んでしまった！";
 												}
@@ -554,7 +554,7 @@ public class Control3DBattle : Control3D
 													text2 += " を倒した！";
 												}
 												TextBoxLog.writeLine(text2);
-												if (Character.data[fighter3.id].reader == Game.player)
+												if (Character.data[fighter3.id].leader == Game.player)
 												{
 													FormBase.update();
 												}
@@ -969,7 +969,7 @@ public class Control3DBattle : Control3D
 			this.pos = (this.lastPos = (this.outPos = new Vector3((float)this.point.X * 1.25f, 0f, (float)(-(float)this.point.Y) * 1.25f)));
 			this.dir = default(Point);
 			// Team 0 is everyone following the player's leader. Everyone else is team 1.
-			if (Character.data[this.id].reader == Character.data[Game.player].reader)
+			if (Character.data[this.id].leader == Character.data[Game.player].leader)
 			{
 				this.team = 0;
 				return;
@@ -1279,7 +1279,7 @@ public class Control3DBattle : Control3D
 							string text3 = oppositeFighter.getLogName();
 							if (!character2.checkLive())
 							{
-								if (character2.reader == Game.player)
+								if (character2.leader == Game.player)
 								{
 									text3 += " は死亡した！";
 								}
@@ -1293,7 +1293,7 @@ public class Control3DBattle : Control3D
 									// fame / 100 × 0.1. Killing one of your own side resets fame
 									// to 0.
 									character.fame += ((float)100 - character.fame) * (float)character2.fame / 100f * 0.1f;
-									if (character.reader == Character.data[Game.player].reader)
+									if (character.leader == Character.data[Game.player].leader)
 									{
 										TextBoxLog.writeLine(this.getLogName() + " の名声が上がった。");
 									}
@@ -1301,7 +1301,7 @@ public class Control3DBattle : Control3D
 								else
 								{
 									character.fame = 0f;
-									if (character.reader == Character.data[Game.player].reader)
+									if (character.leader == Character.data[Game.player].leader)
 									{
 										TextBoxLog.writeLine(this.getLogName() + " は名声を失った！");
 									}
@@ -1309,7 +1309,7 @@ public class Control3DBattle : Control3D
 							}
 							else if (!antiEdge && 0f < edge)
 							{
-								if (character2.reader == Game.player)
+								if (character2.leader == Game.player)
 								{
 									text3 += " は負傷した！";
 								}
@@ -1320,7 +1320,7 @@ public class Control3DBattle : Control3D
 							}
 							else if (antiEdge)
 							{
-								if (character2.reader == Game.player)
+								if (character2.leader == Game.player)
 								{
 									text3 += " はダメージを受けた！";
 								}
@@ -1341,7 +1341,7 @@ public class Control3DBattle : Control3D
 							{
 								character2.life = character2.mental = 0f;
 							}
-							if (character2.reader == Game.player)
+							if (character2.leader == Game.player)
 							{
 								FormBase.update();
 							}

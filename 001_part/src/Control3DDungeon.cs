@@ -1,10 +1,10 @@
 public class Control3DDungeon : Control3D
 {
 	/// <summary>
-	/// Tunnel mesh resolution: detale rings along the depth axis, with detale points around each
+	/// Tunnel mesh resolution: detail rings along the depth axis, with detail points around each
 	/// ring.
 	/// </summary>
-	private const int	detale = 64;
+	private const int	detail = 64;
 	private System.Windows.Forms.ToolBar	toolBar;
 	private System.Windows.Forms.StatusBar	statusBar;
 	private Microsoft.DirectX.Direct3D.VertexBuffer	vertexBuffer;
@@ -12,8 +12,8 @@ public class Control3DDungeon : Control3D
 	/// <summary>
 	/// position[i,k] is ring i at angle step k.
 	/// </summary>
-	private Microsoft.DirectX.Vector3[,]	position	= new Microsoft.DirectX.Vector3[detale,detale];
-	private Microsoft.DirectX.Vector3[,]	normal		= new Microsoft.DirectX.Vector3[detale,detale];
+	private Microsoft.DirectX.Vector3[,]	position	= new Microsoft.DirectX.Vector3[detail,detail];
+	private Microsoft.DirectX.Vector3[,]	normal		= new Microsoft.DirectX.Vector3[detail,detail];
 	/// <summary>
 	/// This is the tunnel length and also the fog end, so the far end of the tunnel fades to black.
 	/// </summary>
@@ -57,7 +57,7 @@ public class Control3DDungeon : Control3D
 		viewport.MaxZ	= 100.0f;
 
 		// 壁
-		vertexBuffer	= new Microsoft.DirectX.Direct3D.VertexBuffer( typeof(Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored), (detale+1)*detale*2, device,
+		vertexBuffer	= new Microsoft.DirectX.Direct3D.VertexBuffer( typeof(Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored), (detail+1)*detail*2, device,
 			Microsoft.DirectX.Direct3D.Usage.None,
 			Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored.Format,
 			Microsoft.DirectX.Direct3D.Pool.Default );
@@ -129,10 +129,10 @@ public class Control3DDungeon : Control3D
 			System.Drawing.Color.Black, 1.0f, 0 );
 		device.SetStreamSource( 0, vertexBuffer, 0 );
 		device.VertexFormat		= Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored.Format;
-		// One strip per pair of rings, each (detale+1)*2 vertices long, where k=detale repeats k=0
+		// One strip per pair of rings, each (detail+1)*2 vertices long, where k=detail repeats k=0
 		// to close the loop; 64 rings give 63 strips.
-		for( int i=0; i<detale-1; ++i ){
-			device.DrawPrimitives( Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, (detale+1)*2*i, (detale+1)*2-2 );
+		for( int i=0; i<detail-1; ++i ){
+			device.DrawPrimitives( Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, (detail+1)*2*i, (detail+1)*2-2 );
 		}
 		device.EndScene();
 		device.Present();
@@ -177,7 +177,7 @@ public class Control3DDungeon : Control3D
 				for(int id=0; id<Character.data.len; ++id ){
 					Character	chara	= Character.data[ id ];
 					if( chara      == null					// データが無効
-					 || chara.reader  != Character.data[Game.player].reader	// 冒険者ではないキャラクター
+					 || chara.leader  != Character.data[Game.player].leader	// 冒険者ではないキャラクター
 					 || chara.checkLive() == false ){	// 生存していないキャラクター
 						continue;
 					}
@@ -275,9 +275,9 @@ public class Control3DDungeon : Control3D
 			4f + (float)App.rand.NextDouble()*8, 1f );
 		// Each point's radius is jittered outward by up to 12.5% to 25%.
 		float	shake	= (0.5f + (float)App.rand.NextDouble()*0.5f) * 0.25f;
-		for( int i=0; i<detale; ++i ){
-			for( int k=0; k<detale; ++k ){
-				float	rot	= (float)System.Math.PI*2 * k / detale;
+		for( int i=0; i<detail; ++i ){
+			for( int k=0; k<detail; ++k ){
+				float	rot	= (float)System.Math.PI*2 * k / detail;
 				float	s	= 1 + (float)App.rand.NextDouble() * shake;
 				position[ i, k ]	= new Microsoft.DirectX.Vector3(
 					scale.X * (float)System.Math.Sin( rot ) * s,
@@ -285,13 +285,13 @@ public class Control3DDungeon : Control3D
 					i / 64f * zMax );
 			}
 		}
-		for( int i=0; i<detale-1; ++i ){
-			for( int k=0; k<detale; ++k ){
+		for( int i=0; i<detail-1; ++i ){
+			for( int k=0; k<detail; ++k ){
 				// The normal is the cross product of an edge along the tunnel and an edge around
-				// the ring; (k+1)%detale wraps the last point back to the first.
+				// the ring; (k+1)%detail wraps the last point back to the first.
 				normal[i,k] = Microsoft.DirectX.Vector3.Cross(
 					position[i,k] - position[i+1,k],
-					position[i,(k+1)%detale] - position[i+1,k] );
+					position[i,(k+1)%detail] - position[i+1,k] );
 				normal[i,k].Normalize();
 			}
 		}
@@ -307,15 +307,15 @@ public class Control3DDungeon : Control3D
 		Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored[] array =
 			(Microsoft.DirectX.Direct3D.CustomVertex.PositionNormalColored[])vertexBuffer.Lock( 0, 0 );
 
-		for( int i=1; i<detale; ++i ){
-			for( int k=0; k<=detale; ++k ){
+		for( int i=1; i<detail; ++i ){
+			for( int k=0; k<=detail; ++k ){
 				// Even slots take ring i and odd slots take ring i-1, zipping the two rings into
 				// one strip.
-				array[(i-1)*(detale+1)*2 + k*2 ].Position		= position[i,k%detale];
-				array[(i-1)*(detale+1)*2 + k*2 + 1].Position	= position[i-1,k%detale];
-				array[(i-1)*(detale+1)*2 + k*2 ].Normal			= normal[i,k%detale];
-				array[(i-1)*(detale+1)*2 + k*2 + 1].Normal		= normal[i-1,k%detale];
-				array[(i-1)*(detale+1)*2 + k*2 ].Color			= array[(i-1)*(detale+1)*2 + k*2 + 1].Color = color.ToArgb();
+				array[(i-1)*(detail+1)*2 + k*2 ].Position		= position[i,k%detail];
+				array[(i-1)*(detail+1)*2 + k*2 + 1].Position	= position[i-1,k%detail];
+				array[(i-1)*(detail+1)*2 + k*2 ].Normal			= normal[i,k%detail];
+				array[(i-1)*(detail+1)*2 + k*2 + 1].Normal		= normal[i-1,k%detail];
+				array[(i-1)*(detail+1)*2 + k*2 ].Color			= array[(i-1)*(detail+1)*2 + k*2 + 1].Color = color.ToArgb();
 			}
 		}
 

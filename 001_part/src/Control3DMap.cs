@@ -136,12 +136,12 @@ public class Control3DMap:Control3D {
 			this.wait-=this.waitSpeed*(60f/this.fps);
 			if(this.wait<0f) {
 				this.wait=this.waitSpeed=0f;
-				// Followers whose reader is the player are moved to the same square, so the party
+				// Followers whose leader is the player are moved to the same square, so the party
 				// always stands on one point.
 				Point p=Character.data[Game.player].point=Character.data[Game.player].getNextPoint();
 				for(int j=0;j<Character.data.len;j++) {
 					Character ch=Character.data[j];
-					if(ch!=null&&ch.reader==Game.player)ch.point=Character.data[Game.player].point;
+					if(ch!=null&&ch.leader==Game.player)ch.point=Character.data[Game.player].point;
 				}
 				switch(Map.map[p.X,p.Y]) {
 					case Map.enumSquare.city:
@@ -490,7 +490,7 @@ public class Control3DMap:Control3D {
 				float pwSum=0f;
 				for(int i=0;i<Character.data.len;i++) {
 					Character ch=Character.data[i];
-					if(ch!=null&&ch.reader==Character.data[Game.player].reader)pwSum+=ch.getPower();
+					if(ch!=null&&ch.leader==Character.data[Game.player].leader)pwSum+=ch.getPower();
 				}
 				// Amount = party power sum * (random 0..1 + wisdom/100) / 2 * 0.1; for example,
 				// power 100 with wisdom 50 and a roll of 0.5 gives 100*1.0/2*0.1 = 5.

@@ -14,7 +14,7 @@ public class FormGoods : Form {
 	Character[] members;               //仲間達
 	int memberNum;                     //仲間の個数
 
-	bool[] revers = new bool[4];       //ソート方向
+	bool[] reverse = new bool[4];       //ソート方向
 
 	//コンストラクタ
 	public FormGoods() {
@@ -68,9 +68,9 @@ public class FormGoods : Form {
 		memberNum = 0;
 		for ( int i = 0; i < Character.data.len; i++ ) {
 			Character member = Character.data[i];
-			// Companions are characters other than the player who share the player's reader value.
+			// Companions are characters other than the player who share the player's leader value.
 			// members is sized to the full table, so only the first memberNum entries are valid.
-			if ( member != null && member.id != Character.data[Game.player].id && member.reader == Character.data[Game.player].reader ) {
+			if ( member != null && member.id != Character.data[Game.player].id && member.leader == Character.data[Game.player].leader ) {
 				members[memberNum] = member;
 				memberNum ++;
 			}
@@ -307,8 +307,8 @@ public class FormGoods : Form {
 	//分割
 	void split( object sender, System.EventArgs e ){
 		// This is reached only from the context menu. That menu adds "分ける" only when an item is
-		// selected, so SelectedIndices[0] exists here. The status text is whatever sprit returns.
-		statusBar.Text = listViewGoods.goods.sprit( listViewGoods.SelectedIndices[0] );
+		// selected, so SelectedIndices[0] exists here. The status text is whatever split returns.
+		statusBar.Text = listViewGoods.goods.split( listViewGoods.SelectedIndices[0] );
 		update();
 	}
 	

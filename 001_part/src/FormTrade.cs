@@ -53,7 +53,7 @@ public class FormTrade : Form{
 		// リストビュー
 		Controls.Add(listView[(int)enumList.parent] = new ListViewGoods(goods[(int)enumList.parent],_text0));
 		listView[(int)enumList.parent].Dock = DockStyle.Left;
-		listView[(int)enumList.parent].DoubleClick += new EventHandler(letfToRight);
+		listView[(int)enumList.parent].DoubleClick += new EventHandler(leftToRight);
 		// An empty context menu replaces any default menu on both lists.
 		listView[(int)enumList.parent].ContextMenu = new ContextMenu();
 		Controls.Add(listView[(int)enumList.child] = new ListViewGoods(goods[(int)enumList.child],_text1));
@@ -123,7 +123,7 @@ public class FormTrade : Form{
 	/// <summary>
 	/// 左から右に渡す
 	/// </summary>
-	private void letfToRight(object sender,EventArgs e){
+	private void leftToRight(object sender,EventArgs e){
 		trans((int)enumList.parent);
 	}
 

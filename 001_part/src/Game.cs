@@ -182,7 +182,7 @@ public class Game{
 	/// <summary>
 	/// 日付文字列を取得
 	/// </summary>
-	public static string getCalenderText(){
+	public static string getCalendarText(){
 		// Formats the date as year, month and day with kanji separators, for example 1年2月3日.
 		return year + "年" + month + "月" + day + "日";
 	}
@@ -208,14 +208,14 @@ public class Game{
 	/// <summary>
 	/// キャラクターのパーティの重量限界を取得
 	/// </summary>
-	public static float getPartyWeightMax(Character _reader){
-		// The party limit is the sum of getFullPower over living characters whose reader is this
-		// leader. The leader is counted when its own reader is its id.
+	public static float getPartyWeightMax(Character _leader){
+		// The party limit is the sum of getFullPower over living characters whose leader is this
+		// leader. The leader is counted when its own leader is its id.
 		float weightMax = 0.0f;
 		for(int i=0;i<Character.data.len;i++){
 			Character character = Character.data[i];
 			// Dead members add no capacity and, in getPartyWeight, no weight either.
-			if(character != null && character.reader == _reader.id && character.checkLive()){
+			if(character != null && character.leader == _leader.id && character.checkLive()){
 				weightMax += character.getFullPower();
 			}
 		}
@@ -228,11 +228,11 @@ public class Game{
 	/// <summary>
 	/// キャラクターのパーティの重量を取得
 	/// </summary>
-	public static float getPartyWeight(Character _reader){
+	public static float getPartyWeight(Character _leader){
 		float weight = 0.0f;
 		for(int i=0;i<Character.data.len;i++){
 			Character character = Character.data[i];
-			if(character != null && character.reader == _reader.id && character.checkLive()){
+			if(character != null && character.leader == _leader.id && character.checkLive()){
 				weight += character.getGoodsWeight();
 			}
 		}
@@ -242,9 +242,9 @@ public class Game{
 	//=========================================
 	//		重量オーバーの警告
 	//=========================================
-	public static bool checkWeightOver(Character _reader){
+	public static bool checkWeightOver(Character _leader){
 		// パーティ重量限界を超えていたら
-		if(getPartyWeightMax(_reader) < getPartyWeight(_reader)){
+		if(getPartyWeightMax(_leader) < getPartyWeight(_leader)){
 			// Only warns. The caller must act on the true result.
 			MessageBox.Show("所持品の重量が限界を超えています！\n所持品を減らして下さい。"
 								,"重量オーバー",MessageBoxButtons.OK,MessageBoxIcon.Warning);
@@ -259,7 +259,7 @@ public class Game{
 	/// <summary>
 	/// メンバーの平均魅力を取得
 	/// </summary>
-	private static float getMemberCharm(Character _reader){
+	private static float getMemberCharm(Character _leader){
 		float charm = 0.0f;
 		// Excludes the leader, so it averages followers only. With no living followers it returns
 		// 0 and skips the division.
@@ -267,8 +267,8 @@ public class Game{
 		for(int i=0;i<Character.data.len;i++){
 			Character character = Character.data[i];
 			if(character != null
-					&& character.reader == _reader.id
-					&& character.id != _reader.id
+					&& character.leader == _leader.id
+					&& character.id != _leader.id
 					&& character.checkLive()){
 				charm += character.skills[Skill.enumType.charm].ability;
 				count++;
@@ -288,12 +288,12 @@ public class Game{
 	/// </summary>
 	public static void advanceDay(){
 		// 目的地点変更を適用
-		TextBoxLog.log = Game.getCalenderText();
-		// Only leaders (reader == id) are checked here.
+		TextBoxLog.log = Game.getCalendarText();
+		// Only leaders (leader == id) are checked here.
 		for(int i=0;i<Character.data.len;i++){
 			Character character = Character.data[i];
 			if(character == null
-					|| character.reader != character.id
+					|| character.leader != character.id
 					|| character.point == character.getNextPoint()){
 				continue;
 			}
@@ -308,11 +308,11 @@ public class Game{
 		for(int i=0;i<Character.data.len;i++){
 			Character character = Character.data[i];
 			if(character == null
-					|| character.reader == character.id){
+					|| character.leader == character.id){
 				continue;
 			}
-			character.point = character.targetPoint = Character.data[character.reader].point;
-			character.depth = Character.data[character.reader].depth;
+			character.point = character.targetPoint = Character.data[character.leader].point;
+			character.depth = Character.data[character.leader].depth;
 		}
 
 		// 行動処理
@@ -332,25 +332,25 @@ public class Game{
 					|| member.goods.count >= member.goods.len){
 				continue;
 			}
-			Character tater = null;
+			Character giver = null;
 			// Picks the party member holding the most food, and only one holding 2 or more, so the
 			// giver never gives away its last unit.
 			for(int j=0;j<Character.data.len;j++){
-				Character tem = Character.data[j];
+				Character other = Character.data[j];
 				if(i == j
-						|| tem == null
-						|| tem.reader != member.reader
-						|| tem.getFoodNum() < 2){continue;}
-				if(tater == null || tem.getFoodNum() > tater.getFoodNum()){
-					tater = tem;
+						|| other == null
+						|| other.leader != member.leader
+						|| other.getFoodNum() < 2){continue;}
+				if(giver == null || other.getFoodNum() > giver.getFoodNum()){
+					giver = other;
 				}
 			}
-			if(tater == null){continue;}
+			if(giver == null){continue;}
 			// 奪う
 			int goodsID = member.goods.getEmptyID();
 			if(0 <= goodsID){
-				for(int j=0;j<tater.goods.len;j++){
-					Goods goods = tater.goods[j];
+				for(int j=0;j<giver.goods.len;j++){
+					Goods goods = giver.goods[j];
 					if(goods == null
 							|| goods.type != Goods.enumType.food
 							|| ((Food)goods).num < 1){continue;}
@@ -359,23 +359,23 @@ public class Game{
 					// When the stack reaches 0 the slot is cleared, so no empty Food is left
 					// behind.
 					if(0 < ((Food)goods).num){break;}
-					tater.goods[j] = null;
+					giver.goods[j] = null;
 					break;
 				}
 				// 加算
 				member.goods[goodsID] = new Food(1);
-				if(member.reader == Game.player){
-					TextBoxLog.writeLine(member.name + " は " + tater.name + " に食料を分けてもらった。");
+				if(member.leader == Game.player){
+					TextBoxLog.writeLine(member.name + " は " + giver.name + " に食料を分けてもらった。");
 				}
 			}
 		}
 
 		// キャラクターの生存処理
-		Character.advaceDayAll();
+		Character.advanceDayAll();
 		// The player died with no heir: the game is over and the day ends here.
 		if(Character.data[Game.player] == null){return;}
 		// 町の日計算
-		City.advandeDayAll();
+		City.advanceDayAll();
 		// 家の日計算
 		Home.advanceDay();
 
@@ -399,7 +399,7 @@ public class Game{
 			}
 		}
 		// ログ：日付
-		TextBoxLog.writeLine(Game.getCalenderText());
+		TextBoxLog.writeLine(Game.getCalendarText());
 		//月始めは結果報告
 		if(Game.day == 1){using(FormReport formReport = new FormReport()){formReport.ShowDialog();}}
 
@@ -537,7 +537,7 @@ public class Game{
 				// smaller than rolled.
 				if(memberID < 0){break;}
 				Character member = Character.addRand(type);
-				member.reader = leader.id;
+				member.leader = leader.id;
 				member.point = member.targetPoint = leader.point;
 				member.depth = leader.depth;
 			}

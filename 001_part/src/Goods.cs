@@ -129,7 +129,7 @@ public class Goods {
 		/// Splits one stack into an empty slot; returns the message to show. Other goods types are
 		/// not split but still report success.
 		/// </summary>
-		public string sprit(int _index) {
+		public string split(int _index) {
 			Goods goods = data[_index];
 			string name = goods.getName();
 			// A full collection has no empty slot, so getEmptyID() would return -1.

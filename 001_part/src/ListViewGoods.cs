@@ -33,7 +33,7 @@ public class ListViewGoods : ListView {
 					// 項目名
 	private string	name;
 					// 列情報の転置用
-	private bool[]	revers = new bool[(int)enumColumn.len];
+	private bool[]	reverse = new bool[(int)enumColumn.len];
 
 	/// <summary>
 	/// コンストラクタ
@@ -138,8 +138,8 @@ public class ListViewGoods : ListView {
 				// Swapping which element is compared first flips the direction, so each click on
 				// the same column reverses the order.
 				Goods[] fs = {
-								 goods[i + (revers[e.Column] ? 1 : 0)],
-								 goods[i + (revers[e.Column] ? 0 : 1)],
+								 goods[i + (reverse[e.Column] ? 1 : 0)],
+								 goods[i + (reverse[e.Column] ? 0 : 1)],
 							 };
 				bool dirty = false;
 
@@ -173,7 +173,7 @@ public class ListViewGoods : ListView {
 		} while(modified);
 	
 		// The direction flag is kept per column, so each column toggles on its own.
-		revers[e.Column] = !revers[e.Column];
+		reverse[e.Column] = !reverse[e.Column];
 	
 		update();
 	}

@@ -183,7 +183,7 @@ public class PanelCity : Panel
 				if(c == null){
 					continue;
 				}
-				if(c.reader != Character.data[Game.player].reader){
+				if(c.leader != Character.data[Game.player].leader){
 					continue;
 				}
 				csNum++;
@@ -214,7 +214,7 @@ public class PanelCity : Panel
 			Game.form.Controls.Add(FormBase.control3DMap = new Control3DMap());
 			// The 3D character view is reset to the player if it shows someone outside the
 			// player's party.
-			if(Character.data[Control3DCharacter.id].reader != Game.player){
+			if(Character.data[Control3DCharacter.id].leader != Game.player){
 				Control3DCharacter.id = Game.player;
 			}
 

@@ -688,7 +688,7 @@ public class PanelEntry : Panel
         File.name = "";
         FormBase.update();
 
-		TextBoxLog.log = Game.getCalenderText();
+		TextBoxLog.log = Game.getCalendarText();
 
 		// The panel is disposed and cleared before the game starts, so update() returns early from
 		// then on.

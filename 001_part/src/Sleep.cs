@@ -98,7 +98,7 @@ public class Sleep
         Character character = Character.data[_id];
         {
             string       msg      = "";
-            if( character.reader == Game.player ) {
+            if( character.leader == Game.player ) {
             // When playerSex is set, lines for the player and the player's spouse are left out of
             // the log.
             if( ( !playerSex  )
@@ -135,7 +135,7 @@ public class Sleep
                     }
                 }
             } else {
-                if( character.reader == Character.data[Game.player].reader )
+                if( character.leader == Character.data[Game.player].leader )
                     TextBoxLog.writeLine( character.name + " は食事抜きだった。" );
                 character.fat           -= 5;
                 character.mental        *= 0.5f;
@@ -149,7 +149,7 @@ public class Sleep
                 if( character.muscle     <  0 ) {
                     // 餓死
                     character.life = character.muscle = 0;
-                    if( character.reader == Character.data[Game.player].reader ) {
+                    if( character.leader == Character.data[Game.player].leader ) {
                         TextBoxLog.writeLine( character.name + " は餓死した。" );
                         System.Windows.Forms.MessageBox.Show( character.name + " は餓死しました！",
                             "餓死", System.Windows.Forms.MessageBoxButtons.OK,
@@ -157,7 +157,7 @@ public class Sleep
                         );
                         if( _id == Game.player ) { Game.die(); return; }
                     }
-                    if( character.reader != Character.data[Game.player].reader ) Character.clear( _id );
+                    if( character.leader != Character.data[Game.player].leader ) Character.clear( _id );
                     return;
                 }
             }

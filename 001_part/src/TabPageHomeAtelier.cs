@@ -21,7 +21,7 @@ public class TabPageHomeAtelier : TabPage
     /// <summary>
     /// Never read or written in the shown code.
     /// </summary>
-    bool[]             revers     = new bool [4];
+    bool[]             reverse     = new bool [4];
     static string[]    pageName   =
         new string[] { "武器", "盾", "鎖帷子", "鎧" };
     #endregion

@@ -138,7 +138,7 @@ public class TabPageHomeMain : TabPage
 						baby.tribe = (App.rand.Next(2) == 0 ? father.tribe : mother.tribe);
 						baby.sex = (Character.sexType)(App.rand.Next(2) == 0 ? (int)Character.sexType.male : (int)Character.sexType.female);
 						baby.name = NameData.getRandName(baby.sex);
-						baby.reader = baby.id;
+						baby.leader = baby.id;
 						baby.fame = baby.money = 0;
 						// Due ten months ahead, wrapped past 12, e.g. month 5 gives 3; the day is
 						// clamped to that month's length.
@@ -300,7 +300,7 @@ public class TabPageHomeMain : TabPage
 		}
 		if (id != Game.player) {
 			// Characters led by the player can be dismissed; anyone else can be hired.
-			if (Character.data[id].reader != Game.player) {
+			if (Character.data[id].leader != Game.player) {
 				items.Add("雇用する", new EventHandler(join));
 			} else {
 				items.Add("解雇する", new EventHandler(part));

@@ -56,12 +56,12 @@ public class TabPageHomeWare : TabPage {
   //────────────────────────────────────────
   //○カラム逆順ボタン押下フラグ
 
-  private bool[] reversWare = new bool[(int)enumColumn.len];
+  private bool[] reverseWare = new bool[(int)enumColumn.len];
   /// <summary>
   /// One reverse-order flag per column for each list; sized by enumColumn.len so every column index
   /// is valid.
   /// </summary>
-  private bool[] reversOwn = new bool[(int)enumColumn.len];
+  private bool[] reverseOwn = new bool[(int)enumColumn.len];
 
   //####################################################################################################
   //★コンストラクタ

@@ -29,7 +29,7 @@ public class TabPageTavern : TabPage
 	public ListViewCharacter listView;
 
 	StatusBar statusBar;
-	bool[] revers = new bool[(int)enumColumn.len];
+	bool[] reverse = new bool[(int)enumColumn.len];
 
 	public TabPageTavern() {
 		Text = "酒場";
@@ -182,12 +182,12 @@ public class TabPageTavern : TabPage
 			Character.data[Game.player].spouse = other.id;
 			other.spouse = Character.data[Game.player].id;
 
-			// Every living character who shares the player's reader has its action for the day
+			// Every living character who shares the player's leader has its action for the day
 			// used up by the wedding.
 			for (int i = 0; i < Character.data.len; i++) {
 				Character data = Character.data[i];
 				if (data != null) {
-					if (data.reader == Character.data[Game.player].reader) {
+					if (data.leader == Character.data[Game.player].leader) {
 						if (data.checkLive()) {
 							data.command = true;
 						}
@@ -252,7 +252,7 @@ public class TabPageTavern : TabPage
 		}
 
 		if (c != Character.data[Game.player]) {
-			if (c.reader == Character.data[Game.player].id) {
+			if (c.leader == Character.data[Game.player].id) {
 				items.Add("解雇する", new EventHandler(part));
 				if (!c.checkLive()) {
 					items[items.Count - 1].Enabled = false;

@@ -144,7 +144,7 @@ public class TabPageTemple : TabPage
 			if(c == null){
 				continue;
 			}
-			if(c.reader != Character.data[Game.player].reader){
+			if(c.leader != Character.data[Game.player].leader){
 				continue;
 			}
 			if(c.checkLive() == false){

@@ -16,7 +16,7 @@ public class Tavern {
 			_character0.mental += (100 - _character0.mental) * 0.5f;
 			_character0.fat += (100 - _character0.fat) * 0.01f;
 
-			if (_character0.reader == Game.player) {
+			if (_character0.leader == Game.player) {
 				TextBoxLog.writeLine(_character0.name + " は酒場で酒を飲んだ。");
 			}
 
@@ -35,7 +35,7 @@ public class Tavern {
 			_character0.fat += (100 - _character0.fat) * 0.01f;
 			_character1.fat += (100 - _character1.fat) * 0.01f;
 
-			if (_character0.reader == Game.player || _character1.reader == Game.player) {
+			if (_character0.leader == Game.player || _character1.leader == Game.player) {
 				TextBoxLog.writeLine(_character0.name + " は " + _character1.name + " と酒場で酒を飲んだ。");
 			}
 
@@ -46,7 +46,7 @@ public class Tavern {
 		// +0.5.
 		float charm = (_character0.skills[Skill.enumType.charm].potential - _character0.skills[Skill.enumType.charm].ability) / 100;
 		_character0.skills[Skill.enumType.charm].ability += charm;
-		if (_character0.reader == Game.player) {
+		if (_character0.leader == Game.player) {
 			TextBoxLog.writeLine(_character0.name + " の魅力が" + Util.rateToAdjective(charm) + "上がった。");
 		}
 
@@ -56,7 +56,7 @@ public class Tavern {
 
 			_character1.skills[Skill.enumType.charm].ability += r;
 
-			if (_character0.reader == Game.player) {
+			if (_character0.leader == Game.player) {
 				TextBoxLog.writeLine(_character1.name + " の魅力が" + Util.rateToAdjective(r) + "上がった。");
 			}
 
@@ -67,14 +67,14 @@ public class Tavern {
 
 			_character1.friend += r1 * 10;
 
-			if (_character0.reader == Game.player) {
+			if (_character0.leader == Game.player) {
 				TextBoxLog.writeLine(Character.data[Game.player].name + " と " + _character1.name + " の親交が" + Util.rateToAdjective(r1) + "深まった。");
 			}
 		}
 
 		// Money is deducted without any balance check, so it can go negative.
 		_character0.money -= price;
-		if (_character0.reader == Game.player){
+		if (_character0.leader == Game.player){
 			TextBoxLog.writeLine(_character0.name + " は飲み代 " + Util.lToString(price) + "G を支払った。");
 		}
 	}

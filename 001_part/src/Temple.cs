@@ -51,7 +51,7 @@ public class Temple{
 		{
 			character.wound = 0.0f;
 		}
-		if( character.reader == Game.player )
+		if( character.leader == Game.player )
 		{
 			string text = character.name + " は";
 			if( city.tribe == Character.enumTribe.elf )
@@ -105,7 +105,7 @@ public class Temple{
 	{
 		{
 			string text = Character.data[ _nextCharacter ].name + " に転生します。\n" + Character.data[ Game.player ].name + " の命は失われます。";
-			if( Character.data[ _nextCharacter ].reader == Game.player )
+			if( Character.data[ _nextCharacter ].leader == Game.player )
 			{
 				text += "\n装備、所持品、資金は相続されます。";
 			}
@@ -125,10 +125,10 @@ public class Temple{
 		Goods.Collection goods = new Goods.Collection( 256 );
 		long addMoney = 0;
 
-		// The dialog text tests reader against Game.player, while this check compares against the
-		// player's own reader. The wording and the actual inheritance only agree when those two
+		// The dialog text tests leader against Game.player, while this check compares against the
+		// player's own leader. The wording and the actual inheritance only agree when those two
 		// values are equal.
-		if( Character.data[ _nextCharacter ].reader == Character.data[ Game.player ].reader ){
+		if( Character.data[ _nextCharacter ].leader == Character.data[ Game.player ].leader ){
 			// 装備、所持品を相続
 			{
 				if( Character.data[ Game.player ].weapon != null ){
@@ -167,8 +167,8 @@ public class Temple{
 			{
 				Character c = Character.data[ i ];
 				if( c != null ){
-					if( c.reader == Character.data[ Game.player ].id ){
-						c.reader = c.id;
+					if( c.leader == Character.data[ Game.player ].id ){
+						c.leader = c.id;
 					}
 				}
 			}

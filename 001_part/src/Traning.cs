@@ -113,7 +113,7 @@ public class Traning
 		{
 			c.money -= td.price;
 		}
-		if( c.reader == Game.player ){
+		if( c.leader == Game.player ){
 			TextBoxLog.writeLine( c.name + "は " + td.name + " の訓練を受けた。" );
 		}
 
@@ -162,7 +162,7 @@ public class Traning
 			}
 		}
 
-		if( c.reader == Game.player ){
+		if( c.leader == Game.player ){
 			TextBoxLog.writeLine( message );
 		}
 

@@ -104,14 +104,14 @@ public class Work
 		salary = salary / 100 * 100;
 		c.money += salary;
 
-		if ( c.reader == Character.data[ Game.player ].reader )
+		if ( c.leader == Character.data[ Game.player ].leader )
 			TextBoxLog.writeLine( c.name + "は " + work.name + "の仕事で " + Util.lToString( salary ) + "G 獲得した。" );
 		//名声増減
 		if ( c.fame < work.fame )
 		{
 			float fame = ( work.fame - c.fame ) / 100f * c.getConditionRate();
 			c.fame += fame;
-			if ( c.reader == Character.data[ Game.player ].reader ) TextBoxLog.writeLine( c.name + "の 名声が " + Util.rateToAdjective( fame ) + "上がった。" );
+			if ( c.leader == Character.data[ Game.player ].leader ) TextBoxLog.writeLine( c.name + "の 名声が " + Util.rateToAdjective( fame ) + "上がった。" );
 		}
 
 		//筋力増減
@@ -119,7 +119,7 @@ public class Work
 		{
 			float power = ( work.power - c.muscle ) / 100f * c.getConditionRate();
 			c.muscle += power;
-			if ( c.reader == Character.data[ Game.player ].reader ) TextBoxLog.writeLine( c.name + "の 筋力が " + Util.rateToAdjective( power ) + "上がった。" );
+			if ( c.leader == Character.data[ Game.player ].leader ) TextBoxLog.writeLine( c.name + "の 筋力が " + Util.rateToAdjective( power ) + "上がった。" );
 		}
 		for ( int i = 0 ; i < 6 ; i++ )
 		{
@@ -135,7 +135,7 @@ public class Work
 			{
 				float up = ( potential - skill.ability ) / 100f * c.getConditionRate();
 				skill.ability += up;
-				if ( c.reader == Character.data[ Game.player ].reader )
+				if ( c.leader == Character.data[ Game.player ].leader )
 					TextBoxLog.writeLine( c.name + "の " + Skill.names[ i ] + "が " + Util.rateToAdjective( up ) + "上がった。" );
 			}
 		}

@@ -108,7 +108,7 @@ public class CityTests {
 		ListViewCharacter list = Play.page<TabPageTavern>().listView;
 		for (int i = 0; i < list.listCount; i++) {
 			Character c = Character.data[list.list[i]];
-			if (c.reader == c.id && c != player && _match(c)) { return c; }
+			if (c.leader == c.id && c != player && _match(c)) { return c; }
 		}
 		return null;
 	}
@@ -122,10 +122,10 @@ public class CityTests {
 		TabPageTavern tavern = Play.page<TabPageTavern>();
 		player.money = 100000000;
 		Play.commands(tavern.listView, other)[1].PerformClick();
-		Assert.Equal(player.id, other.reader);
+		Assert.Equal(player.id, other.leader);
 		Assert.Equal("解雇する", Play.commands(tavern.listView, other)[1].Text);
 		Play.commands(tavern.listView, other)[1].PerformClick();
-		Assert.Equal(other.id, other.reader);
+		Assert.Equal(other.id, other.leader);
 
 		Assert.Equal("プロポーズする (結婚するには家が必要です)", Play.commands(tavern.listView, other)[2].Text);
 		// Drinking together costs double, and less than that is refused.
@@ -172,7 +172,7 @@ public class CityTests {
 		ListViewCharacter[] lists = { Play.field<ListViewCharacter>(temple, "listViewDead"), Play.field<ListViewCharacter>(temple, "listViewTransmigration") };
 		Character dead = stranger(c => true);
 		Character heir = Character.addRand(player.tribe);
-		dead.reader = heir.reader = player.id;
+		dead.leader = heir.leader = player.id;
 		dead.life = 0;
 		heir.father = player.id;
 		player.money = 20000000;
@@ -253,7 +253,7 @@ public class CityTests {
 		Assert.Equal(player.id, Control3DCharacter.id);
 
 		ListView[] data = Play.field<ListView[]>(FormBase.listViewData, "listView");
-		Assert.Equal(Game.getCalenderText(), data[0].Items[0].SubItems[1].Text);
+		Assert.Equal(Game.getCalendarText(), data[0].Items[0].SubItems[1].Text);
 		Assert.Equal(Util.lToString(player.money) + "G", data[1].Items[0].SubItems[1].Text);
 		Assert.Equal(Util.lToString(member.getSalary()) + "G", data[1].Items[1].SubItems[1].Text);
 		Assert.Contains(member.name + " を雇用した。", FormBase.textBoxLog.Text);

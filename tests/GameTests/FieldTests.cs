@@ -141,7 +141,7 @@ public class FieldTests {
 		});
 		Character[] orcs = Enumerable.Range(0, Character.data.len).Select(i => Character.data[i]).Where(c => c != null && c.tribe == Character.enumTribe.orc && c.point == player.point && c.depth == 3).ToArray();
 		Assert.Equal(3, orcs.Length);
-		Assert.All(orcs, c => Assert.Equal(orcs[0].reader, c.reader));
+		Assert.All(orcs, c => Assert.Equal(orcs[0].leader, c.leader));
 
 		// Starving on the next step ends the game there.
 		player.goods.clear();
@@ -175,7 +175,7 @@ public class FieldTests {
 	public void StarvingInTheStableRebirthsIntoAChildAndClosingWithoutOneAsks() {
 		Character child = Character.addRand(player.tribe);
 		child.father = player.id;
-		child.reader = player.id;
+		child.leader = player.id;
 		player.goods.clear();
 		player.muscle = player.fat = 1;
 		bool stayed = false;

@@ -87,7 +87,7 @@ public class FileTests : IDisposable {
 	[Fact]
 	public void OutOfTownAMemberWithoutFoodIsGivenSomeAndTheHomeCountsItsDays() {
 		Character member = Character.addRand(player.tribe);
-		member.reader = player.id;
+		member.leader = player.id;
 		member.goods.clear();
 		player.goods.clear();
 		player.goods[0] = new Food(10);

@@ -49,9 +49,9 @@ public class HomeTests {
 		Menu.MenuItemCollection items = Play.commands(list, spouse);
 		Assert.Equal("子作りをして寝る", items[0].Text);
 		items[1].PerformClick();
-		Assert.Equal(player.id, spouse.reader);
+		Assert.Equal(player.id, spouse.leader);
 		Play.commands(list, spouse)[1].PerformClick();
-		Assert.Equal(spouse.id, spouse.reader);
+		Assert.Equal(spouse.id, spouse.leader);
 
 		int day = Game.day;
 		Play.withRand(0, () => {
@@ -166,7 +166,7 @@ public class HomeTests {
 	public void NewbornIsNamedAndAnEmptyNameRefused() {
 		Character baby = Character.addRand(player.tribe);
 		baby.mother = player.id;
-		baby.reader = baby.id;
+		baby.leader = baby.id;
 		baby.age = -1;
 		baby.month = Game.month;
 		baby.day = Game.day;
@@ -178,7 +178,7 @@ public class HomeTests {
 			}
 			return DialogResult.None;
 		});
-		baby.advaceDay();
+		baby.advanceDay();
 		Assert.Equal("Hanako", baby.name);
 		Assert.Equal(0, baby.age);
 		Assert.Contains(Modal.seen, s => s.Contains("名前を入力して下さい！"));

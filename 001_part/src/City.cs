@@ -198,7 +198,7 @@ public class City
 
     /// <summary>
     /// Runs the day's stock turnover at most once per day. The command flag blocks repeat calls
-    /// until advandeDay clears it.
+    /// until advanceDay clears it.
     /// </summary>
     public void doCommand()
     {
@@ -260,7 +260,7 @@ public class City
     /// Daily restock. It also clears the command flag so that doCommand can run again on the new
     /// day.
     /// </summary>
-    public void advandeDay()
+    public void advanceDay()
     {
         {//shop arm
             Goods.Collection goods = shop[(int)enumShop.arm].goods;
@@ -309,7 +309,7 @@ public class City
         command = false;
     }
 
-    public static void advandeDayAll()
+    public static void advanceDayAll()
     {
         for (int cnt = 0; cnt < data.len; cnt++)
         {
@@ -317,7 +317,7 @@ public class City
 
             if (city != null)
             {
-                city.advandeDay();
+                city.advanceDay();
             }
         }
     }
@@ -400,7 +400,7 @@ public class City
     /// <summary>
     /// Returns the first free slot, or -1 when all len slots are used.
     /// </summary>
-    public static int getEmptyId()
+    public static int getEmptyID()
     {
         for (int cnt = 0; cnt < data.len; cnt++)
         {
@@ -811,7 +811,7 @@ public class PanelData : Panel
 
             list.Items.Clear();
             
-            list.Items.Add(new ListViewItem(new string[] { "年月日", Game.getCalenderText() }));
+            list.Items.Add(new ListViewItem(new string[] { "年月日", Game.getCalendarText() }));
 
             // party
             {
@@ -823,8 +823,8 @@ public class PanelData : Panel
                 {
                     Character mem = Character.data[cnt];
 
-                    // Party members are those sharing the player's reader value.
-                    if (mem != null && mem.reader == Character.data[Game.player].reader)
+                    // Party members are those sharing the player's leader value.
+                    if (mem != null && mem.leader == Character.data[Game.player].leader)
                     {
                         personNum++;
                         food += mem.getFoodNum();
@@ -885,9 +885,9 @@ public class PanelData : Panel
             {
                 Character mem = Character.data[cnt];
 
-                // Salaries come from living members whose reader is the player's id, with the
+                // Salaries come from living members whose leader is the player's id, with the
                 // player excluded.
-                if (mem != null && mem.reader == Character.data[Game.player].id && mem.id != Character.data[Game.player].id && mem.checkLive())
+                if (mem != null && mem.leader == Character.data[Game.player].id && mem.id != Character.data[Game.player].id && mem.checkLive())
                 {
                     expenseSalary += mem.getSalary();
                 }
@@ -904,7 +904,7 @@ public class PanelData : Panel
                 }
             }
 
-            int expenseFamilly = 0;
+            int expenseFamily = 0;
 
             for (int cnt = 0;cnt < Character.data.len;cnt++)
             {
@@ -914,15 +914,15 @@ public class PanelData : Panel
                 // This is charged only when a town home is owned.
                 if (mem != null && mem.checkLive() && mem != Character.data[Game.player] && mem.checkFamily() && 0 <= Home.grade[(int)Home.enumHouse.main])
                 {
-                    expenseFamilly += Home.houses[(int)Home.enumHouse.main][Home.grade[(int)Home.enumHouse.main]].upkeep;
+                    expenseFamily += Home.houses[(int)Home.enumHouse.main][Home.grade[(int)Home.enumHouse.main]].upkeep;
                 }
             }
 
-            int expenseAll = expenseSalary + expenseHouse + expenseFamilly;
+            int expenseAll = expenseSalary + expenseHouse + expenseFamily;
 
             list.Items.Add(new ListViewItem(new string[] { "給料合計", Util.lToString(expenseSalary) + "G" }));
             list.Items.Add(new ListViewItem(new string[] { "自宅維持費", Util.lToString(expenseHouse) + "G" }));
-            list.Items.Add(new ListViewItem(new string[] { "家族扶養費", Util.lToString(expenseFamilly) + "G" }));
+            list.Items.Add(new ListViewItem(new string[] { "家族扶養費", Util.lToString(expenseFamily) + "G" }));
             list.Items.Add(new ListViewItem(new string[] { "経費合計", Util.lToString(expenseAll) + "G" }));
 
             list.EndUpdate();

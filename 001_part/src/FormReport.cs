@@ -38,7 +38,7 @@ public class FormReport : Form
 			{
 				// Wages go only to living followers of the player, never to the player. Each one's
 				// wage is moved into their own money.
-				if (ch.reader == Character.data[Game.player].id && ch.id != Character.data[Game.player].id && ch.checkLive())
+				if (ch.leader == Character.data[Game.player].id && ch.id != Character.data[Game.player].id && ch.checkLive())
 				{
 					int salary = ch.getSalary();
 					salaryTotal += salary;

@@ -317,7 +317,7 @@ public class File
 							// The id goes first and is used as the slot index when loading.
 							bw.Write(character.id);
 							bw.Write(character.name);
-							bw.Write(character.reader);
+							bw.Write(character.leader);
 							bw.Write(character.fame);
 							// The reader takes money as a 64-bit value, so this field must stay a
 							// long.
@@ -673,7 +673,7 @@ public class File
 						Character ch = Character.data[characterID] = new Character(characterID);
 
 						ch.name = br.ReadString();
-						ch.reader = br.ReadInt32();
+						ch.leader = br.ReadInt32();
 						ch.fame = br.ReadSingle();
 						// 64-bit here but 32-bit for Home.money below, matching the types each
 						// save write uses.
