@@ -28,69 +28,69 @@ public class Control3DMap:Control3D {
 	private Vector3 cursorPosition;
 	private Vector3 cursorTarget;
 	private Size mapSize;
-	private Vector3[,]vector3;
+	private Vector3[,]gridPoints;
 	public Control3DMap() {
-		this.mapSize=Map.size;
-		this.vector3=new Vector3[this.mapSize.Width,this.mapSize.Height];
-		for(int i=0;i<this.mapSize.Height;i++) {
-			for(int j=0;j<this.mapSize.Width;j++) {
+		mapSize=Map.size;
+		gridPoints=new Vector3[mapSize.Width,mapSize.Height];
+		for(int i=0;i<mapSize.Height;i++) {
+			for(int j=0;j<mapSize.Width;j++) {
 				// Grid row i runs along negative Z, so map point (x,y) sits at world (x, height,
 				// -y); the camera and click code rely on this mapping.
-				this.vector3[j,i]=new Vector3(j,0f,-i);
+				gridPoints[j,i]=new Vector3(j,0f,-i);
 			}
 		}
 		// Border vertices stay flat and unjittered; only interior vertices get height and position
 		// noise.
-		for(int i=1;i<this.mapSize.Height-1;i++) {
-			for(int j=1;j<this.mapSize.Width-1;j++) {
-				float dlt=0.25f;
+		for(int i=1;i<mapSize.Height-1;i++) {
+			for(int j=1;j<mapSize.Width-1;j++) {
+				float delta=0.25f;
 				switch(Map.map[j,i]) {
-					case Map.enumSquare.sea:dlt=0f;break;
-					case Map.enumSquare.plain:dlt=0.1f;break;
-					case Map.enumSquare.mountain:dlt=0.5f;break;
-					case Map.enumSquare.mine:dlt=0.75f;break;
-					case Map.enumSquare.road:dlt=0.1f;break;
-					case Map.enumSquare.city:dlt=0.1f;break;
-					case Map.enumSquare.dungeon:dlt=0f;break;
+					case Map.enumSquare.sea:delta=0f;break;
+					case Map.enumSquare.plain:delta=0.1f;break;
+					case Map.enumSquare.mountain:delta=0.5f;break;
+					case Map.enumSquare.mine:delta=0.75f;break;
+					case Map.enumSquare.road:delta=0.1f;break;
+					case Map.enumSquare.city:delta=0.1f;break;
+					case Map.enumSquare.dungeon:delta=0f;break;
 				}
-				// Height ranges from 0 to 2*dlt because cos(j-i) spans -1..1, so for a mountain
+				// Height ranges from 0 to 2*delta because cos(j-i) spans -1..1, so for a mountain
 				// (0.5) it falls between 0 and 1.0.
-				this.vector3[j,i].Y=dlt+(float)Math.Cos(j-i)*dlt;
+				gridPoints[j,i].Y=delta+(float)Math.Cos(j-i)*delta;
 				// The X/Z jitter always uses 0.25 whatever the terrain, so neighbouring vertices
 				// shift by at most 0.25 and the grid never folds over.
-				dlt=0.25f;
-				this.vector3[j,i].X+=(float)Math.Sin(j+i)*dlt;
-				this.vector3[j,i].Z+=(float)Math.Cos(j+i)*dlt;
+				delta=0.25f;
+				gridPoints[j,i].X+=(float)Math.Sin(j+i)*delta;
+				gridPoints[j,i].Z+=(float)Math.Cos(j+i)*delta;
 			}
 		}
-		this.Size=new Size(640,480);
-		this.Text="ワールド";
-		this.MouseWheel+=new MouseEventHandler(this.FormWorld_MouseWheel);
-		this.DoubleClick+=new System.EventHandler(this.view_DoubleClick);
-		this.Controls.Add(this.toolBar=new ToolBar());{
-			this.toolBar.Buttons.AddRange(new ToolBarButton[]{new ToolBarButton("道具"),new ToolBarButton("採鉱")});
-			this.toolBar.Buttons[0].ToolTipText="所持品を装備、整理します。";
-			this.toolBar.Buttons[1].ToolTipText="武具の材料であるインゴットの元となる鉱石を採鉱します。\n量はメンバーの腕力とリーダーの知識が影響します。\n質はリーダーの知識が影響します。";
-			this.toolBar.ButtonClick+=new ToolBarButtonClickEventHandler(this.toolBar_ButtonClick);
-			this.toolBar.BorderStyle=BorderStyle.Fixed3D;
+		Size=new Size(640,480);
+		Text="ワールド";
+		MouseWheel+=new MouseEventHandler(FormWorld_MouseWheel);
+		DoubleClick+=new System.EventHandler(view_DoubleClick);
+		Controls.Add(toolBar=new ToolBar());{
+			toolBar.Buttons.AddRange(new ToolBarButton[]{new ToolBarButton("道具"),new ToolBarButton("採鉱")});
+			toolBar.Buttons[0].ToolTipText="所持品を装備、整理します。";
+			toolBar.Buttons[1].ToolTipText="武具の材料であるインゴットの元となる鉱石を採鉱します。\n量はメンバーの腕力とリーダーの知識が影響します。\n質はリーダーの知識が影響します。";
+			toolBar.ButtonClick+=new ToolBarButtonClickEventHandler(toolBar_ButtonClick);
+			toolBar.BorderStyle=BorderStyle.Fixed3D;
 		}
-		this.Controls.Add(this.statusBar=new StatusBar());
-		this.statusBar.SizingGrip=false;
-		this.viewport=new Viewport();
-		this.viewport.MinZ=0.1f;
-		this.viewport.MaxZ=100f;
+		Controls.Add(statusBar=new StatusBar());
+		statusBar.SizingGrip=false;
+		viewport=new Viewport();
+		viewport.MinZ=0.1f;
+		viewport.MaxZ=100f;
 		// Six vertices per map square, for two unindexed triangles each.
-		this.vertexBuffer=new VertexBuffer(typeof(CustomVertex.PositionNormalColored),this.mapSize.Width*this.mapSize.Height*6,this.device,0,CustomVertex.PositionNormalColored.Format,Pool.Default);
-		this.vertexBuffer.Created+=new EventHandler(this.vertexBuffer_Created);
+		vertexBuffer=new VertexBuffer(typeof(CustomVertex.PositionNormalColored),mapSize.Width*mapSize.Height*6,device,0,CustomVertex.PositionNormalColored.Format,Pool.Default);
+		vertexBuffer.Created+=new EventHandler(vertexBuffer_Created);
 		// Called directly to fill the buffer now; the Created event refills it whenever the
 		// default-pool buffer is recreated.
-		this.vertexBuffer_Created(this.vertexBuffer,null);
-		this.vertexBufferCursor=new VertexBuffer(typeof(CustomVertex.PositionColored),4,this.device,0,CustomVertex.PositionColored.Format,Pool.Default);
-		this.vertexBufferCursor.Created+=new EventHandler(this.vertexBufferCursor_Created);
-		this.vertexBufferCursor_Created(this.vertexBufferCursor,null);
+		vertexBuffer_Created(vertexBuffer,null);
+		vertexBufferCursor=new VertexBuffer(typeof(CustomVertex.PositionColored),4,device,0,CustomVertex.PositionColored.Format,Pool.Default);
+		vertexBufferCursor.Created+=new EventHandler(vertexBufferCursor_Created);
+		vertexBufferCursor_Created(vertexBufferCursor,null);
 		Character.data[Game.player].targetPoint=Character.data[Game.player].point;
-		this.outCameraFar=0f;
-		this.outCameraTarget=new Vector3(Character.data[Game.player].point.X,0f,-Character.data[Game.player].point.Y);
+		outCameraFar=0f;
+		outCameraTarget=new Vector3(Character.data[Game.player].point.X,0f,-Character.data[Game.player].point.Y);
 	}
 
 	/// <summary>
@@ -100,23 +100,23 @@ public class Control3DMap:Control3D {
 	/// quarter-square area the ray crosses.
 	/// </summary>
 	private Point getCursorPoint() {
-		Vector3 p=this.cursorPosition;
-		Vector3 q=this.cursorTarget-this.cursorPosition;
-		IntersectInformation iI=new IntersectInformation();
+		Vector3 p=cursorPosition;
+		Vector3 q=cursorTarget-cursorPosition;
+		IntersectInformation intersect=new IntersectInformation();
 		for(int j=1;j<Map.size.Height-1;j++) {
 			for(int i=1;i<Map.size.Width-1;i++) {
 				if(Geometry.IntersectTri(
-					Vector3.Lerp(this.vector3[i,j-1],this.vector3[i,j],0.5f),this.vector3[i,j],Vector3.Lerp(this.vector3[i-1,j],this.vector3[i,j],0.5f),
-					p,q,out iI)
+					Vector3.Lerp(gridPoints[i,j-1],gridPoints[i,j],0.5f),gridPoints[i,j],Vector3.Lerp(gridPoints[i-1,j],gridPoints[i,j],0.5f),
+					p,q,out intersect)
 				||Geometry.IntersectTri(
-					Vector3.Lerp(this.vector3[i,j-1],this.vector3[i,j],0.5f),Vector3.Lerp(this.vector3[i+1,j],this.vector3[i,j],0.5f),this.vector3[i,j],
-					p,q,out iI)
+					Vector3.Lerp(gridPoints[i,j-1],gridPoints[i,j],0.5f),Vector3.Lerp(gridPoints[i+1,j],gridPoints[i,j],0.5f),gridPoints[i,j],
+					p,q,out intersect)
 				||Geometry.IntersectTri(
-					Vector3.Lerp(this.vector3[i-1,j],this.vector3[i,j],0.5f),this.vector3[i,j],Vector3.Lerp(this.vector3[i,j+1],this.vector3[i,j],0.5f),
-					p,q,out iI)
+					Vector3.Lerp(gridPoints[i-1,j],gridPoints[i,j],0.5f),gridPoints[i,j],Vector3.Lerp(gridPoints[i,j+1],gridPoints[i,j],0.5f),
+					p,q,out intersect)
 				||Geometry.IntersectTri(
-					this.vector3[i,j],Vector3.Lerp(this.vector3[i+1,j],this.vector3[i,j],0.5f),Vector3.Lerp(this.vector3[i,j+1],this.vector3[i,j],0.5f),
-					p,q,out iI)
+					gridPoints[i,j],Vector3.Lerp(gridPoints[i+1,j],gridPoints[i,j],0.5f),Vector3.Lerp(gridPoints[i,j+1],gridPoints[i,j],0.5f),
+					p,q,out intersect)
 				) {
 					return new Point(i,j);
 				}
@@ -128,14 +128,14 @@ public class Control3DMap:Control3D {
 	}
 
 	public void update() {
-		this.fps=60f;
+		fps=60f;
 		Point pNext=Character.data[Game.player].getNextPoint();
 		if(Character.data[Game.player].point!=pNext) {
 			// The 60/fps factor keeps travel speed tied to frames at 60 fps; with fps fixed at 60
 			// it is 1, so one step takes waitMax/waitSpeedMax = 30 frames.
-			this.wait-=this.waitSpeed*(60f/this.fps);
-			if(this.wait<0f) {
-				this.wait=this.waitSpeed=0f;
+			wait-=waitSpeed*(60f/fps);
+			if(wait<0f) {
+				wait=waitSpeed=0f;
 				// Followers whose leader is the player are moved to the same square, so the party
 				// always stands on one point.
 				Point p=Character.data[Game.player].point=Character.data[Game.player].getNextPoint();
@@ -146,42 +146,42 @@ public class Control3DMap:Control3D {
 				switch(Map.map[p.X,p.Y]) {
 					case Map.enumSquare.city:
 					// Entering a town or dungeon neither advances the day nor rolls a battle.
-					case Map.enumSquare.dungeon:this.zoomIn=true;return;
+					case Map.enumSquare.dungeon:zoomIn=true;return;
 					default:
 						Game.advanceDay();
 						// A death that day closed this view: the game is over or goes on with the heir.
-						if(this.IsDisposed)return;
+						if(IsDisposed)return;
 						if(Game.checkBattle()) {
 							// A battle cancels the rest of the journey by making the target the
 							// current square.
 							Character.data[Game.player].targetPoint=Character.data[Game.player].point;
-							this.battle=true;
-							this.zoomIn=true;
+							battle=true;
+							zoomIn=true;
 							return;
 						}
 						if(Character.data[Game.player].point!=Character.data[Game.player].targetPoint) {
-							this.wait=this.waitMax;
-							this.waitSpeed=this.waitSpeedMax;
+							wait=waitMax;
+							waitSpeed=waitSpeedMax;
 						}
 						FormBase.update();break;
 				}
 			}
-		}else {this.wait=this.waitSpeed=0f;}
-		if(this.zoomIn) {
+		}else {wait=waitSpeed=0f;}
+		if(zoomIn) {
 			// Zooming in shrinks the camera distance by 5% per frame; once below 1 the map is
 			// disposed and the next screen is built.
-			this.outCameraFar*=0.95f;
+			outCameraFar*=0.95f;
 		}else {
 			// Otherwise it eases 5% per frame toward cameraFar. It starts from 0 in the
 			// constructor, so the map opens zoomed in and pulls out.
-			this.outCameraFar=this.cameraFar-(this.cameraFar-this.outCameraFar)*0.95f;
+			outCameraFar=cameraFar-(cameraFar-outCameraFar)*0.95f;
 		}
-		if(this.zoomIn&&this.outCameraFar<1f) {
+		if(zoomIn&&outCameraFar<1f) {
 			// The map disposes itself and clears its FormBase reference before the next control is
 			// added, so only one scene is live at a time.
-			this.Dispose();
+			Dispose();
 			FormBase.control3DMap=null;
-			if(this.battle) {
+			if(battle) {
 				Game.form.Controls.Add(FormBase.control3DBattle=new Control3DBattle());
 			}else if(0<=Dungeon.getID(Character.data[Game.player].point)) {
 				// Depth 0 is replaced by 1 before the dungeon view is created, so entry always
@@ -192,53 +192,53 @@ public class Control3DMap:Control3D {
 				Game.form.Controls.Add(FormBase.panelCity=new PanelCity());
 			}
 		}
-		this.frame++;
+		frame++;
 	}
 	public void render() {
-		if(!this.Created)return;
-		Color dummyColor;
+		if(!Created)return;
+		Color cursorColor;
 		// Pulses between 0 and 1 once every 60 frames and is used to flash the cursor colour.
-		float rate=0.5f+0.5f*(float)Math.Sin(this.frame*Math.PI*2/60);
-		dummyColor=Color.FromArgb((int)(255*rate),(int)(128*rate),(int)(64*rate));
-		VertexBuffer vB=this.vertexBufferCursor;
-		CustomVertex.PositionColored[]v=(CustomVertex.PositionColored[])vB.Lock(0,0);
+		float rate=0.5f+0.5f*(float)Math.Sin(frame*Math.PI*2/60);
+		cursorColor=Color.FromArgb((int)(255*rate),(int)(128*rate),(int)(64*rate));
+		VertexBuffer buffer=vertexBufferCursor;
+		CustomVertex.PositionColored[]v=(CustomVertex.PositionColored[])buffer.Lock(0,0);
 		for (int i=0;i<4;i++) {
-			v[i].Color=dummyColor.ToArgb();
+			v[i].Color=cursorColor.ToArgb();
 		}
-		vB.Unlock();
-		Point pTmp;
+		buffer.Unlock();
+		Point point;
 		if(Character.data[Game.player]!=null) {
-			pTmp=Character.data[Game.player].point;
-			Point pTmp2=Character.data[Game.player].getNextPoint();
+			point=Character.data[Game.player].point;
+			Point nextPoint=Character.data[Game.player].getNextPoint();
 			// (waitMax-wait)/waitMax goes from 0 to 1 during a step, so the camera glides from the
 			// current square to the next one.
-			this.cameraTarget=Vector3.Lerp(this.vector3[pTmp.X,pTmp.Y],this.vector3[pTmp2.X,pTmp2.Y],(this.waitMax-this.wait)/this.waitMax);
+			cameraTarget=Vector3.Lerp(gridPoints[point.X,point.Y],gridPoints[nextPoint.X,nextPoint.Y],(waitMax-wait)/waitMax);
 			// Moves only 10% of the way each frame, which smooths the camera's follow.
-			this.outCameraTarget=Vector3.Lerp(this.cameraTarget,this.outCameraTarget,0.9f);
+			outCameraTarget=Vector3.Lerp(cameraTarget,outCameraTarget,0.9f);
 		}
-		this.cameraPos=new Vector3(this.outCameraTarget.X,this.outCameraTarget.Y+this.outCameraFar,this.outCameraTarget.Z-this.outCameraFar);
-		this.device.Transform.World=Matrix.Identity;
-		this.device.Transform.View=Matrix.LookAtLH(this.cameraPos,this.outCameraTarget,new Vector3(0f,1f,0f));
-		this.viewport.X=this.ClientRectangle.X;
-		this.viewport.Y=this.ClientRectangle.Y;
-		this.viewport.Width=this.ClientRectangle.Width;
-		this.viewport.Height=this.ClientRectangle.Height;
-		this.device.Transform.Projection=Matrix.PerspectiveFovLH((float)Math.PI/2,(float)viewport.Width/viewport.Height,viewport.MinZ,viewport.MaxZ);
-		this.cursorPosition=Vector3.Unproject(
-			new Vector3(this.PointToClient(Cursor.Position).X,this.PointToClient(Cursor.Position).Y,0f),
-			this.viewport,
-			this.device.Transform.Projection,
-			this.device.Transform.View,
-			this.device.Transform.World
+		cameraPos=new Vector3(outCameraTarget.X,outCameraTarget.Y+outCameraFar,outCameraTarget.Z-outCameraFar);
+		device.Transform.World=Matrix.Identity;
+		device.Transform.View=Matrix.LookAtLH(cameraPos,outCameraTarget,new Vector3(0f,1f,0f));
+		viewport.X=ClientRectangle.X;
+		viewport.Y=ClientRectangle.Y;
+		viewport.Width=ClientRectangle.Width;
+		viewport.Height=ClientRectangle.Height;
+		device.Transform.Projection=Matrix.PerspectiveFovLH((float)Math.PI/2,(float)viewport.Width/viewport.Height,viewport.MinZ,viewport.MaxZ);
+		cursorPosition=Vector3.Unproject(
+			new Vector3(PointToClient(Cursor.Position).X,PointToClient(Cursor.Position).Y,0f),
+			viewport,
+			device.Transform.Projection,
+			device.Transform.View,
+			device.Transform.World
 		);
 		// The cursor ray is aimed at the y=0 plane along camera position to near-plane point;
 		// getCursorPoint uses its start and this hit as the ray.
-		this.cursorTarget=Plane.IntersectLine(
+		cursorTarget=Plane.IntersectLine(
 			Plane.FromPointNormal(new Vector3(0f,0f,0f),new Vector3(0f,1f,0)),
-			this.cameraPos,
-			this.cursorPosition
+			cameraPos,
+			cursorPosition
 		);
-		Point pCur=this.getCursorPoint();
+		Point pCur=getCursorPoint();
 		device.Lights[0].Type=LightType.Directional;
 		device.Lights[0].Diffuse=Color.White;
 		device.Lights[0].Ambient=Color.White;
@@ -256,13 +256,13 @@ public class Control3DMap:Control3D {
 		device.RenderState.FogDensity=0.1f;
 		device.RenderState.FogEnable=true;
 		device.RenderState.FogColor=System.Drawing.Color.FromArgb(192,192,255);
-		this.device.SetStreamSource(0,vertexBuffer,0);
-		this.device.VertexFormat=CustomVertex.PositionNormalColored.Format;
-		for(int i=0;i<this.mapSize.Height;i++) {
-			for(int j=0;j<this.mapSize.Width;j++) {
+		device.SetStreamSource(0,vertexBuffer,0);
+		device.VertexFormat=CustomVertex.PositionNormalColored.Format;
+		for(int i=0;i<mapSize.Height;i++) {
+			for(int j=0;j<mapSize.Width;j++) {
 				// Draws each square as its own two-triangle call at vertex offset
 				// (row*width+col)*6.
-				device.DrawPrimitives(PrimitiveType.TriangleList,(i*this.mapSize.Width+j)*6,2);
+				device.DrawPrimitives(PrimitiveType.TriangleList,(i*mapSize.Width+j)*6,2);
 			}
 		}
 		device.RenderState.FogEnable=false;
@@ -272,35 +272,35 @@ public class Control3DMap:Control3D {
 		device.RenderState.SourceBlend=Blend.SourceAlpha;
 		device.RenderState.DestinationBlend=Blend.InvSourceAlpha;
 		// Spins once every 120 frames.
-		device.Transform.World=Matrix.RotationY(this.frame/120f*(float)Math.PI*2);
-		device.Transform.World*=Matrix.Translation(this.cameraTarget);
-		device.SetStreamSource(0,this.vertexBufferCursor,0);
+		device.Transform.World=Matrix.RotationY(frame/120f*(float)Math.PI*2);
+		device.Transform.World*=Matrix.Translation(cameraTarget);
+		device.SetStreamSource(0,vertexBufferCursor,0);
 		device.VertexFormat=CustomVertex.PositionColored.Format;
 		device.DrawPrimitives(PrimitiveType.TriangleList,0,1);
-		if(!this.zoomIn) {
+		if(!zoomIn) {
 			if(Character.data[Game.player].point==Character.data[Game.player].targetPoint) {
-				pTmp=pCur;
+				point=pCur;
 			}else {
-				pTmp=Character.data[Game.player].targetPoint;
+				point=Character.data[Game.player].targetPoint;
 			}
 			// Coordinates of 0 mean no hit, so no marker is drawn.
-			if(0<pTmp.X&&0<pTmp.Y) {
-				device.Transform.World=Matrix.RotationY(this.frame/120f*(float)Math.PI*2)*Matrix.Translation(this.vector3[pTmp.X,pTmp.Y]);
+			if(0<point.X&&0<point.Y) {
+				device.Transform.World=Matrix.RotationY(frame/120f*(float)Math.PI*2)*Matrix.Translation(gridPoints[point.X,point.Y]);
 				device.SetStreamSource(0,vertexBufferCursor,0);
 				device.VertexFormat=CustomVertex.PositionColored.Format;
 				device.DrawPrimitives(PrimitiveType.LineStrip,0,3);
 			}
 			if(Character.data[Game.player].point==Character.data[Game.player].targetPoint) {
-				this.sprite.Begin(SpriteFlags.AlphaBlend);
+				sprite.Begin(SpriteFlags.AlphaBlend);
 				string s="";
 				if(0<pCur.X&&0<pCur.Y) {
 					if(Map.map[pCur.X,pCur.Y]==Map.enumSquare.city) {
-						int tmp=City.getID(new Point(pCur.X,pCur.Y));
-						if(0<=tmp)s=" "+City.data[tmp].name+" ("+Character.getTribeName(City.data[tmp].tribe)+")";
+						int id=City.getID(new Point(pCur.X,pCur.Y));
+						if(0<=id)s=" "+City.data[id].name+" ("+Character.getTribeName(City.data[id].tribe)+")";
 					}else if(Map.map[pCur.X,pCur.Y]==Map.enumSquare.dungeon) {
-						int tmp=Dungeon.getID(new Point(pCur.X,pCur.Y));
-						if(0<=tmp) {
-							Dungeon dungeon=Dungeon.data[tmp];
+						int id=Dungeon.getID(new Point(pCur.X,pCur.Y));
+						if(0<=id) {
+							Dungeon dungeon=Dungeon.data[id];
 							s=dungeon.name;
 							s+=" (";
 							// The floor count is shown only once clear reaches the last floor
@@ -312,24 +312,24 @@ public class Control3DMap:Control3D {
 						s=Map.squares[Map.map[pCur.X,pCur.Y]].name;
 					}
 				}
-				Point p=this.PointToClient(Cursor.Position);p.Y-=16;
+				Point p=PointToClient(Cursor.Position);p.Y-=16;
 				font.DrawText(sprite,s,p.X+1,p.Y+1,Color.Black);
 				font.DrawText(sprite,s,p.X,p.Y,Color.White);
 				sprite.End();
 			}
 		}
-		this.device.EndScene();
+		device.EndScene();
 		device.Present();
 		if(Character.data[Game.player].point==Character.data[Game.player].targetPoint) {
-			this.statusBar.Text="目的地をダブルクリックして下さい。";
+			statusBar.Text="目的地をダブルクリックして下さい。";
 		}else {
-			this.statusBar.Text="移動中です…";
+			statusBar.Text="移動中です…";
 		}
 	}
 	private void view_DoubleClick(object sender,System.EventArgs e) {
 		// Input is ignored while a step is in progress.
-		if(0f<this.wait)return;
-		Point pCur=this.getCursorPoint();
+		if(0f<wait)return;
+		Point pCur=getCursorPoint();
 		// Clicks on the border ring are rejected, matching the interior-only picking and heights.
 		if(pCur.X<1||Map.size.Width-1<=pCur.X||pCur.Y<1||Map.size.Height-1<=pCur.Y)return;
 		if(Map.map[pCur.X,pCur.Y]==Map.enumSquare.sea)return;
@@ -337,7 +337,7 @@ public class Control3DMap:Control3D {
 		// Clicking the current square enters a town or dungeon there, or offers a day of rest.
 		if(Character.data[Game.player].point==pCur) {
 			if(0<=City.getID(pCur)||0<=Dungeon.getID(pCur)) {
-				this.zoomIn=true;
+				zoomIn=true;
 			}else {
 				if(
 				MessageBox.Show("一日ここで休息しますか？","休息",MessageBoxButtons.YesNoCancel,MessageBoxIcon.Question)==DialogResult.Yes
@@ -349,26 +349,26 @@ public class Control3DMap:Control3D {
 			}
 		}else {
 			Character.data[Game.player].targetPoint=pCur;
-			this.wait=this.waitMax;
-			this.waitSpeed=this.waitSpeedMax;
-			this.statusBar.Text="移動中です...";
+			wait=waitMax;
+			waitSpeed=waitSpeedMax;
+			statusBar.Text="移動中です...";
 		}
 	}
 	private void FormWorld_MouseWheel(object sender,MouseEventArgs e) {
-		if(0f<this.wait)return;
+		if(0f<wait)return;
 		// One wheel notch (delta 120) changes the distance by 1, clamped to 2..8.
-		this.cameraFar-=e.Delta/120f;
-		if(this.cameraFar<2f) {
-			this.cameraFar=2f;
+		cameraFar-=e.Delta/120f;
+		if(cameraFar<2f) {
+			cameraFar=2f;
 		}
-		if(8f<this.cameraFar) {
-			this.cameraFar=8f;
+		if(8f<cameraFar) {
+			cameraFar=8f;
 		}
 	}
 	private void vertexBuffer_Created(object sender,System.EventArgs e) {
-		VertexBuffer vB=(VertexBuffer)sender;
-		CustomVertex.PositionNormalColored[]v=(CustomVertex.PositionNormalColored[])vB.Lock(0,0);
-		int h=this.mapSize.Height,w=this.mapSize.Width;
+		VertexBuffer buffer=(VertexBuffer)sender;
+		CustomVertex.PositionNormalColored[]v=(CustomVertex.PositionNormalColored[])buffer.Lock(0,0);
+		int h=mapSize.Height,w=mapSize.Width;
 		for(int i=0;i<h;i++) {
 			for(int j=0;j<w;j++) {
 				int n=(i*w+j)*6;
@@ -401,12 +401,12 @@ public class Control3DMap:Control3D {
 					) {
 						vCenter.Color=Color.FromArgb(255,255,128).ToArgb();
 						// A plain next to the sea is flattened to sea level and recoloured as
-						// shore. This also changes vector3, so picking and the camera follow the
+						// shore. This also changes gridPoints, so picking and the camera follow the
 						// flattened height.
-						this.vector3[j,i].Y=0f;
+						gridPoints[j,i].Y=0f;
 					}
 				}
-				vCenter.Position=this.vector3[j,i];
+				vCenter.Position=gridPoints[j,i];
 				v[(i*w+j)*6]=v[(i*w+(j-1))*6+1]=v[(i*w+(j-1))*6+3]=v[((i-1)*w+j)*6+2]=v[((i-1)*w+j)*6+5]=v[((i-1)*w+(j-1))*6+4]=vCenter;
 			}
 		}
@@ -449,11 +449,11 @@ public class Control3DMap:Control3D {
 				v[n*6+4].Normal=normal;
 			}
 		}
-		vB.Unlock();
+		buffer.Unlock();
 	}
 	private void vertexBufferCursor_Created(object sender,System.EventArgs e) {
-		VertexBuffer vB=(VertexBuffer)sender;
-		CustomVertex.PositionColored[] v=(CustomVertex.PositionColored[])vB.Lock(0, 0);
+		VertexBuffer buffer=(VertexBuffer)sender;
+		CustomVertex.PositionColored[] v=(CustomVertex.PositionColored[])buffer.Lock(0, 0);
 		// Vertex 3 repeats vertex 0, so the three-segment line strip closes the triangle outline,
 		// while the triangle list uses only vertices 0 to 2.
 		v[0].Position=new Vector3(-0.5f,1f,0f);
@@ -463,16 +463,16 @@ public class Control3DMap:Control3D {
 		for(int i=0;i<4;i++) {
 			v[i].Color=Color.FromArgb(0,0,255).ToArgb();
 		}
-		vB.Unlock();
+		buffer.Unlock();
 	}
 	private void toolBar_ButtonClick(object sender,System.Windows.Forms.ToolBarButtonClickEventArgs e) {
-		ToolBar tB=(ToolBar)sender;
+		ToolBar bar=(ToolBar)sender;
 		// waitSpeed is non-zero only during travel, so neither tool can be used while moving.
-		if(this.waitSpeed!=0f) {
-			MessageBox.Show("移動中です！",tB.Buttons[tB.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
+		if(waitSpeed!=0f) {
+			MessageBox.Show("移動中です！",bar.Buttons[bar.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			return;
 		}
-		switch((enumButton)tB.Buttons.IndexOf(e.Button)) {
+		switch((enumButton)bar.Buttons.IndexOf(e.Button)) {
 			case enumButton.goods:
 				using(FormGoods formGoods = new FormGoods()) { formGoods.ShowDialog(); }
 				break;
@@ -482,7 +482,7 @@ public class Control3DMap:Control3D {
 				if(Map.map[p.X,p.Y]!=Map.enumSquare.mine)err="ここは鉱山ではありません！";
 				else if(Character.data[Game.player].goods.len<=Character.data[Game.player].goods.count)err="所持品が一杯です！";
 				if(err!="") {
-					MessageBox.Show(err,tB.Buttons[tB.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
+					MessageBox.Show(err,bar.Buttons[bar.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 					break;
 				}
 				// One chance in 100 gives the rare material instead of ore.
@@ -503,13 +503,13 @@ public class Control3DMap:Control3D {
 					FormBase.update();
 					string s=m.getName()+" "+(int)(m.getWeight()+1f)+"kg を採掘";
 					TextBoxLog.writeLine(s+"した。");
-					MessageBox.Show(s+"しました。",tB.Buttons[tB.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Information);
+					MessageBox.Show(s+"しました。",bar.Buttons[bar.Buttons.IndexOf(e.Button)].Text,MessageBoxButtons.OK,MessageBoxIcon.Information);
 				}
 				// Mining always costs a day and may start a battle, even when no empty slot was
 				// found.
 				if(Game.checkBattle()) {
-					this.battle=true;
-					this.zoomIn=true;
+					battle=true;
+					zoomIn=true;
 				}
 				Game.advanceDay();
 				FormBase.update();
