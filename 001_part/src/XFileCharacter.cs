@@ -268,16 +268,16 @@ public class XFileCharacter : XFile {
 	private void DrawHierarchies(Microsoft.DirectX.Direct3D.Frame _fr) {
 		DerivedFrame2 df = (DerivedFrame2)_fr;
 		Character ch = Character.data[this.id];
-		float gauge = 0;//ウインドウに表示させる身体の作りを決めるゲージ1. (muscle - 20) / 90;
-		float gauge2 = 0;//ウインドウに表示させる身体の作りを決めるゲージ2. (fat - 20) / 90;
+		float muscleGauge = 0;//ウインドウに表示させる身体の作りを決めるゲージ1. (muscle - 20) / 90;
+		float fatGauge = 0;//ウインドウに表示させる身体の作りを決めるゲージ2. (fat - 20) / 90;
 		float angleX = 0;
 		float angleZ = 0;
 		Microsoft.DirectX.Vector3 translation = new Microsoft.DirectX.Vector3(0, 0, 0);
 		float unbornScaleBoost = 0;
 		// The gauges are 0 when muscle or fat is 20 and 1 when it is 110. Lower values give
 		// negative gauges that shrink the parts.
-		gauge = (ch.muscle - 20) / 90f;
-		gauge2 = (ch.fat - 20) / 90f;
+		muscleGauge = (ch.muscle - 20) / 90f;
+		fatGauge = (ch.fat - 20) / 90f;
 		// The age lean is used only while the current track time is inside the walk range, and
 		// only after age 40. Example: at age 80 the head gets +0.4 × π/2 ≈ 0.63 rad and the neck
 		// the same amount back.
@@ -361,11 +361,11 @@ public class XFileCharacter : XFile {
 					scale.Y += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.125f;
-				scale.Z += gauge * 0.25f;
-				scale.X += gauge2 * 0.75f;
-				scale.Y += gauge2 * 0.5f;
-				scale.Z += gauge2 * 1f;
+				scale.X += muscleGauge * 0.125f;
+				scale.Z += muscleGauge * 0.25f;
+				scale.X += fatGauge * 0.75f;
+				scale.Y += fatGauge * 0.5f;
+				scale.Z += fatGauge * 1f;
 				if (0 < unbornScaleBoost) {
 					scale.X += unbornScaleBoost / 16f;
 					scale.Y += unbornScaleBoost / 4f;
@@ -379,11 +379,11 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.125f;
-				scale.Z += gauge * 0.5f;
-				scale.X += gauge2 * 0.75f;
-				scale.Y += gauge2 * 0.25f;
-				scale.Z += gauge2 * 1.5f;
+				scale.X += muscleGauge * 0.125f;
+				scale.Z += muscleGauge * 0.5f;
+				scale.X += fatGauge * 0.75f;
+				scale.Y += fatGauge * 0.25f;
+				scale.Z += fatGauge * 1.5f;
 				if (0 < unbornScaleBoost) {
 					scale.X += unbornScaleBoost / 4f;
 					scale.Y += unbornScaleBoost / 4f;
@@ -397,19 +397,19 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.Z += gauge * 0.75f;
-				scale.X += gauge2 * 0.125f;
-				scale.Y += gauge2 * 0.125f;
-				scale.Z += gauge2 * 1f;
+				scale.Z += muscleGauge * 0.75f;
+				scale.X += fatGauge * 0.125f;
+				scale.Y += fatGauge * 0.125f;
+				scale.Z += fatGauge * 1f;
 				if (0 < unbornScaleBoost) {
 					scale.Z += unbornScaleBoost / 2f;
 				}
 				break;
 			case frameType.neck:
-				scale.X += gauge * 0.25f;
-				scale.Z += gauge * 0.25f;
-				scale.X += gauge2 * 0.75f;
-				scale.Z += gauge2 * 0.75f;
+				scale.X += muscleGauge * 0.25f;
+				scale.Z += muscleGauge * 0.25f;
+				scale.X += fatGauge * 0.75f;
+				scale.Z += fatGauge * 0.75f;
 				// Only characters taller than 172 get a narrower neck; shorter ones keep the width
 				// the gauges give.
 				if (defaultHeight < ch.getHeight()) {
@@ -420,8 +420,8 @@ public class XFileCharacter : XFile {
 				break;
 			case frameType.head:
 			case frameType.hair:
-				scale.X += gauge2 * 0.25f;
-				scale.Z += gauge2 * 0.25f;
+				scale.X += fatGauge * 0.25f;
+				scale.Z += fatGauge * 0.25f;
 				scaleHeight = defaultHeight / ch.getHeight();
 				if (1 < scaleHeight) {
 					float scaleBoost = (scaleHeight - 1) / 2f;
@@ -442,10 +442,10 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.375f;
-				scale.Z += gauge * 0.375f;
-				scale.X += gauge2 * 1f;
-				scale.Z += gauge2 * 1f;
+				scale.X += muscleGauge * 0.375f;
+				scale.Z += muscleGauge * 0.375f;
+				scale.X += fatGauge * 1f;
+				scale.Z += fatGauge * 1f;
 				break;
 			case frameType.rightKnee:
 			case frameType.leftKnee:
@@ -455,10 +455,10 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.25f;
-				scale.Z += gauge * 0.25f;
-				scale.X += gauge2 * 0.5f;
-				scale.Z += gauge2 * 0.5f;
+				scale.X += muscleGauge * 0.25f;
+				scale.Z += muscleGauge * 0.25f;
+				scale.X += fatGauge * 0.5f;
+				scale.Z += fatGauge * 0.5f;
 				break;
 			case frameType.rightFoot:
 			case frameType.leftFoot:
@@ -469,8 +469,8 @@ public class XFileCharacter : XFile {
 					scale.Y += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.125f;
-				scale.X += gauge2 * 0.125f;
+				scale.X += muscleGauge * 0.125f;
+				scale.X += fatGauge * 0.125f;
 				if (Character.enumTribe.hobbit == ch.tribe) {
 					scale.X += 0.5f;
 					scale.Z += 0.5f;
@@ -484,10 +484,10 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.5f;
-				scale.Z += gauge * 0.5f;
-				scale.X += gauge2 * 0.5f;
-				scale.Z += gauge2 * 0.5f;
+				scale.X += muscleGauge * 0.5f;
+				scale.Z += muscleGauge * 0.5f;
+				scale.X += fatGauge * 0.5f;
+				scale.Z += fatGauge * 0.5f;
 				break;
 			case frameType.rightElbow:
 			case frameType.leftElbow:
@@ -497,10 +497,10 @@ public class XFileCharacter : XFile {
 					scale.X += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.375f;
-				scale.Z += gauge * 0.375f;
-				scale.X += gauge2 * 0.25f;
-				scale.Z += gauge2 * 0.25f;
+				scale.X += muscleGauge * 0.375f;
+				scale.Z += muscleGauge * 0.375f;
+				scale.X += fatGauge * 0.25f;
+				scale.Z += fatGauge * 0.25f;
 				break;
 			case frameType.rightHand:
 			case frameType.leftHand:
@@ -511,10 +511,10 @@ public class XFileCharacter : XFile {
 					scale.Y += scaleBoost;
 					scale.Z += scaleBoost;
 				}
-				scale.X += gauge * 0.25f;
-				scale.Z += gauge * 0.25f;
-				scale.X += gauge2 * 0.125f;
-				scale.Z += gauge2 * 0.125f;
+				scale.X += muscleGauge * 0.25f;
+				scale.Z += muscleGauge * 0.25f;
+				scale.X += fatGauge * 0.125f;
+				scale.Z += fatGauge * 0.125f;
 				break;
 			}
 			//環境を設定
@@ -607,14 +607,14 @@ public class XFileCharacter : XFile {
 			System.Drawing.Color color;
 			// Balrogs also draw head mesh 2 in grey, in addition to the usual head or helmet.
 			if (Character.enumTribe.balrog == ch.tribe) {
-				MyMesh mm1 = this.myMeshSet.myMesh[0][2];
-				mm1.materials[0].Diffuse = mm1.materials[0].Ambient = color = System.Drawing.Color.FromArgb(192, 192, 192);
-				mm1.render();
+				MyMesh earMesh = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.ear][2];
+				earMesh.materials[0].Diffuse = earMesh.materials[0].Ambient = color = System.Drawing.Color.FromArgb(192, 192, 192);
+				earMesh.render();
 			}
 			// Beards are shown only from peak age on.
 			if (Character.enumMustache.none != ch.mustache && Character.peakAge <= ch.age) {
-				MyMesh mm4 = this.myMeshSet.myMesh[2][(int)ch.mustache];
-				if (mm4 != null) {
+				MyMesh mustacheMesh = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.mustache][(int)ch.mustache];
+				if (mustacheMesh != null) {
 					int r = ch.hairColor.R;
 					int g = ch.hairColor.G;
 					int b = ch.hairColor.B;
@@ -634,8 +634,8 @@ public class XFileCharacter : XFile {
 							b = 255;
 						}
 					}
-					mm4.materials[0].Diffuse = mm4.materials[0].Ambient = color = System.Drawing.Color.FromArgb(r, g, b);
-					mm4.render();
+					mustacheMesh.materials[0].Diffuse = mustacheMesh.materials[0].Ambient = color = System.Drawing.Color.FromArgb(r, g, b);
+					mustacheMesh.render();
 				}
 			}
 			//Xファイルで描画する頭パーツ（右を向いている）
@@ -648,8 +648,8 @@ public class XFileCharacter : XFile {
 			} else {
 				//ヘアー描画
 					if (Character.enumHair.none != ch.hair) {
-						MyMesh mm2 = this.myMeshSet.myMesh[1][(int)ch.hair];
-						if (mm2 != null) {
+						MyMesh hairMesh = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.hair][(int)ch.hair];
+						if (hairMesh != null) {
 							int r = ch.hairColor.R;
 							int g = ch.hairColor.G;
 							int b = ch.hairColor.B;
@@ -670,8 +670,8 @@ public class XFileCharacter : XFile {
 									b = 255;
 								}
 							}
-							mm2.materials[0].Diffuse = mm2.materials[0].Ambient = color = System.Drawing.Color.FromArgb(r, g, b);
-							mm2.render();
+							hairMesh.materials[0].Diffuse = hairMesh.materials[0].Ambient = color = System.Drawing.Color.FromArgb(r, g, b);
+							hairMesh.render();
 						}
 					}
 				//普通の頭描画
@@ -683,11 +683,11 @@ public class XFileCharacter : XFile {
 				case Character.enumTribe.hobbit:
 				case Character.enumTribe.dwarf:
 				case Character.enumTribe.orc:
-					mm = this.myMeshSet.myMesh[0][0];
+					mm = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.ear][0];
 					break;
 				case Character.enumTribe.elf:
 				case Character.enumTribe.goblin:
-					mm = this.myMeshSet.myMesh[0][1];
+					mm = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.ear][1];
 					break;
 				}
 				if (mm != null) {
@@ -704,8 +704,8 @@ public class XFileCharacter : XFile {
 		Microsoft.DirectX.Matrix matrixScale = Microsoft.DirectX.Matrix.Scaling(weaponScale, weaponScale, weaponScale);
 		if (df.type == frameType.rightHand) {
 			if (ch.weapon != null) {
-				MyMesh mm3 = this.myMeshSet.myMesh[3][(int)ch.weapon.model];
-				mm3.materials[0] = getMaterial(ch.weapon.material);
+				MyMesh weaponMesh = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.weapon][(int)ch.weapon.model];
+				weaponMesh.materials[0] = getMaterial(ch.weapon.material);
 				this.matrixStack.Push();
 				// The rotation turns the weapon mesh to lie along the hand. The push and pop leave
 				// the stack unchanged for the child frames; the world matrix is set directly.
@@ -713,7 +713,7 @@ public class XFileCharacter : XFile {
 				// The bow is held in the left hand, so the right hand skips it but still places
 				// the effects.
 				if (Weapon.enumModel.bow != ch.weapon.model) {
-					mm3.render();
+					weaponMesh.render();
 				}
 				this.matrixStack.Pop();
 				//杖の魔法エフェクトの描画
@@ -756,9 +756,9 @@ public class XFileCharacter : XFile {
 						break;
 					}
 					this.matrixStack.Push();
-					Microsoft.DirectX.Vector3 translation2 = new Microsoft.DirectX.Vector3(0, -0.05f, -0.05f);
-					translation2.Scale(ch.getHeight() / defaultHeight);
-					this.device.Transform.World = this.matrixWeapon = Microsoft.DirectX.Matrix.RotationX(-(float)Math.PI / 2f) * Microsoft.DirectX.Matrix.Translation(translation2) * matrixScale * matrixStack.Top;
+					Microsoft.DirectX.Vector3 fireTranslation = new Microsoft.DirectX.Vector3(0, -0.05f, -0.05f);
+					fireTranslation.Scale(ch.getHeight() / defaultHeight);
+					this.device.Transform.World = this.matrixWeapon = Microsoft.DirectX.Matrix.RotationX(-(float)Math.PI / 2f) * Microsoft.DirectX.Matrix.Translation(fireTranslation) * matrixScale * matrixStack.Top;
 					this.fire.scale = scaleX;
 					this.fire.primScale = scaleY;
 					this.fire.regist();
@@ -768,7 +768,7 @@ public class XFileCharacter : XFile {
 		//左手の武器と盾
 		} else if (df.type == frameType.leftHand) {
 			if (ch.weapon != null && Weapon.enumModel.bow == ch.weapon.model) {
-				MyMesh mm = this.myMeshSet.myMesh[3][(int)ch.weapon.model];
+				MyMesh mm = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.weapon][(int)ch.weapon.model];
 				mm.materials[0] = getMaterial(ch.weapon.material);
 				this.matrixStack.Push();
 				this.device.Transform.World = Microsoft.DirectX.Matrix.RotationX(-(float)Math.PI / 2f) * Microsoft.DirectX.Matrix.Translation(0, -0.05f * (ch.getHeight() / defaultHeight), 0) * matrixScale * matrixStack.Top;
@@ -776,12 +776,12 @@ public class XFileCharacter : XFile {
 				this.matrixStack.Pop();
 			}
 			if (ch.shield != null) {
-				MyMesh mm2 = this.myMeshSet.myMesh[4][(int)ch.shield.model];
-				mm2.materials[0] = getMaterial(ch.shield.material);
+				MyMesh shieldMesh = this.myMeshSet.myMesh[(int)MyMeshSet.meshType.shield][(int)ch.shield.model];
+				shieldMesh.materials[0] = getMaterial(ch.shield.material);
 				this.matrixStack.Push();
 				// The shield is turned a quarter turn about Y to face outward from the left hand.
 				this.device.Transform.World = Microsoft.DirectX.Matrix.RotationY(-(float)Math.PI / 2f) * matrixScale * matrixStack.Top;
-				mm2.render();
+				shieldMesh.render();
 				this.matrixStack.Pop();
 			}
 		}
