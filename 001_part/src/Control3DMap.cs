@@ -486,7 +486,7 @@ public class Control3DMap:Control3D {
 					break;
 				}
 				// One chance in 100 gives the rare material instead of ore.
-				Goods.enumMaterial mater=App.rand.Next(100)==0?Goods.enumMaterial.mithril:Goods.enumMaterial.iron;
+				Goods.enumMaterial material=App.rand.Next(100)==0?Goods.enumMaterial.mithril:Goods.enumMaterial.iron;
 				float pwSum=0f;
 				for(int i=0;i<Character.data.len;i++) {
 					Character ch=Character.data[i];
@@ -498,7 +498,7 @@ public class Control3DMap:Control3D {
 				int id=Character.data[Game.player].goods.getEmptyID();
 				if(0<=id) {
 					// Quality is the average of wisdom and a random 0..100 roll.
-					Mine m=new Mine(mater,l,(Character.data[Game.player].skills[Skill.enumType.wisdom].ability+100*(float)App.rand.NextDouble())/2);
+					Mine m=new Mine(material,l,(Character.data[Game.player].skills[Skill.enumType.wisdom].ability+100*(float)App.rand.NextDouble())/2);
 					Character.data[Game.player].goods[id]=m;
 					FormBase.update();
 					string s=m.getName()+" "+(int)(m.getWeight()+1f)+"kg を採掘";

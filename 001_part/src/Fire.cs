@@ -17,7 +17,7 @@ public class Fire
 	public float primScale = 1f;
 
 	private Vector3[] pos = new Vector3[primLen];
-	private Vector3[] spe = new Vector3[primLen];
+	private Vector3[] velocity = new Vector3[primLen];
 	private float[] a = new float[primLen];
 	private float[] aMax = new float[primLen];
 	private Vector3[,] vPos = new Vector3[primLen, edgeNum + 2];
@@ -40,14 +40,14 @@ public class Fire
 		float rate = 60f / _fps;
 		for (int i = 0; i < data.Length; i++){
 			// Speed shrinks as a falls, so a particle slows down as it fades.
-			pos[i] += spe[i] * (1f - a[i]) * rate;
+			pos[i] += velocity[i] * (1f - a[i]) * rate;
 			a[i] -= 0.05f * rate;
 			// A spent particle respawns at the origin with a random life in [0, 1), moving upward,
 			// and a fresh rotation for its outline.
 			if (a[i] <= 0){
 				a[i] = aMax[i] = (float)App.rand.NextDouble();
 				pos[i] = new Vector3(0, 0, 0);
-				spe[i] = new Vector3(0, 0.15f, 0);
+				velocity[i] = new Vector3(0, 0.15f, 0);
 
 				vPos[i, 0] = new Vector3(0, 0, 0);
 				float theta = (float)(Math.PI * App.rand.NextDouble());

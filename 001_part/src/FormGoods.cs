@@ -147,11 +147,11 @@ public class FormGoods : Form {
 			MessageBox.Show( "装備する道具を選択して下さい！", "装備", MessageBoxButtons.OK, MessageBoxIcon.Warning );
 			return;
 		}
-		Goods tempGoods1 = Character.data[Game.player].goods[listViewGoods.SelectedIndices[0]];
+		Goods goods = Character.data[Game.player].goods[listViewGoods.SelectedIndices[0]];
 		
 		//壊れていて装備出来ない場合、否認
-		if ( tempGoods1.getQuality() <= 0 ) {
-			MessageBox.Show( tempGoods1.getName() + " は装備出来ません！", "装備", MessageBoxButtons.OK, MessageBoxIcon.Warning );
+		if ( goods.getQuality() <= 0 ) {
+			MessageBox.Show( goods.getName() + " は装備出来ません！", "装備", MessageBoxButtons.OK, MessageBoxIcon.Warning );
 			return;
 		}
 
@@ -162,7 +162,7 @@ public class FormGoods : Form {
 		bool lackSlot = false;	//スロット不足
 		
 		//装備する
-		switch ( tempGoods1.type ) {
+		switch ( goods.type ) {
 		case Goods.enumType.weapon:
 			if ( Character.data[Game.player].weapon != null ) {
 				if ( slot < 0 ) {
@@ -174,7 +174,7 @@ public class FormGoods : Form {
 				}
 				Character.data[Game.player].goods[slot] = Character.data[Game.player].weapon;
 			}
-			Character.data[Game.player].weapon = (Weapon)tempGoods1;
+			Character.data[Game.player].weapon = (Weapon)goods;
 			break;
 		
 		case Goods.enumType.shield:
@@ -185,11 +185,11 @@ public class FormGoods : Form {
 				}
 				Character.data[Game.player].goods[slot] = Character.data[Game.player].shield;
 			}
-			Character.data[Game.player].shield = (Shield)tempGoods1;
+			Character.data[Game.player].shield = (Shield)goods;
 			break;
 		
 		case Goods.enumType.equip:
-			Equip equip = (Equip)tempGoods1;
+			Equip equip = (Equip)goods;
 			if ( Character.data[Game.player].equips[(int)equip.part] != null ) {
 				if ( slot < 0 ) {
 					lackSlot = true;
@@ -201,7 +201,7 @@ public class FormGoods : Form {
 			break;
 		
 		default:
-			MessageBox.Show( tempGoods1.getName() + " は装備出来ません！", "装備", MessageBoxButtons.OK, MessageBoxIcon.Warning );
+			MessageBox.Show( goods.getName() + " は装備出来ません！", "装備", MessageBoxButtons.OK, MessageBoxIcon.Warning );
 			return;
 		}
 
@@ -218,7 +218,7 @@ public class FormGoods : Form {
 		update();
 
 		//ステータスバー
-		string s = tempGoods1.getName() + " を装備しました。";
+		string s = goods.getName() + " を装備しました。";
 		statusBar.Text = s;
 	}
 	
@@ -281,8 +281,7 @@ public class FormGoods : Form {
 		update();
 
 		//ステータスバー
-		string s2 = s + " を外しました。";
-		statusBar.Text = s2;
+		statusBar.Text = s + " を外しました。";
 	}
 	
 	//捨てる

@@ -39,10 +39,10 @@ public class FormNameEntry : Form{
 		}
 
 		// The box starts with the current name, so an unchanged name can be confirmed as it is.
-		TextBox textBox1 = textBox = new TextBox();
-		textBox1.Text = character.name;
-		textBox1.Location = new Point(64,16);
-		this.Controls.Add(textBox1);
+		textBox = new TextBox();
+		textBox.Text = character.name;
+		textBox.Location = new Point(64,16);
+		this.Controls.Add(textBox);
 
 		Button button = new Button();
 		button.Text = "OK";

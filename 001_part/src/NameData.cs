@@ -29,47 +29,47 @@ public class NameData {
 		// 男性
 		{
 			// ファイル終わりまでループして行数を取得
-			StreamReader sr_m = new StreamReader("male.txt");
+			StreamReader reader = new StreamReader("male.txt");
 			int lines = 0;
 			string line;
 			// Counting stops at the first empty line, so names after a blank line are never
 			// loaded.
-			while ((line = sr_m.ReadLine()) != null && line != "") {
+			while ((line = reader.ReadLine()) != null && line != "") {
 				lines++;
 			}
-			sr_m.Close();
+			reader.Close();
 
 			// 名前配列を用意
 			data[(int)Character.sexType.male] = new string[lines];
 
 			// 名前読み込み
-			sr_m = new StreamReader("male.txt");
+			reader = new StreamReader("male.txt");
 			for (int i = 0; i < data[(int)Character.sexType.male].Length; i++) {
-				data[(int)Character.sexType.male][i] = sr_m.ReadLine();
+				data[(int)Character.sexType.male][i] = reader.ReadLine();
 			}
-			sr_m.Close();
+			reader.Close();
 		}
 
 		// 女性
 		{
 			// ファイル終わりまでループして行数を取得
-			StreamReader sr_m = new StreamReader("female.txt");
+			StreamReader reader = new StreamReader("female.txt");
 			int lines = 0;
 			string line;
-			while ((line = sr_m.ReadLine()) != null && line != "") {
+			while ((line = reader.ReadLine()) != null && line != "") {
 				lines++;
 			}
-			sr_m.Close();
+			reader.Close();
 
 			// 名前配列を用意
 			data[(int)Character.sexType.female] = new string[lines];
 
 			// 名前読み込み
-			sr_m = new StreamReader("female.txt");
+			reader = new StreamReader("female.txt");
 			for (int i = 0; i < data[(int)Character.sexType.female].Length; i++) {
-				data[(int)Character.sexType.female][i] = sr_m.ReadLine();
+				data[(int)Character.sexType.female][i] = reader.ReadLine();
 			}
-			sr_m.Close();
+			reader.Close();
 		}
 	}
 

@@ -176,7 +176,7 @@ public class PanelCity : Panel
 			}
 			
 			// 移動
-			int	csNum = 0;
+			int	memberCount = 0;
 			int	feedSum = 0;
 			for(int i = 0; i < Character.data.len; i++){
 				Character	c = Character.data[i];
@@ -186,12 +186,12 @@ public class PanelCity : Panel
 				if(c.leader != Character.data[Game.player].leader){
 					continue;
 				}
-				csNum++;
+				memberCount++;
 				feedSum += c.getFoodNum();
 			}
 			// Integer division: 15 food across 2 members gives 7, which triggers the low-food
 			// warning.
-			feedSum /= csNum;
+			feedSum /= memberCount;
 			string	text = "";
 			if(feedSum <= 0){
 				text = "食料がありませんが出発しますか？";

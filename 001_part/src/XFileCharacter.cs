@@ -186,12 +186,12 @@ public class XFileCharacter : XFile {
 		// hierarchy.
 		this.matrixStack = new Microsoft.DirectX.MatrixStack();
 		//Xファイルを読み込む
-		DerivedAllocHierarchy2 dah = new DerivedAllocHierarchy2();
+		DerivedAllocHierarchy2 allocHierarchy = new DerivedAllocHierarchy2();
 		this.animationRootFrame = Microsoft.DirectX.Direct3D.Mesh.LoadHierarchyFromFile(
 			_fileName,
 			Microsoft.DirectX.Direct3D.MeshFlags.Managed,
 			this.device,
-			dah,
+			allocHierarchy,
 			null);
 		this.initTrack();
 	}
