@@ -284,7 +284,7 @@ public class Control3DBattle : Control3D
 				{
 					if (Character.data[fighters[l].id].leader != Character.data[Game.player].leader)
 					{
-						float enemyFame = (float)Character.data[fighters[l].id].fame;
+						float enemyFame = Character.data[fighters[l].id].fame;
 						// Each defeated enemy raises the leader's fame by (100 − player fame) ×
 						// enemy fame / 100 × 0.1. Example: player fame 20 and enemy fame 50 give
 						// 80 × 50 / 100 × 0.1 = 4. Gains shrink as fame nears 100.
@@ -588,15 +588,15 @@ public class Control3DBattle : Control3D
 				// The angle from the target to the player, turned by π/8 (22.5°). This keeps the
 				// camera behind the player and a little to the side, so the target is not hidden
 				// behind the player.
-				float angle = (float)Math.Atan2((double)(player.outPos.X - opponent.outPos.X), (double)(player.outPos.Z - opponent.outPos.Z)) - (float)Math.PI / 8;
+				float angle = (float)Math.Atan2(player.outPos.X - opponent.outPos.X, player.outPos.Z - opponent.outPos.Z) - (float)Math.PI / 8;
 				// The camera height is the leader's height in centimetres converted to units,
 				// plus 1. Example: 170 gives 2.7.
-				cameraPos = new Vector3(player.outPos.X + (float)Math.Sin((double)angle) * cameraFar, (float)Character.data[player.id].getHeight() / 100f + 1f, player.outPos.Z + (float)Math.Cos((double)angle) * cameraFar);
+				cameraPos = new Vector3(player.outPos.X + (float)Math.Sin(angle) * cameraFar, Character.data[player.id].getHeight() / 100f + 1f, player.outPos.Z + (float)Math.Cos(angle) * cameraFar);
 			}
 			else
 			{
-				cameraTarget = new Vector3(player.outPos.X, (float)Character.data[player.id].getHeight() / 100f / 2f, player.outPos.Z);
-				cameraPos = new Vector3(player.outPos.X, (float)Character.data[player.id].getHeight() / 100f + 1f, player.outPos.Z - cameraFar);
+				cameraTarget = new Vector3(player.outPos.X, Character.data[player.id].getHeight() / 100f / 2f, player.outPos.Z);
+				cameraPos = new Vector3(player.outPos.X, Character.data[player.id].getHeight() / 100f + 1f, player.outPos.Z - cameraFar);
 			}
 			// Each frame moves the camera only 2.5% of the way to its goal, which smooths cuts
 			// when the target changes. lastCamera* must be updated right after to keep this
@@ -731,7 +731,7 @@ public class Control3DBattle : Control3D
 		{
 			float radius = 1f;
 			float angle = (float)Math.PI / 4 * l;
-			shadow[l].Position = new Vector3((float)Math.Sin((double)angle) * radius, 0f, (float)Math.Cos((double)angle) * radius);
+			shadow[l].Position = new Vector3((float)Math.Sin(angle) * radius, 0f, (float)Math.Cos(angle) * radius);
 			shadow[l].Color = Color.FromArgb(0, 0, 0, 0).ToArgb();
 		}
 		shadowBuffer.Unlock();
@@ -803,10 +803,10 @@ public class Control3DBattle : Control3D
 			for (int j = 0; j < fieldSize.Width; j++)
 			{
 				int v = (fieldSize.Width * i + j) * 4;
-				vertices[v].Position = new Vector3(((float)j + 0.5f) * fieldScale, 0f, -((float)i + 0.5f) * fieldScale);
-				vertices[v + 1].Position = new Vector3(((float)j + 1.5f) * fieldScale, 0f, -((float)i + 0.5f) * fieldScale);
-				vertices[v + 2].Position = new Vector3(((float)j + 0.5f) * fieldScale, 0f, -((float)i + 1.5f) * fieldScale);
-				vertices[v + 3].Position = new Vector3(((float)j + 1.5f) * fieldScale, 0f, -((float)i + 1.5f) * fieldScale);
+				vertices[v].Position = new Vector3((j + 0.5f) * fieldScale, 0f, -(i + 0.5f) * fieldScale);
+				vertices[v + 1].Position = new Vector3((j + 1.5f) * fieldScale, 0f, -(i + 0.5f) * fieldScale);
+				vertices[v + 2].Position = new Vector3((j + 0.5f) * fieldScale, 0f, -(i + 1.5f) * fieldScale);
+				vertices[v + 3].Position = new Vector3((j + 1.5f) * fieldScale, 0f, -(i + 1.5f) * fieldScale);
 				for (int k = 0; k < 4; k++)
 				{
 					vertices[v + k].Normal = new Vector3(0f, 1f, 0f);
@@ -827,17 +827,17 @@ public class Control3DBattle : Control3D
 					// Dungeon floor colour is brightened by a factor of 1.25 to 2.25, with each
 					// channel clamped to 255.
 					float brightness = 1.25f + (float)App.rand.NextDouble();
-					r = (int)((float)color.R * brightness);
+					r = (int)(color.R * brightness);
 					if (255 < r)
 					{
 						r = 255;
 					}
-					g = (int)((float)color.G * brightness);
+					g = (int)(color.G * brightness);
 					if (255 < g)
 					{
 						g = 255;
 					}
-					b = (int)((float)color.B * brightness);
+					b = (int)(color.B * brightness);
 					if (255 < b)
 					{
 						b = 255;
@@ -848,8 +848,8 @@ public class Control3DBattle : Control3D
 					// Outdoor ground: green 96..159, red 50–100% of green, blue 12.5–25% of red.
 					// This gives earthy greens.
 					g = App.rand.Next(96, 160);
-					r = App.rand.Next((int)((float)g * 0.5f), (int)((float)g * 1f));
-					b = App.rand.Next((int)((float)r * 0.125f), (int)((float)r * 0.25f));
+					r = App.rand.Next((int)(g * 0.5f), (int)(g * 1f));
+					b = App.rand.Next((int)(r * 0.125f), (int)(r * 0.25f));
 				}
 				// Grid corner (m, l) is shared by four quads: vertex 3 of the upper-left quad, 2
 				// of the upper-right, 1 of the lower-left and 0 of the lower-right. Writing all
@@ -872,15 +872,15 @@ public class Control3DBattle : Control3D
 		for (int i = 0; i <= fieldSize.Height; i++)
 		{
 			int v = i * 2;
-			vertices[v].Position = new Vector3(0f, 0f, -(float)i * fieldScale);
-			vertices[v + 1].Position = new Vector3((float)fieldSize.Width * fieldScale, 0f, -(float)i * fieldScale);
+			vertices[v].Position = new Vector3(0f, 0f, -i * fieldScale);
+			vertices[v + 1].Position = new Vector3(fieldSize.Width * fieldScale, 0f, -i * fieldScale);
 			vertices[v].Color = vertices[v + 1].Color = Color.FromArgb(128, 128, 128).ToArgb();
 		}
 		for (int j = 0; j <= fieldSize.Width; j++)
 		{
 			int v = (fieldSize.Height + 1 + j) * 2;
-			vertices[v].Position = new Vector3((float)j * fieldScale, 0f, 0f);
-			vertices[v + 1].Position = new Vector3((float)j * fieldScale, 0f, -(float)fieldSize.Height * fieldScale);
+			vertices[v].Position = new Vector3(j * fieldScale, 0f, 0f);
+			vertices[v + 1].Position = new Vector3(j * fieldScale, 0f, -fieldSize.Height * fieldScale);
 			vertices[v].Color = vertices[v + 1].Color = Color.FromArgb(128, 128, 128).ToArgb();
 		}
 		vertexBuffer.Unlock();
@@ -1042,7 +1042,7 @@ public class Control3DBattle : Control3D
 				{
 					// Picks the nearest living fighter of the other team by ground distance. Ties
 					// keep the lower index, and the result is −1 when none is left.
-					float distance = (float)Math.Sqrt(Math.Pow((double)(fighters[index].pos.X - fighters[i].pos.X), 2.0) + Math.Pow((double)(fighters[index].pos.Z - fighters[i].pos.Z), 2.0));
+					float distance = (float)Math.Sqrt(Math.Pow(fighters[index].pos.X - fighters[i].pos.X, 2.0) + Math.Pow(fighters[index].pos.Z - fighters[i].pos.Z, 2.0));
 					if (nearest == -1)
 					{
 						nearest = i;
@@ -1065,9 +1065,9 @@ public class Control3DBattle : Control3D
 			// so stains build up over time.
 			CustomVertex.PositionNormalColored[] vertices = (CustomVertex.PositionNormalColored[])FormBase.control3DBattle.vertexBufferField.Lock(0, LockFlags.None);
 			Color color = Color.FromArgb(vertices[(fieldSize.Width * point.Y + point.X) * 4].Color);
-			int r = (int)color.R;
-			int g = (int)color.G;
-			int b = (int)color.B;
+			int r = color.R;
+			int g = color.G;
+			int b = color.B;
 			if (r < 255)
 			{
 				r++;
@@ -1106,7 +1106,7 @@ public class Control3DBattle : Control3D
 				// Example of normal motion speed: getSpeed() of 50 subtracts 0.5 per frame, so a
 				// motion takes 120 frames. Hurt, falling and dying motions always run at 1 per
 				// frame.
-				speed = 60f / fps * (float)character.getSpeed() / 100f;
+				speed = 60f / fps * character.getSpeed() / 100f;
 			}
 			else
 			{
@@ -1170,7 +1170,7 @@ public class Control3DBattle : Control3D
 								TextBoxLog.writeLine("相手と打ち分けた！");
 							}
 							Vector3 clash = Vector3.Lerp(outPos, oppositeFighter.outPos, 0.5f);
-							clash.Y += ((float)Character.data[id].getHeight() + (float)defender.getHeight()) / 2f / 100f;
+							clash.Y += (Character.data[id].getHeight() + defender.getHeight()) / 2f / 100f;
 							splash.fire(clash, Splash.enumType.fire);
 						}
 						else if ((float)App.rand.NextDouble() * 100f < defender.getParry())
@@ -1247,11 +1247,11 @@ public class Control3DBattle : Control3D
 								// The splash height is a quarter of body height for a downed
 								// target and three quarters for a standing one. Height is in
 								// centimetres.
-								hitPosition.Y += (float)defender.getHeight() / 100f * 0.25f;
+								hitPosition.Y += defender.getHeight() / 100f * 0.25f;
 								break;
 							default:
 								oppositeFighter.setMotion(XFileCharacter.animType.damage);
-								hitPosition.Y += (float)defender.getHeight() / 100f * 0.75f;
+								hitPosition.Y += defender.getHeight() / 100f * 0.75f;
 								break;
 							}
 							Matrix matrixWeapon = myXFileCharacter.matrixWeapon;
@@ -1285,7 +1285,7 @@ public class Control3DBattle : Control3D
 									// Killing an enemy raises fame as (100 − own fame) × victim
 									// fame / 100 × 0.1. Killing one of your own side resets fame
 									// to 0.
-									character.fame += (100f - character.fame) * (float)defender.fame / 100f * 0.1f;
+									character.fame += (100f - character.fame) * defender.fame / 100f * 0.1f;
 									if (character.leader == Character.data[Game.player].leader)
 									{
 										TextBoxLog.writeLine(getLogName() + " の名声が上がった。");
@@ -1417,7 +1417,7 @@ public class Control3DBattle : Control3D
 					if (0 <= targetFighter)
 					{
 						targetCell = fighters[targetFighter].point;
-						distance = (float)Math.Sqrt(Math.Pow((double)(pos.X - fighters[targetFighter].pos.X), 2.0) + Math.Pow((double)(pos.Z - fighters[targetFighter].pos.Z), 2.0));
+						distance = (float)Math.Sqrt(Math.Pow(pos.X - fighters[targetFighter].pos.X, 2.0) + Math.Pow(pos.Z - fighters[targetFighter].pos.Z, 2.0));
 					}
 					// dir is the unit step toward the target on each axis. With no target, targetCell
 					// is (0, 0), so the fighter heads toward the field corner.
@@ -1486,7 +1486,7 @@ public class Control3DBattle : Control3D
 							}
 							// The aim height is scaled by target height over 172. A failed spell
 							// aims four heights up so it flies overhead.
-							to.Y += aimHeight * (float)Character.data[fighters[targetFighter].id].getHeight() / 172f;
+							to.Y += aimHeight * Character.data[fighters[targetFighter].id].getHeight() / 172f;
 							myXFileCharacter.magic.fire(from, to, success);
 						}
 						setMotion(XFileCharacter.animType.magicFire);
@@ -1506,7 +1506,7 @@ public class Control3DBattle : Control3D
 							// ability 60, condition 1, distance 25, quality 100 gives 70 / 2 × 1 =
 							// 35%.
 							float hitChance = 25f + 0.75f * Character.data[id].skills[Skill.enumType.archery].ability * Character.data[id].getConditionRate();
-							float arrowDistance = (float)Math.Sqrt(Math.Pow((double)(from.X - to.X), 2.0) + Math.Pow((double)(from.Z - to.Z), 2.0));
+							float arrowDistance = (float)Math.Sqrt(Math.Pow(from.X - to.X, 2.0) + Math.Pow(from.Z - to.Z, 2.0));
 							hitChance /= 1f + arrowDistance / 25f;
 							hitChance *= 0.25f + 0.75f * Character.data[id].weapon.getQuality() / 100f;
 							if ((float)App.rand.NextDouble() * 100f < hitChance)
@@ -1536,7 +1536,7 @@ public class Control3DBattle : Control3D
 							{
 								aimHeight = 2f;
 							}
-							to.Y += aimHeight * (float)Character.data[fighters[targetFighter].id].getHeight() / 172f;
+							to.Y += aimHeight * Character.data[fighters[targetFighter].id].getHeight() / 172f;
 							arrows[index].fire(from, to);
 						}
 						setMotion(XFileCharacter.animType.bowFire);
@@ -1836,15 +1836,15 @@ public class Control3DBattle : Control3D
 			}
 			if (anim == XFileCharacter.animType.fightWalk)
 			{
-				Vector3 from = new Vector3((float)lastPoint.X, 0f, (float)lastPoint.Y);
-				Vector3 to = new Vector3((float)nextPoint.X, 0f, (float)nextPoint.Y);
+				Vector3 from = new Vector3(lastPoint.X, 0f, lastPoint.Y);
+				Vector3 to = new Vector3(nextPoint.X, 0f, nextPoint.Y);
 				// Walking interpolates from the old cell to the new one as wait falls from 60 to
 				// 0.
 				pos = Vector3.Lerp(from, to, (waitMax - wait) / waitMax);
 			}
 			else
 			{
-				pos = new Vector3((float)point.X, 0f, (float)point.Y);
+				pos = new Vector3(point.X, 0f, point.Y);
 			}
 			// Converts a cell to the world clash of its centre: x = (cell + 0.5) × 1.25, and z
 			// is negated. Example: cell 32 becomes 40.625.
@@ -1862,7 +1862,7 @@ public class Control3DBattle : Control3D
 				{
 					// Facing is the ground angle toward the target, in the same form as the camera
 					// angle in update.
-					rot.Y = (float)Math.Atan2((double)(pos.X - fighters[targetFighter].pos.X), (double)(pos.Z - fighters[targetFighter].pos.Z));
+					rot.Y = (float)Math.Atan2(pos.X - fighters[targetFighter].pos.X, pos.Z - fighters[targetFighter].pos.Z);
 				}
 				break;
 			default:
