@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
-//OK
 public class Character {
 	/// <summary>
 	/// Single fixed-size table of every character; a character's id is its slot index here, and
@@ -29,7 +28,7 @@ public class Character {
 
 	public static float peakAge = 18f; //成長の最高点
 
-	public enum enumTribe {//OK
+	public enum enumTribe {
 		none = -1,
 		human = 0, hobbit, dwarf, elf,
 		goblin, orc, troll, balrog,
@@ -39,7 +38,7 @@ public class Character {
 	public const float heightRateMin = 85f; //身長の下限の倍率
 	public const float heightRateMax = 120f; //身長の上限の倍率
 
-	public enum enumType {//OK
+	public enum enumType {
 		none = -1,
 		fighter = 0, //剣と盾
 		archer, //弓
@@ -63,7 +62,7 @@ public class Character {
 		len,
 	}
 
-	public static string getTypeName( enumType _type ) {//OK
+	public static string getTypeName( enumType _type ) {
 		switch( _type ) {
 		case enumType.none: return "-";
 		case enumType.fighter: return "戦士";
@@ -73,7 +72,7 @@ public class Character {
 		}
 	}
 
-	public enum sexType {//OK
+	public enum sexType {
 		male = 0, female,
 		len,
 
@@ -123,7 +122,7 @@ public class Character {
 	public int depth; //奥行き
 	public bool command; //今回の行動終了
 
-	public Character( int _id ) {//OK
+	public Character( int _id ) {
 		// A new character starts as leader of its own party, with no family links.
 		id = leader = _id;
 		spouse = father = mother = -1;
@@ -148,7 +147,7 @@ public class Character {
 	/// Rerolls every generated attribute of this slot in place; family links and friendship are
 	/// reset again further down.
 	/// </summary>
-	public void setRand( enumTribe _tribe ) {//OK
+	public void setRand( enumTribe _tribe ) {
 		month = App.rand.Next( 1, 12+1 );
 		// Day is 1..dayMax[month], so dayMax must be indexed by a 1-based month.
 		day = App.rand.Next( 1, Game.dayMax[month] +1 );
@@ -571,16 +570,16 @@ public class Character {
 		return _tmp;
 	}
 
-	public static int getCount() {//OK
+	public static int getCount() {
 		int _num = 0;
 		for( int i=0; i<data.len; i++ ) if( data[i] != null ) _num++;
 		return _num;
 	}
-	public static int getEmptyID() {//OK
+	public static int getEmptyID() {
 		for( int i=0; i<data.len; i++ ) if( data[i] == null ) return i;
 		return -1;
 	}
-	public static void clear() {//OK
+	public static void clear() {
 		for( int i=0; i<data.len; i++ ) if( data[i] != null ) clear( i );
 	}
 	/// <summary>
@@ -588,7 +587,7 @@ public class Character {
 	/// first, and an unborn child of this character is removed recursively before the slot is
 	/// freed.
 	/// </summary>
-	public static void clear( int _index ) {//OK
+	public static void clear( int _index ) {
 		Character c = data[_index];
 		if( 0 <= c.spouse ) data[c.spouse].spouse = -1;
 		{
@@ -829,7 +828,7 @@ public class Character {
 			adventure();
 		}
 	}
-	public static void doCommandAll() {//OK
+	public static void doCommandAll() {
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
 			if( _character != null ) _character.doCommand();
@@ -990,10 +989,10 @@ public class Character {
 		}
 	} //すべてのキャラクタの１日加算
 
-	public string getTribeName() {//OK
+	public string getTribeName() {
 		return getTribeName( tribe );
 	}
-	public static string getTribeName( enumTribe _tribe ) {//OK
+	public static string getTribeName( enumTribe _tribe ) {
 		switch( _tribe ) {
 		case enumTribe.human: return "人間";
 		case enumTribe.hobbit: return "ホビット";
@@ -1007,7 +1006,7 @@ public class Character {
 		}
 	}
 
-	public static string getSexName( sexType _sex ) {//OK
+	public static string getSexName( sexType _sex ) {
 		switch( _sex ) {
 			case sexType.male: return "男";
 			case sexType.female: return "女";
@@ -1159,7 +1158,7 @@ public class Character {
 	/// <summary>
 	/// Alive requires positive life, a wound below full power, and full speed above 25.
 	/// </summary>
-	public bool checkLive() {//OK
+	public bool checkLive() {
 		if( 0 < life && wound < getFullPower() && 25 < getFullSpeed() ) return true;
 		return false;
 	}
@@ -1169,7 +1168,7 @@ public class Character {
 	/// 10/365. When today is the birthday itself, 365 days are added, because the day counter has
 	/// not run yet. The unborn carry negative ages.
 	/// </summary>
-	public float getFAge() {//OK
+	public float getFAge() {
 		int _month = 0;
 		if( Game.month < month ) {
 			_month += Game.dayMax[month] -day;
@@ -1208,7 +1207,7 @@ public class Character {
 	}
 
 
-	public string getStatus() {//OK
+	public string getStatus() {
 		if( !checkLive() ) return "死亡";
 		// Wound state takes precedence over fatigue. Both are expressed as fractions of full
 		// power.
@@ -1227,7 +1226,7 @@ public class Character {
 		return "瀕死";
 	}
 
-	public float getHeight() {//OK
+	public float getHeight() {
 		float _height;
 		switch( tribe ) {
 		case enumTribe.hobbit:
@@ -1269,7 +1268,7 @@ public class Character {
 		return _value;
 	}
 
-	public float getConditionRate() {//OK
+	public float getConditionRate() {
 		float _value = getFullPower();
 		float _r = 1.0f;
 		// Condition is the product of three factors: life contributes 25..100%, wound takes away
@@ -1280,7 +1279,7 @@ public class Character {
 		return _r;
 	}
 
-	public float getFullPower() {//OK
+	public float getFullPower() {
 		float _muscle = muscle; //筋肉量
 		if( tribe == enumTribe.dwarf ) _muscle *= 1.5f;
 		if( sex == sexType.female ) _muscle *= 0.75f; //女性
@@ -1294,7 +1293,7 @@ public class Character {
 		return _value;
 	} //最大力
 
-	public float getPower() {//OK
+	public float getPower() {
 		return getFullPower() * getConditionRate();
 	} //力
 
@@ -1321,7 +1320,7 @@ public class Character {
 		if( _count < 0 ) return 0;
 		return _count;
 	} //移動力
-	public float getBeat() {//OK
+	public float getBeat() {
 		float _value = getPower() /10f;
 		if( weapon != null ) {
 			switch( weapon.model ) {
@@ -1336,7 +1335,7 @@ public class Character {
 		}
 		return _value;
 	} //殴り
-	public float getEdge() {//OK
+	public float getEdge() {
 		if( weapon == null ) return 0f;
 		float _r = getConditionRate();
 		switch( weapon.model ) {
@@ -1348,7 +1347,7 @@ public class Character {
 			return weapon.getEdge() * ( 1.0f + getPower()/100 * _r + ( skills[Skill.enumType.fight].ability/100 * _r ) );
 		}
 	} //切れ味
-	public float getParry() {//OK
+	public float getParry() {
 		if( shield == null ) return 0;
 		return shield.getParry() * ( skills[Skill.enumType.fight].ability/100 ) * getConditionRate();
 	} //防御
@@ -1481,7 +1480,7 @@ public class Character {
 		return _point;
 	} //次の位置を返す
 
-	public int getMemberCount() {//OK
+	public int getMemberCount() {
 		int _num = 0;
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
@@ -1489,7 +1488,7 @@ public class Character {
 		}
 		return _num;
 	} // パーティーメンバ数
-	public int getLiveMemberLen() {//OK
+	public int getLiveMemberLen() {
 		int _num = 0;
 		for( int i=0; i<data.len; i++ ) {
 			Character _character = data[i];
@@ -1584,7 +1583,7 @@ public class Character {
 		return true;
 	} //解雇
 
-	public void adventure() {//OK
+	public void adventure() {
 		Skill skill = skills[Skill.enumType.wisdom];
 		// Each adventure moves wisdom 1% of the remaining gap toward potential. Skill.names[0] and
 		// [1] are used as the labels for wisdom and charm.
