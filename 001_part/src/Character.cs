@@ -897,12 +897,12 @@ public class Character {
 				Character _character = data[_unborn];
 				// Time since conception: the unborn is due ten months after it, at age 0.
 				float _faUnborn = 10.0f/12.0f + _character.getFAge();
-				float _logPeak = 240.0f/365.0f;
-				if( _faUnborn < _logPeak ) {
+				float _riskEnd = 240.0f/365.0f;
+				if( _faUnborn < _riskEnd ) {
 					// Early pregnancy is risky: the threshold starts at 75% of full power at
 					// conception and falls linearly to zero at 240 days. Miscarriage happens when
 					// life is at or below it, or when the wound leaves less than that margin.
-					float _damage = getFullPower() * 0.75f * ( 1.0f - _faUnborn / _logPeak );
+					float _damage = getFullPower() * 0.75f * ( 1.0f - _faUnborn / _riskEnd );
 					if( life <= _damage || getFullPower() -_damage <= wound ) { //流産
 						clear( _unborn );
 						if( this == data[Game.player] || id == data[Game.player].spouse )

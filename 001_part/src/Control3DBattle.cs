@@ -55,7 +55,7 @@ public class Control3DBattle : Control3D
 
 		Text = "戦闘";
 		Size = new Size(640, 480);
-		MouseWheel += new MouseEventHandler(FormBattle_MouseWheel);
+		MouseWheel += new MouseEventHandler(Control3DBattle_MouseWheel);
 		if (0 < Character.data[Game.player].depth)
 		{
 			light = enumLight.dungeon;
@@ -886,7 +886,7 @@ public class Control3DBattle : Control3D
 		vertexBuffer.Unlock();
 	}
 
-	private void FormBattle_MouseWheel(object sender, MouseEventArgs e)
+	private void Control3DBattle_MouseWheel(object sender, MouseEventArgs e)
 	{
 		// One wheel notch (delta 120) moves the camera by one unit. Distance is clamped to the
 		// range 4..8.

@@ -65,7 +65,7 @@ public class Control3DMap:Control3D {
 		}
 		Size=new Size(640,480);
 		Text="ワールド";
-		MouseWheel+=new MouseEventHandler(FormWorld_MouseWheel);
+		MouseWheel+=new MouseEventHandler(Control3DMap_MouseWheel);
 		DoubleClick+=new System.EventHandler(view_DoubleClick);
 		Controls.Add(toolBar=new ToolBar());{
 			toolBar.Buttons.AddRange(new ToolBarButton[]{new ToolBarButton("道具"),new ToolBarButton("採鉱")});
@@ -354,7 +354,7 @@ public class Control3DMap:Control3D {
 			statusBar.Text="移動中です...";
 		}
 	}
-	private void FormWorld_MouseWheel(object sender,MouseEventArgs e) {
+	private void Control3DMap_MouseWheel(object sender,MouseEventArgs e) {
 		if(0f<wait)return;
 		// One wheel notch (delta 120) changes the distance by 1, clamped to 2..8.
 		cameraFar-=e.Delta/120f;

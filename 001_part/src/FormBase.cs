@@ -188,7 +188,7 @@ public class FormBase : Form {
       collection[collection.Count - 1].Enabled = false;
     }
 
-    collection.Add(new MenuItem("名前を付けて保存(&A)...", new EventHandler(aSave)));
+    collection.Add(new MenuItem("名前を付けて保存(&A)...", new EventHandler(saveAs)));
 
     //ゲームが開始されていないかを調べる
     if(notStart) {
@@ -350,7 +350,7 @@ public class FormBase : Form {
     if(File.fullName == "") {
 
       //保存処理
-      aSave(sender, e);
+      saveAs(sender, e);
 
     } else {
 
@@ -366,7 +366,7 @@ public class FormBase : Form {
   //────────────────────────────────────────
   //○ファイル
 
-  private void aSave(object sender, EventArgs e) {
+  private void saveAs(object sender, EventArgs e) {
 
     //保存
     if(File.save()) {

@@ -405,16 +405,16 @@ public class XFile
             // The fade step per call scales with playback speed and shrinks as changeSpeed grows.
             // With the defaults (changeSpeed 0.25, speed 1), each call adds 1/60/0.25 ≈ 0.0667, so
             // a cross-fade takes about 15 calls. A changeSpeed of zero makes this step infinite.
-            float add_weight = 1.0f / 60f / this.changeSpeed * this.speed;
+            float addWeight = 1.0f / 60f / this.changeSpeed * this.speed;
             if (i == track)
             {
-                tracks[i].weight += add_weight;
+                tracks[i].weight += addWeight;
                 // The incoming track's weight is capped at 1.
                 if (1.0f < tracks[i].weight) tracks[i].weight = 1.0f;
             }
             else
             {
-                tracks[i].weight -= add_weight;
+                tracks[i].weight -= addWeight;
                 if (tracks[i].weight <= 0.0f)
                 {
                     // A fully faded track is disabled so the controller no longer evaluates it;

@@ -91,13 +91,13 @@ public class XFileCharacter : XFile {
 		shield,
 		len,
 	}
-	public class DerivedFrame2 : DerivedFrame {
+	public class PartFrame : DerivedFrame {
 		public frameType type = new frameType();
 		public Microsoft.DirectX.Matrix matrixWorld = new Microsoft.DirectX.Matrix();
 	}
-	public class DerivedAllocHierarchy2 : DerivedAllocHierarchy {
+	public class PartAllocHierarchy : DerivedAllocHierarchy {
 		public override Microsoft.DirectX.Direct3D.Frame CreateFrame(string _name) {
-			DerivedFrame2 df = new DerivedFrame2();
+			PartFrame df = new PartFrame();
 			df.Name = _name;
 			df.MeshContainer = new DerivedMeshContainer();
 			df.TransformationMatrix = Microsoft.DirectX.Matrix.Identity;
@@ -186,7 +186,7 @@ public class XFileCharacter : XFile {
 		// hierarchy.
 		this.matrixStack = new Microsoft.DirectX.MatrixStack();
 		//Xファイルを読み込む
-		DerivedAllocHierarchy2 allocHierarchy = new DerivedAllocHierarchy2();
+		PartAllocHierarchy allocHierarchy = new PartAllocHierarchy();
 		this.animationRootFrame = Microsoft.DirectX.Direct3D.Mesh.LoadHierarchyFromFile(
 			_fileName,
 			Microsoft.DirectX.Direct3D.MeshFlags.Managed,
@@ -266,7 +266,7 @@ public class XFileCharacter : XFile {
 	}
 
 	private void DrawHierarchies(Microsoft.DirectX.Direct3D.Frame _fr) {
-		DerivedFrame2 df = (DerivedFrame2)_fr;
+		PartFrame df = (PartFrame)_fr;
 		Character ch = Character.data[this.id];
 		float muscleGauge = 0;//ウインドウに表示させる身体の作りを決めるゲージ1. (muscle - 20) / 90;
 		float fatGauge = 0;//ウインドウに表示させる身体の作りを決めるゲージ2. (fat - 20) / 90;
@@ -802,18 +802,18 @@ public class XFileCharacter : XFile {
 	/// Depth-first search that checks the children before the siblings and returns the first frame
 	/// of the given type, or null.
 	/// </summary>
-	private DerivedFrame2 getFrame(DerivedFrame2 _df2, frameType _type) {
-		if (_df2.type == _type) {
-			return(_df2);
+	private PartFrame getFrame(PartFrame _frame, frameType _type) {
+		if (_frame.type == _type) {
+			return(_frame);
 		}
-		if (_df2.FrameFirstChild != null) {
-			DerivedFrame2 res = this.getFrame((DerivedFrame2)_df2.FrameFirstChild, _type);
+		if (_frame.FrameFirstChild != null) {
+			PartFrame res = this.getFrame((PartFrame)_frame.FrameFirstChild, _type);
 			if (res != null) {
 				return(res);
 			}
 		}
-		if (_df2.FrameSibling != null) {
-			DerivedFrame2 res = this.getFrame((DerivedFrame2)_df2.FrameSibling, _type);
+		if (_frame.FrameSibling != null) {
+			PartFrame res = this.getFrame((PartFrame)_frame.FrameSibling, _type);
 			if (res != null) {
 				return(res);
 			}
@@ -821,15 +821,15 @@ public class XFileCharacter : XFile {
 		return(null);
 	}
 
-	private DerivedFrame2 getFrame(frameType _type) {
-		return(this.getFrame((DerivedFrame2)this.animationRootFrame.FrameHierarchy, _type));
+	private PartFrame getFrame(frameType _type) {
+		return(this.getFrame((PartFrame)this.animationRootFrame.FrameHierarchy, _type));
 	}
 
 	/// <summary>
 	/// Returns null when no frame has that type.
 	/// </summary>
 	public XFile.DerivedMeshContainer getMeshContainer(frameType _type) {
-		DerivedFrame2 df = this.getFrame(_type);
+		PartFrame df = this.getFrame(_type);
 		if (df != null) {
 			return((XFile.DerivedMeshContainer)df.MeshContainer);
 		}
