@@ -115,7 +115,7 @@ public class Character {
 	/// <summary>
 	/// Six armour slots indexed by (int)Equip.enumPart; loops elsewhere assume exactly six parts.
 	/// </summary>
-	public Equip[] equips = new Equip[6];
+	public Equip[] equips = new Equip[(int)Equip.enumPart.len];
 	public Goods.Collection goods = new Goods.Collection( 256 );
 	public Point point; //位置
 	public Point targetPoint; //目的地
@@ -294,7 +294,7 @@ public class Character {
 
 		Weapon.enumModel _weapon = Weapon.enumModel.none;
 		Shield.enumModel _shield = Shield.enumModel.none;
-		Equip.enumModel[] _equips = new Equip.enumModel[6];
+		Equip.enumModel[] _equips = new Equip.enumModel[(int)Equip.enumPart.len];
 		for( int i=0; i<_equips.Length; i++ ) _equips[i] = Equip.enumModel.none;
 		// These capacities limit how many candidates can be added: at most 4 weapons and 2 shields
 		// are added below.
@@ -735,7 +735,7 @@ public class Character {
 					}
 
 					//防具
-					for( int i=0; i < 6; i++ ) {
+					for( int i=0; i < (int)Equip.enumPart.len; i++ ) {
 						if( equips[i] == null || (equips[i] != null && equips[i].getQuality() < 25 ) ) {
 							int[] _ids = new int[_city.shop[0].goods.len];
 							int _idsLen = 0;

@@ -297,7 +297,7 @@ public class Control3DBattle : Control3D
 			long spoilsMoney = 0L;
 			// The loot pool holds 256 slots. An item that finds no empty slot is still taken off
 			// the enemy, so it is lost.
-			Goods.Collection spoils = new Goods.Collection(256);
+			Goods.Collection spoils = new Goods.Collection(Goods.len);
 			for (int m = 0; m < fighters.Length; m++)
 			{
 				Character enemy = Character.data[fighters[m].id];
@@ -322,7 +322,7 @@ public class Control3DBattle : Control3D
 						}
 						enemy.shield = null;
 					}
-					for (int n = 0; n < 6; n++)
+					for (int n = 0; n < (int)Equip.enumPart.len; n++)
 					{
 						if (enemy.equips[n] != null)
 						{
@@ -908,7 +908,7 @@ public class Control3DBattle : Control3D
 	private static Equip.enumPart getRandHitPart()
 	{
 		float draw = (float)App.rand.NextDouble();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < (int)Equip.enumPart.len; i++)
 		{
 			if (draw < Equip.parts[i].rate)
 			{
@@ -1814,7 +1814,7 @@ public class Control3DBattle : Control3D
 					}
 					self.shield = null;
 				}
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < (int)Equip.enumPart.len; i++)
 				{
 					if (self.equips[i] != null && self.equips[i].quality <= 0f)
 					{

@@ -616,7 +616,7 @@ public class File
 				}
 
 				// 都市情報
-				City.data = new City.Collection(256);
+				City.data = new City.Collection(City.len);
 				int cityCount = br.ReadInt32();
 				if (0 < cityCount)
 				{
@@ -637,7 +637,7 @@ public class File
 				}
 
 				// ダンジョン情報
-				Dungeon.data = new Dungeon.Collection(256);
+				Dungeon.data = new Dungeon.Collection(Dungeon.len);
 				int dungeonCount = br.ReadInt32();
 				if (0 < dungeonCount)
 				{

@@ -262,7 +262,7 @@ public class FormBase : Form {
     Game.day = Game.month = Game.year = 1;
 
     //都市データを作成
-    City.data = new City.Collection(256);
+    City.data = new City.Collection(City.len);
     // The world is rebuilt in this order before the player is set to character 0.
     City.addRandAll();
 
@@ -270,7 +270,7 @@ public class FormBase : Form {
     new Home();
 
     //ダンジョンデータを作成
-    Dungeon.data = new Dungeon.Collection(256);
+    Dungeon.data = new Dungeon.Collection(Dungeon.len);
     Dungeon.addRandAll();
 
     //キャラクターデータを作成

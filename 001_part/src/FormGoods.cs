@@ -14,7 +14,7 @@ public class FormGoods : Form {
 	Character[] members;               //仲間達
 	int memberNum;                     //仲間の個数
 
-	bool[] reverse = new bool[4];       //ソート方向
+	bool[] reverse = new bool[(int)enumColumn.len];       //ソート方向
 
 	//コンストラクタ
 	public FormGoods() {

@@ -28,7 +28,7 @@ public class TabPageEntrySkill : TabPage
 		int	intervalX = 320;
 		int	intervalY = 48;
 
-		for(int i = 0; i < 6; i++){
+		for(int i = 0; i < (int)Skill.enumType.len; i++){
 			x = 0;
 			// x advances by intervalX per column, so the potential sliders sit 320 pixels right of
 			// the ability sliders.
@@ -81,7 +81,7 @@ public class TabPageEntrySkill : TabPage
 		// skill.
 		Character	c = Character.data[PanelEntry.id];
 		
-		for(int i = 0; i < 6; i++){
+		for(int i = 0; i < (int)Skill.enumType.len; i++){
 			// 能力値は素質以上にならない
 			if(c.skills[i].potential < c.skills[i].ability){
 				c.skills[i].ability = c.skills[i].potential;

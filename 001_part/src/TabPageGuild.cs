@@ -75,7 +75,7 @@ public class TabPageGuild : TabPage
 			int	maxSalary = work.baseSalary;
 			float	total = 0;
 			total += work.power / 100f;
-			for(int j = 0; j < 6; j++){
+			for(int j = 0; j < (int)Skill.enumType.len; j++){
 				total += work.skills[j] / 100f;
 			}
 			maxSalary += (int)(total * Work.bonusRate);

@@ -173,7 +173,7 @@ public class TabPageHomeMain : TabPage
 						}
 						baby.weapon = null;
 						baby.shield = null;
-						for (int i = 0; i < 6; i++) {
+						for (int i = 0; i < (int)Equip.enumPart.len; i++) {
 							switch (i) {
 								case (int)Equip.enumPart.head:
 								case (int)Equip.enumPart.body:

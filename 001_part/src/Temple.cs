@@ -137,7 +137,7 @@ public class Temple{
 				if( Character.data[ Game.player ].shield != null ){
 					goods[ goods.count ] = Character.data[ Game.player ].shield;
 				}
-				for( int i = 0; i < 6; i ++ )
+				for( int i = 0; i < (int)Equip.enumPart.len; i ++ )
 				{
 					if( Character.data[ Game.player ].equips[ i ] != null )
 					{

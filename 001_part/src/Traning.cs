@@ -135,7 +135,7 @@ public class Traning
 
 		// スキル
 		{
-			for( int i = 0; i < 6; i ++ )
+			for( int i = 0; i < (int)Skill.enumType.len; i ++ )
 			{
 				if( td.skills[ i ] <= c.skills[ i ].ability ){
 					continue;
