@@ -452,6 +452,6 @@ public class Goods {
 	}
 	public static Goods createArmRand() {
 		// Draws a tribe uniformly from the first 8 enumTribe values.
-		return createArmRand((Character.enumTribe)App.rand.Next(8));
+		return createArmRand((Character.enumTribe)App.rand.Next((int)Character.enumTribe.len));
 	}
 }

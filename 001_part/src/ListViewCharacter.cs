@@ -90,7 +90,7 @@ public class ListViewCharacter : ListView {
 		string title = "名前";
 		switch (filter) {
 			case enumFilter.party:
-				title = "メンバー (" + Character.data[Game.player].getMemberCount() + "/" + 8 + ")";
+				title = "メンバー (" + Character.data[Game.player].getMemberCount() + "/" + App.memberMax + ")";
 				break;
 			case enumFilter.tavern:
 				title = "名前";

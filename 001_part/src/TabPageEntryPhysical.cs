@@ -60,9 +60,9 @@ public class TabPageEntryPhysical : TabPage
 				this.Controls.Add( c );
 				c.Location = new Point( ix + 32, iy + 16 );
 				{
-					// The first eight enumTribe values fill the list in order, so SelectedIndex
+					// Every enumTribe value fills the list in order, so SelectedIndex
 					// casts directly to enumTribe.
-					for( int i = 0; i < 8; i ++ ){
+					for( int i = 0; i < (int)Character.enumTribe.len; i ++ ){
 						c.Items.Add( Character.getTribeName( ( Character.enumTribe )i ) );
 					}
 				}

@@ -259,7 +259,7 @@ public class TabPageTavern : TabPage
 				}
 			} else {
 				// No hire item appears once the party has 8 members.
-				if (Character.data[Game.player].getMemberCount() < 8) {
+				if (Character.data[Game.player].getMemberCount() < App.memberMax) {
 					items.Add("雇用する", new EventHandler(join));
 					// The hiring cost is prorated over the rest of the month, including today. For
 					// example, with 30 days and day 21, a salary of 300 gives 300*10/30 = 100.
