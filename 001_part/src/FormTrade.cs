@@ -99,10 +99,10 @@ public class FormTrade : Form{
 	private void trans(int _src){
 		// The target is always the other list: child moves to parent, anything else moves to
 		// child.
-		int trg = 1;
-		if(_src == (int)enumList.child){trg = (int)enumList.parent;}
+		int dst = (int)enumList.child;
+		if(_src == (int)enumList.child){dst = (int)enumList.parent;}
 
-		int emptyID = goods[trg].getEmptyID();
+		int emptyID = goods[dst].getEmptyID();
 		// With the target full, nothing moves and the source is left unchanged.
 		if(emptyID < 0){
 			MessageBox.Show("これ以上移動出来ません！","取得",MessageBoxButtons.OK,MessageBoxIcon.Warning);
@@ -110,10 +110,10 @@ public class FormTrade : Form{
 		}
 		// The first selected row is treated as the slot index in the source collection. This
 		// depends on ListViewGoods listing rows in slot order.
-		int dID = listView[_src].SelectedIndices[0];
-		goods[trg][emptyID] = goods[_src][dID];
+		int srcID = listView[_src].SelectedIndices[0];
+		goods[dst][emptyID] = goods[_src][srcID];
 		// The item is moved rather than copied, so the source slot is cleared.
-		goods[_src][dID] = null;
+		goods[_src][srcID] = null;
 		update();
 	}
 
