@@ -84,16 +84,16 @@ public class Primitive{
 		public void sort(){
 			while(true){
 // BubbleSort
-				bool flag=false;
+				bool swapped=false;
 				for(int i=0;i<count-1;i++){
 					if(data[i].z<data[i+1].z){
 						Primitive temp=data[i];
 						data[i]  =data[i+1];
 						data[i+1]=temp;
-						flag=true;
+						swapped=true;
 					}
 				}
-				if(flag==false){
+				if(swapped==false){
 					break;
 				}
 			}
