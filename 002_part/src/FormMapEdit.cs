@@ -163,11 +163,10 @@ public class FormMapEdit:Form {
 		// グリッドのバッファ生成と初期化。
 		vertexBufferGrid = new VertexBuffer(typeof(CustomVertex.PositionColored), (Map.size.Height + 1 + (Map.size.Width + 1)) * 2, device, Usage.None, CustomVertex.PositionColored.Format, Pool.Default);
 		CustomVertex.PositionColored[] vertexGrid = (CustomVertex.PositionColored[])vertexBufferGrid.Lock(0, LockFlags.None);
-		int v2;
 		for(int y = 0; y <= Map.size.Height; y++) {
-			v2 = y * 2;
-			vertexGrid[v2].Position = new Vector3(0,0,-y);
-			vertexGrid[v2 + 1].Position = new Vector3(Map.size.Width,0,-y);
+			v = y * 2;
+			vertexGrid[v].Position = new Vector3(0,0,-y);
+			vertexGrid[v + 1].Position = new Vector3(Map.size.Width,0,-y);
 		}
 		for(int x = 0; x <= Map.size.Width; x++) {
 			// The column lines start right after the (Height + 1) * 2 row-line vertices.
@@ -272,13 +271,13 @@ public class FormMapEdit:Form {
 		device.Transform.World = Matrix.Identity;
 		device.SetStreamSource(0, vertexBufferMap, 0);
 		device.VertexFormat = CustomVertex.PositionColored.Format;
-		int p1;
+		int first;
 		for(int y = 0; y < Map.size.Height; y++) {
 			for(int x = 0; x < Map.size.Width; x++) {
-				p1 = (y * Map.size.Width + x) * 4;
+				first = (y * Map.size.Width + x) * 4;
 				// Each cell is drawn as its own two-triangle strip starting at its four-vertex
 				// block. One strip over the whole buffer would join neighbouring cells.
-				device.DrawPrimitives(PrimitiveType.TriangleStrip,p1,2);
+				device.DrawPrimitives(PrimitiveType.TriangleStrip,first,2);
 			}
 		}
 		device.SetStreamSource(0, vertexBufferGrid, 0);

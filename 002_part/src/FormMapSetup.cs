@@ -51,18 +51,18 @@ public class FormMapSetup : Form
 		}
 
 		{
-			int x2 = 160;
+			int buttonX = 160;
 
 			Button buttonOK = new Button();
 			Controls.Add(buttonOK);
-			buttonOK.Location = new Point(x2, 8);
+			buttonOK.Location = new Point(buttonX, 8);
 			buttonOK.Text = "OK";
 			buttonOK.Click += new EventHandler(okButton_Click);
 			AcceptButton = buttonOK;
 
 			Button buttonCancel = new Button();
 			Controls.Add(buttonCancel);
-			buttonCancel.Location = new Point(x2, 32);
+			buttonCancel.Location = new Point(buttonX, 32);
 			buttonCancel.Text = "キャンセル";
 			// Cancel closes through CancelButton, so this handler needs no body and Map stays
 			// unchanged.

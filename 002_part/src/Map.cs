@@ -106,15 +106,15 @@ public class Map {
 	/// 指定した地形の数をカウントする。
 	/// </summary>
 	public static int getSquareNum(enumSquare _type) {
-		int r = 0;
+		int num = 0;
 		for(int y = 0; y < size.Height; y++) {
 			for(int x = 0; x < size.Width; x++) {
 				if(map[x,y] == _type) {
-					r++;
+					num++;
 				}
 			}
 		}
-		return r;
+		return num;
 	}
 
 	/// <summary>
