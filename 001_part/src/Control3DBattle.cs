@@ -929,10 +929,10 @@ public class Control3DBattle : Control3D
 		public const float waitMax = 60f;
 		private Device device;
 		public int index;
-		public Point point = default(Point);
-		public Point lastPoint = default(Point);
-		public Point nextPoint = default(Point);
-		public Point dir = default(Point);
+		public Point point = new Point();
+		public Point lastPoint = new Point();
+		public Point nextPoint = new Point();
+		public Point dir = new Point();
 		public int team;
 		public int id;
 		public Vector3 pos = new Vector3();
@@ -957,11 +957,11 @@ public class Control3DBattle : Control3D
 			index = _index;
 			id = _id;
 			myXFileCharacter = new XFileCharacter(device, Fighter.myMeshSet, Fighter.myXFileCharacterSet, id, prims);
-			point = (lastPoint = (nextPoint = _point));
+			point = lastPoint = nextPoint = _point;
 			// These start on the cell corner without the half-cell offset. The first update()
 			// moves them to the cell centre.
-			pos = (lastPos = (outPos = new Vector3(point.X * fieldScale, 0f, -point.Y * fieldScale)));
-			dir = default(Point);
+			pos = lastPos = outPos = new Vector3(point.X * fieldScale, 0f, -point.Y * fieldScale);
+			dir = new Point();
 			// Team 0 is everyone following the player's leader. Everyone else is team 1.
 			if (Character.data[id].leader == Character.data[Game.player].leader)
 			{
@@ -1082,7 +1082,7 @@ public class Control3DBattle : Control3D
 			}
 			// Uses the same four-quad shared-corner write as the field fill. point must not be on
 			// row 0 or column 0, or the neighbouring indices go negative.
-			vertices[(fieldSize.Width * (point.Y - 1) + (point.X - 1)) * 4 + 3].Color = (vertices[(fieldSize.Width * (point.Y - 1) + point.X) * 4 + 2].Color = (vertices[(fieldSize.Width * point.Y + (point.X - 1)) * 4 + 1].Color = (vertices[(fieldSize.Width * point.Y + point.X) * 4].Color = Color.FromArgb(r, g, b).ToArgb())));
+			vertices[(fieldSize.Width * (point.Y - 1) + (point.X - 1)) * 4 + 3].Color = vertices[(fieldSize.Width * (point.Y - 1) + point.X) * 4 + 2].Color = vertices[(fieldSize.Width * point.Y + (point.X - 1)) * 4 + 1].Color = vertices[(fieldSize.Width * point.Y + point.X) * 4].Color = Color.FromArgb(r, g, b).ToArgb();
 			FormBase.control3DBattle.vertexBufferField.Unlock();
 		}
 
@@ -1412,7 +1412,7 @@ public class Control3DBattle : Control3D
 				else
 				{
 					changeTargetFighter();
-					Point targetCell = default(Point);
+					Point targetCell = new Point();
 					float distance = 0f;
 					if (0 <= targetFighter)
 					{
