@@ -42,21 +42,21 @@ public class FormTrade : Form{
 	private ListViewGoods[] listView = new ListViewGoods[2];
 	private ToolBar toolBar;
 	private StatusBar statusBar;
-	public FormTrade(Goods.Collection _goods0
-					,Goods.Collection _goods1,string _text0,string _text1,string _text){
-		goods = new Goods.Collection[]{_goods0,_goods1};
+	public FormTrade(Goods.Collection _parentGoods
+					,Goods.Collection _childGoods,string _parentTitle,string _childTitle,string _title){
+		goods = new Goods.Collection[]{_parentGoods,_childGoods};
 		//フォーム
-		Text = _text;
+		Text = _title;
 		Size = new Size(640,480);
 		FormBorderStyle = FormBorderStyle.FixedToolWindow;
 		MinimizeBox = MaximizeBox = false;
 		// リストビュー
-		Controls.Add(listView[(int)enumList.parent] = new ListViewGoods(goods[(int)enumList.parent],_text0));
+		Controls.Add(listView[(int)enumList.parent] = new ListViewGoods(goods[(int)enumList.parent],_parentTitle));
 		listView[(int)enumList.parent].Dock = DockStyle.Left;
 		listView[(int)enumList.parent].DoubleClick += new EventHandler(leftToRight);
 		// An empty context menu replaces any default menu on both lists.
 		listView[(int)enumList.parent].ContextMenu = new ContextMenu();
-		Controls.Add(listView[(int)enumList.child] = new ListViewGoods(goods[(int)enumList.child],_text1));
+		Controls.Add(listView[(int)enumList.child] = new ListViewGoods(goods[(int)enumList.child],_childTitle));
 		listView[(int)enumList.child].Dock = DockStyle.Right;
 		listView[(int)enumList.child].DoubleClick += new EventHandler(rightToLeft);
 		listView[(int)enumList.child].ContextMenu = new ContextMenu();
