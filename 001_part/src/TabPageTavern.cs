@@ -210,7 +210,7 @@ public class TabPageTavern : TabPage
 			// A refusal halves a positive friend value, and values of zero or below are left as
 			// they are.
 			if (0f < other.friend) {
-				other.friend /= (float)2;
+				other.friend /= 2;
 				TextBoxLog.writeLine(Character.data[Game.player].name + " と " + other.name + " の仲が気まずくなった。");
 			}
 
