@@ -79,7 +79,7 @@ public class FormMapEdit:Form {
 		MouseWheel += new MouseEventHandler(FormMapEdit_MouseWheel);
 
 		// メニュー。
-		Menu = new MainMenu(new MenuItem[3] {
+		Menu = new MainMenu(new MenuItem[(int)menuType.len] {
 			new MenuItem("ファイル(&F)", new MenuItem[5] {
 				new MenuItem("新規(&N)", new EventHandler(fileNew), Shortcut.CtrlN),
 				new MenuItem("開く(&O)...", new EventHandler(fileOpen), Shortcut.CtrlO),

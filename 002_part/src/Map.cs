@@ -75,7 +75,7 @@ public class Map {
 	public static string name = "";
 	public static string fullName = "";
 	private static string filter = string.Format("save files (*.{0})|*.{0}|All files (*.*)|*.*", ext);
-	public static SquareCollection squares = new SquareCollection(new Square[7] {
+	public static SquareCollection squares = new SquareCollection(new Square[(int)enumSquare.len] {
 		new Square("海", 'S', Color.FromArgb(32, 128, 128), 0),
 		new Square("平地", 'P', Color.FromArgb(192, 255, 64), 0.25f),
 		new Square("山", 'M', Color.FromArgb(96, 192, 64), 0.5f),
