@@ -663,7 +663,7 @@ public class File
 				}
 
 				// 人物情報
-				Character.data = new Character.Collection(4096);
+				Character.data = new Character.Collection(Character.len);
 				int characterCount = br.ReadInt32();
 				if (0 < characterCount)
 				{

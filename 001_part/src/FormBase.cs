@@ -274,7 +274,7 @@ public class FormBase : Form {
     Dungeon.addRandAll();
 
     //キャラクターデータを作成
-    Character.data = new Character.Collection(4096);
+    Character.data = new Character.Collection(Character.len);
     Character.addRandAll();
     Game.player = 0;
 

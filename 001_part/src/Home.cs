@@ -75,11 +75,11 @@ public class Home {
 		money		= 0;
 		sellPrice	= 100;
 		buyPrice	= 50;
-		grade		= new int[4];
+		grade		= new int[(int)enumHouse.len];
 		for( int i=0; i<grade.Length; ++i ){
 			grade[i] = -1;
 		}
-		days		= new int[4];
+		days		= new int[(int)enumHouse.len];
 	}
 	/// <summary>
 	/// This runs the shop once per day; command stays true until advanceDay clears it, so repeat

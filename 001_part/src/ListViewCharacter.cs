@@ -103,9 +103,9 @@ public class ListViewCharacter : ListView {
 				break;
 		}
 		Columns[0].Text = title;
-		list = new int[4096];
+		list = new int[Character.len];
 		listCount = 0;
-		for (int i = 0; i < 4096; i++) {
+		for (int i = 0; i < Character.len; i++) {
 			Character member = Character.data[i];
 			if (member == null) continue;
 			if (member.age < 0) continue;

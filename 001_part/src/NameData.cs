@@ -21,7 +21,7 @@ public class NameData {
 	{
 		// There are two arrays, indexed by Character.sexType, one for male names and one for
 		// female names.
-		data = new string[2][];
+		data = new string[(int)Character.sexType.len][];
 
 		// 名前データ読み込みディレクトリへ移動
 		System.IO.Directory.SetCurrentDirectory(App.nameDirectory);

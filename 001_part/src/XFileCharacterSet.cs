@@ -12,7 +12,7 @@ public class XFileCharacterSet {
 	public XFileCharacter[,] equip = new XFileCharacter[2, 3];
 	public XFileCharacterSet(Device _device) {
 		Device device = _device;
-		naked = new XFileCharacter[2];
+		naked = new XFileCharacter[(int)Character.sexType.len];
 		naked[0] = new XFileCharacter(device, "male/none.x");
 		naked[1] = new XFileCharacter(device, "female/none.x");
 		equip[0, 0] = new XFileCharacter(device, "male/cloth.x");
