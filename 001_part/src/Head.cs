@@ -15,12 +15,11 @@ public class Head : Goods {
 		price  = _price;
 	}
 	public Head(Character _character) {
-		Character character = _character;
 		type   = enumType.head;
 		tribe  = _character.tribe;
 		// A head weighs a tenth of the character and is priced at its salary.
-		weight = character.getWeight() / 10;
-		price  = character.getSalary();
+		weight = _character.getWeight() / 10;
+		price  = _character.getSalary();
 	}
 	public string getName() {
 		return Character.getTribeName(tribe) + "の首";
