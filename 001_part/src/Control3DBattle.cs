@@ -38,7 +38,7 @@ public class Control3DBattle : Control3D
 
 	public Control3DBattle()
 	{
-		// Collects every living character on the same map partyCenter and depth as the player, including
+		// Collects every living character on the same map point and depth as the player, including
 		// the player. The first fighterCount entries of members become the fighters, in
 		// Character.data order, so fighter index k matches arrows[k].
 		Character[] members = new Character[Character.data.len];
@@ -349,11 +349,11 @@ public class Control3DBattle : Control3D
 					int headID = spoils.getEmptyID();
 					if (0 <= headID)
 					{
-						// A Head item made from the enemy is added as loot before the leader
+						// A Head item made from the enemy is added as loot before the character
 						// record is cleared.
 						spoils[headID] = new Head(enemy);
 					}
-					// The enemy leader is removed only after all its gear, goods and money have
+					// The enemy character is removed only after all its gear, goods and money have
 					// been taken.
 					Character.clear(enemy.id);
 				}
@@ -589,7 +589,7 @@ public class Control3DBattle : Control3D
 				// camera behind the player and a little to the side, so the target is not hidden
 				// behind the player.
 				float angle = (float)Math.Atan2(player.outPos.X - opponent.outPos.X, player.outPos.Z - opponent.outPos.Z) - (float)Math.PI / 8;
-				// The camera height is the leader's height in centimetres converted to units,
+				// The camera height is the character's height in centimetres converted to units,
 				// plus 1. Example: 170 gives 2.7.
 				cameraPos = new Vector3(player.outPos.X + (float)Math.Sin(angle) * cameraFar, Character.data[player.id].getHeight() / 100f + 1f, player.outPos.Z + (float)Math.Cos(angle) * cameraFar);
 			}
@@ -1846,7 +1846,7 @@ public class Control3DBattle : Control3D
 			{
 				pos = new Vector3(point.X, 0f, point.Y);
 			}
-			// Converts a cell to the world clash of its centre: x = (cell + 0.5) × 1.25, and z
+			// Converts a cell to the world position of its centre: x = (cell + 0.5) × 1.25, and z
 			// is negated. Example: cell 32 becomes 40.625.
 			pos = new Vector3((pos.X + 0.5f) * fieldScale, 0f, -(pos.Z + 0.5f) * fieldScale);
 			switch (anim)
@@ -1861,7 +1861,7 @@ public class Control3DBattle : Control3D
 				if (0 <= targetFighter)
 				{
 					// Facing is the ground angle toward the target, in the same form as the camera
-					// angle in update.
+					// angle in Control3DBattle.update.
 					rot.Y = (float)Math.Atan2(pos.X - fighters[targetFighter].pos.X, pos.Z - fighters[targetFighter].pos.Z);
 				}
 				break;
