@@ -176,6 +176,8 @@ public class FieldTests {
 		Character child = Character.addRand(player.tribe);
 		child.father = player.id;
 		child.leader = player.id;
+		// A drawn heir can be too weak to live through the same night without food.
+		child.muscle = child.fat = 50;
 		player.goods.clear();
 		player.muscle = player.fat = 1;
 		bool stayed = false;
