@@ -54,6 +54,10 @@ public static class Play {
 		for (int i = 0; i < player.skills.len; i++) {
 			player.skills[i].ability = player.skills[i].potential = 20;
 		}
+		// The drawn gear's price counts toward the budget, and a rare rich draw passes it.
+		player.weapon = null;
+		player.shield = null;
+		Array.Clear(player.equips, 0, player.equips.Length);
 		player.life = player.getFullPower();
 		PanelEntry.update();
 		Button ok = Modal.button(FormBase.panelEntry, "OK");
